@@ -1,0 +1,16 @@
+using System;
+
+namespace Portal.Facebook
+{
+    public class Album : global::Portal.Album
+    {
+        public Album(global::Portal.Album album)
+            : base(album.Instance)
+        {
+            base.OwnsInstance = false;
+        }
+
+        public Album(IntPtr _instance) : base(_instance)
+        { }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Portal
+{
+    public class ListItem : Peru.BaseObject
+    {
+        public ListItem(IntPtr _instance) : base (_instance) {}
+    }
+}

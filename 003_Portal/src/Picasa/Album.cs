@@ -1,0 +1,17 @@
+using System;
+
+namespace Portal.Picasa
+{
+    /// <summary>
+    /// The Picasa album.
+    /// </summary>
+    public class Album : global::Portal.Album
+    {
+        public Album(global::Portal.Album album) : base(album.Instance)
+        {
+            OwnsInstance = false;
+        }
+
+        public Album(IntPtr _instance) : base(_instance) { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Adav2.Interop
+{
+    internal class File
+    {
+        public File()
+        {
+        }
+    }
+}
