@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Garvenex;
+using Peru;
 
 namespace CueSheet.Interop
 {
@@ -84,7 +84,7 @@ namespace CueSheet.Interop
         /// <param name="uri">
         /// The file to load into the instance.
         /// </param>
-        public CueSheetFile(Garvenex.Uri uri)
+        public CueSheetFile(Peru.Uri uri)
         : base(IntPtr.Zero)
         {
             if(uri == null || uri.IsEmpty || uri.IsFolder)
@@ -103,7 +103,7 @@ namespace CueSheet.Interop
         /// Gets the URI of the file on disk from which this instance was loaded,
         /// otherwise null is returned.
         /// </summary>
-        public Garvenex.Uri Uri
+        public Peru.Uri Uri
         {
             get
             {
@@ -113,7 +113,7 @@ namespace CueSheet.Interop
                     return null;
                 }
                 string sValue=null;
-                using(Garvenex.String sText = new Garvenex.String(pValue))
+                using(Peru.String sText = new Peru.String(pValue))
                 {
                     sValue = sText.ToString();
                 }
@@ -121,7 +121,7 @@ namespace CueSheet.Interop
                 {
                     return null;
                 }
-                return new Garvenex.Uri(sValue);
+                return new Peru.Uri(sValue);
             }
         }
 
@@ -134,7 +134,7 @@ namespace CueSheet.Interop
         /// <returns>
         /// Returns null is no file was added to the cue sheet.
         /// </returns>
-        public CueSheetFileEntry AddFile(Garvenex.Uri uri)
+        public CueSheetFileEntry AddFile(Peru.Uri uri)
         {
             if(uri == null || uri.IsEmpty || uri.IsFolder)
             {
@@ -251,7 +251,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
@@ -280,7 +280,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
@@ -309,7 +309,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
@@ -349,7 +349,7 @@ namespace CueSheet.Interop
         /// <returns>
         /// Returns false if the cue sheet could not be loaded.
         /// </returns>
-        public bool Load(Garvenex.Uri uri, bool bConvertAdditionalIndexesToTracks)
+        public bool Load(Peru.Uri uri, bool bConvertAdditionalIndexesToTracks)
         {
             if(uri == null || uri.IsEmpty || uri.IsFolder)
             {
@@ -380,7 +380,7 @@ namespace CueSheet.Interop
         /// <returns>
         /// Returns false if the cue sheet could not be saved.
         /// </returns>
-        public bool Save(Garvenex.Uri uri, bool bConvertToRelativeFilePaths)
+        public bool Save(Peru.Uri uri, bool bConvertToRelativeFilePaths)
         {
             if(uri == null || uri.IsEmpty || uri.IsFolder)
             {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Garvenex;
+using Peru;
 
 namespace CueSheet.Interop
 {
@@ -79,7 +79,7 @@ namespace CueSheet.Interop
         /// <param name="uri">
         /// The file to load into the instance.
         /// </param>
-        public CueSheetFileEntry(Garvenex.Uri uri)
+        public CueSheetFileEntry(Peru.Uri uri)
         : base(IntPtr.Zero)
         {
             if(uri == null || uri.IsEmpty || uri.IsFolder)
@@ -225,7 +225,7 @@ namespace CueSheet.Interop
         /// copied elsewhere than the original cuesheet file and source isn't necessarily what the
         /// path in the cuesheet-file tells.
         /// </summary>
-        public Garvenex.Uri Uri
+        public Peru.Uri Uri
         {
             get
             {
@@ -235,7 +235,7 @@ namespace CueSheet.Interop
                     return null;
                 }
                 string sValue=null;
-                using(Garvenex.String sText = new Garvenex.String(pValue))
+                using(Peru.String sText = new Peru.String(pValue))
                 {
                     sValue = sText.ToString();
                 }
@@ -243,7 +243,7 @@ namespace CueSheet.Interop
                 {
                     return null;
                 }
-                return new Garvenex.Uri(sValue);
+                return new Peru.Uri(sValue);
             }
             set
             {
@@ -266,7 +266,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
@@ -291,7 +291,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
@@ -320,7 +320,7 @@ namespace CueSheet.Interop
                     return null;
                 }
 
-                using (Garvenex.String sValue = new Garvenex.String(pValue))
+                using (Peru.String sValue = new Peru.String(pValue))
                 {
                     return sValue.ToString();
                 }
