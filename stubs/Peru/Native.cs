@@ -22,5 +22,20 @@ namespace Peru
 
         [DllImport(DllName)]
         public static extern int PERU_Enum_HasMore(IntPtr en);
+
+        [DllImport(DllName, CharSet = CharSet.Unicode)]
+        public static extern IntPtr PERU_ValueStore_Create(string uri);
+
+        [DllImport(DllName, CharSet = CharSet.Unicode)]
+        public static extern IntPtr PERU_ValueStore_OpenSubStore(IntPtr store, string name);
+
+        [DllImport(DllName, CharSet = CharSet.Unicode)]
+        public static extern IntPtr PERU_ValueStore_Load(IntPtr store, string name);
+
+        [DllImport(DllName, CharSet = CharSet.Unicode)]
+        public static extern void PERU_ValueStore_Store(IntPtr store, string name, string value);
+
+        [DllImport(DllName)]
+        public static extern void PERU_ValueStore_Flush(IntPtr store);
     }
 }

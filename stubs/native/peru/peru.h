@@ -5,6 +5,7 @@
 #include <atomic>
 #include <cstdint>
 #include <map>
+#include <memory>
 #include <mutex>
 #include <string>
 #include <vector>
@@ -42,6 +43,23 @@ private:
     std::vector<Object*> items;
     size_t cursor = 0;
     std::mutex lock;
+};
+
+// Settings: a "registry:HKEY_CURRENT_USER/<path>" store is kept in one file per path under
+// $XDG_CONFIG_HOME (or ~/.config); every handle on the same path shares its values; sub-stores are key prefixes.
+class ValueStore : public Object {
+public:
+    static ValueStore* open(const std::string& uri);  // nullptr for other URIs
+    ~ValueStore() override;
+    ValueStore* subStore(const std::string& name);
+    bool load(const std::string& name, std::string& value);
+    void store(const std::string& name, const std::string& value);
+    void flush();
+    struct Data;
+private:
+    ValueStore(std::shared_ptr<Data> data, const std::string& prefix) : data(data), prefix(prefix) {}
+    std::shared_ptr<Data> data;
+    std::string prefix;
 };
 
 // A handle as the given kind of object, or nullptr (also for NULL).
