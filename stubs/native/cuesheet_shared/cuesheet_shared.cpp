@@ -2,6 +2,7 @@
 #include "peru.h"
 
 #include <cmath>
+#include <cstdio>
 #include <filesystem>
 #include <fstream>
 #include <sstream>
@@ -32,6 +33,8 @@ struct Sheet : Object {
     std::u16string uri, album, artist, writer;
 };
 
+constexpr size_t unlimited = std::u16string::npos;
+
 void* text(const std::u16string& s) { return s.empty() ? nullptr : newString(s); }
 
 void* handle(Object* o) { return o; }
@@ -41,6 +44,14 @@ std::u16string canonical(const std::string& uri) {
     std::string path = uriToPath(uri);
     return fromUtf8(path.empty() ? uri : pathToUri(path));
 }
+
+File* newFile(const std::string& uri) {
+    File* f = new File;
+    f->uri = canonical(uri);
+    return f;
+}
+
+std::string absolute(const char16_t* path) { return fs::absolute(utf8(path)).lexically_normal().string(); }
 
 template <class T> void* itemAt(const std::vector<T*>& list, int32_t i) {
     if (i < 0 || size_t(i) >= list.size()) return nullptr;
@@ -246,16 +257,35 @@ bool save(Sheet* sheet, const std::string& path, bool relative) {
 
 }  // namespace
 
-#define CUE_TEXT(Kind, Type, Name, member, limit)                                                  \
-    PERU_EXPORT void* cuesheet_shared_##Kind##_get##Name(void* h) {                               \
-        Type* o = as<Type>(h);                                                                     \
-        return o ? text(o->member) : nullptr;                                                      \
-    }                                                                                              \
-    PERU_EXPORT int32_t cuesheet_shared_##Kind##_set##Name(void* h, const char16_t* value) {      \
-        Type* o = as<Type>(h);                                                                     \
-        if (!o) return 0;                                                                          \
-        o->member = u16(value).substr(0, limit);                                                   \
-        return 1;                                                                                  \
+#define CUE_TEXT(Kind, Type, Name, member, limit) \
+    PERU_EXPORT void* cuesheet_shared_##Kind##_get##Name(void* h) { \
+        Type* o = as<Type>(h); \
+        return o ? text(o->member) : nullptr; \
+    } \
+    PERU_EXPORT int32_t cuesheet_shared_##Kind##_set##Name(void* h, const char16_t* value) { \
+        Type* o = as<Type>(h); \
+        if (!o) return 0; \
+        o->member = u16(value).substr(0, limit); \
+        return 1; \
+    }
+
+// add<Item>Object, insert<Item>ObjectAt (a bad index appends), get<Item>Count, get<Item>.
+#define CUE_LIST(Kind, Type, Item, member) \
+    PERU_EXPORT int32_t cuesheet_shared_##Kind##_add##Item##Object(void* h, void* item) { \
+        Type* o = as<Type>(h); \
+        return o ? insertAt(o->member, -1, item) : 0; \
+    } \
+    PERU_EXPORT int32_t cuesheet_shared_##Kind##_insert##Item##ObjectAt(void* h, int32_t i, void* item) { \
+        Type* o = as<Type>(h); \
+        return o ? insertAt(o->member, i, item) : 0; \
+    } \
+    PERU_EXPORT int32_t cuesheet_shared_##Kind##_get##Item##Count(void* h) { \
+        Type* o = as<Type>(h); \
+        return o ? int32_t(o->member.size()) : 0; \
+    } \
+    PERU_EXPORT void* cuesheet_shared_##Kind##_get##Item(void* h, int32_t i) { \
+        Type* o = as<Type>(h); \
+        return o ? itemAt(o->member, i) : nullptr; \
     }
 
 // CueSheet: the whole sheet (C# CueSheetFile).
@@ -275,40 +305,17 @@ PERU_EXPORT void* cuesheet_shared_CueSheet_getUri(void* h) {
 PERU_EXPORT void* cuesheet_shared_CueSheet_addFile(void* h, const char16_t* uri) {
     Sheet* s = as<Sheet>(h);
     if (!s) return nullptr;
-    File* f = new File;
-    f->uri = canonical(utf8(uri));
-    return append(s->files, f);
+    return append(s->files, newFile(utf8(uri)));
 }
 
 PERU_EXPORT void* cuesheet_shared_CueSheet_addFileByNativePath(void* h, const char16_t* path) {
     Sheet* s = as<Sheet>(h);
     if (!s) return nullptr;
-    File* f = new File;
-    f->uri = canonical(fs::absolute(utf8(path)).lexically_normal().string());
-    return append(s->files, f);
+    return append(s->files, newFile(absolute(path)));
 }
 
-PERU_EXPORT int32_t cuesheet_shared_CueSheet_addFileObject(void* h, void* file) {
-    Sheet* s = as<Sheet>(h);
-    return s ? insertAt(s->files, -1, file) : 0;
-}
-
-PERU_EXPORT int32_t cuesheet_shared_CueSheet_insertFileObjectAt(void* h, int32_t i, void* file) {
-    Sheet* s = as<Sheet>(h);
-    return s ? insertAt(s->files, i, file) : 0;
-}
-
-PERU_EXPORT int32_t cuesheet_shared_CueSheet_getFileCount(void* h) {
-    Sheet* s = as<Sheet>(h);
-    return s ? int32_t(s->files.size()) : 0;
-}
-
-PERU_EXPORT void* cuesheet_shared_CueSheet_getFile(void* h, int32_t i) {
-    Sheet* s = as<Sheet>(h);
-    return s ? itemAt(s->files, i) : nullptr;
-}
-
-CUE_TEXT(CueSheet, Sheet, Album, album, std::u16string::npos)
+CUE_LIST(CueSheet, Sheet, File, files)
+CUE_TEXT(CueSheet, Sheet, Album, album, unlimited)
 CUE_TEXT(CueSheet, Sheet, AlbumArtist, artist, 80)
 CUE_TEXT(CueSheet, Sheet, AlbumWriter, writer, 80)
 
@@ -337,42 +344,16 @@ PERU_EXPORT int32_t cuesheet_shared_CueSheet_save(void* h, const char16_t* uri, 
 
 PERU_EXPORT void* cuesheet_shared_CueSheetFile_create() { return handle(new File); }
 
-PERU_EXPORT void* cuesheet_shared_CueSheetFile_createFromUri(const char16_t* uri) {
-    File* f = new File;
-    f->uri = canonical(utf8(uri));
-    return handle(f);
-}
+PERU_EXPORT void* cuesheet_shared_CueSheetFile_createFromUri(const char16_t* uri) { return handle(newFile(utf8(uri))); }
 
-PERU_EXPORT void* cuesheet_shared_CueSheetFile_createWithPath(const char16_t* path) {
-    File* f = new File;
-    f->uri = canonical(fs::absolute(utf8(path)).lexically_normal().string());
-    return handle(f);
-}
+PERU_EXPORT void* cuesheet_shared_CueSheetFile_createWithPath(const char16_t* path) { return handle(newFile(absolute(path))); }
 
 PERU_EXPORT void* cuesheet_shared_CueSheetFile_addTrack(void* h) {
     File* f = as<File>(h);
     return f ? append(f->tracks, new Track) : nullptr;
 }
 
-PERU_EXPORT int32_t cuesheet_shared_CueSheetFile_addTrackObject(void* h, void* track) {
-    File* f = as<File>(h);
-    return f ? insertAt(f->tracks, -1, track) : 0;
-}
-
-PERU_EXPORT int32_t cuesheet_shared_CueSheetFile_insertTrackObjectAt(void* h, int32_t i, void* track) {
-    File* f = as<File>(h);
-    return f ? insertAt(f->tracks, i, track) : 0;
-}
-
-PERU_EXPORT int32_t cuesheet_shared_CueSheetFile_getTrackCount(void* h) {
-    File* f = as<File>(h);
-    return f ? int32_t(f->tracks.size()) : 0;
-}
-
-PERU_EXPORT void* cuesheet_shared_CueSheetFile_getTrack(void* h, int32_t i) {
-    File* f = as<File>(h);
-    return f ? itemAt(f->tracks, i) : nullptr;
-}
+CUE_LIST(CueSheetFile, File, Track, tracks)
 
 PERU_EXPORT void* cuesheet_shared_CueSheetFile_getUri(void* h) {
     File* f = as<File>(h);
@@ -386,9 +367,9 @@ PERU_EXPORT int32_t cuesheet_shared_CueSheetFile_setUri(void* h, const char16_t*
     return 1;
 }
 
-CUE_TEXT(CueSheetFile, File, DiscId, discId, std::u16string::npos)
-CUE_TEXT(CueSheetFile, File, EAN, ean, std::u16string::npos)
-CUE_TEXT(CueSheetFile, File, CdTextFile, cdTextFile, std::u16string::npos)
+CUE_TEXT(CueSheetFile, File, DiscId, discId, unlimited)
+CUE_TEXT(CueSheetFile, File, EAN, ean, unlimited)
+CUE_TEXT(CueSheetFile, File, CdTextFile, cdTextFile, unlimited)
 
 // CueSheetTrack: one TRACK with its INDEX points (seconds into the FILE).
 
@@ -424,9 +405,9 @@ PERU_EXPORT int32_t cuesheet_shared_CueSheetTrack_setSourceStartTime(void* h, do
     return 1;
 }
 
-CUE_TEXT(CueSheetTrack, Track, Title, title, std::u16string::npos)
-CUE_TEXT(CueSheetTrack, Track, Album, album, std::u16string::npos)
-CUE_TEXT(CueSheetTrack, Track, Performer, performer, std::u16string::npos)
-CUE_TEXT(CueSheetTrack, Track, Genre, genre, std::u16string::npos)
-CUE_TEXT(CueSheetTrack, Track, Date, date, std::u16string::npos)
-CUE_TEXT(CueSheetTrack, Track, Songwriter, songwriter, std::u16string::npos)
+CUE_TEXT(CueSheetTrack, Track, Title, title, unlimited)
+CUE_TEXT(CueSheetTrack, Track, Album, album, unlimited)
+CUE_TEXT(CueSheetTrack, Track, Performer, performer, unlimited)
+CUE_TEXT(CueSheetTrack, Track, Genre, genre, unlimited)
+CUE_TEXT(CueSheetTrack, Track, Date, date, unlimited)
+CUE_TEXT(CueSheetTrack, Track, Songwriter, songwriter, unlimited)
