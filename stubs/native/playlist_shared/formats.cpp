@@ -75,7 +75,7 @@ std::string normalize(const std::string& path) {
 
 // URI of an entry read from a file: URLs stay, paths (relative to the playlist's folder or absolute) become file URIs.
 std::string entryUri(const std::string& folder, const std::string& entry) {
-    if (isUrl(entry) || entry.compare(0, 7, "file://") == 0) return entry;
+    if (entry.empty() || isUrl(entry) || entry.compare(0, 7, "file://") == 0) return entry;
     return pathToUri(normalize(entry[0] == '/' ? entry : folder + "/" + entry));
 }
 
