@@ -5,25 +5,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class CueSheetTests : IDisposable
+    public class CueSheetTests : TempFolderTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "cuesheet-" + Guid.NewGuid().ToString("N"));
-
-        public CueSheetTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
-        private Peru.Uri At(string name)
-        {
-            return new Peru.Uri(Path.Combine(folder, name));
-        }
-
         [Fact]
         public void SavedSheetLoadsBackWithAllFields()
         {

@@ -7,27 +7,10 @@ using Xunit;
 namespace Tests
 {
     // 006 Playlist.Interop over the playlist_shared stand-in: jobs L21-L23 and the rules they rest on.
-    public class PlaylistTests : IDisposable
+    public class PlaylistTests : TempFolderTests
     {
         private const PlaylistFile.PlaylistCaps All = PlaylistFile.PlaylistCaps.PlaylistCap_All;
         private const PlaylistFile.PlaylistCaps Basic = PlaylistFile.PlaylistCaps.PlaylistCap_Title_Offset_Duration;
-
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "playlist-" + Guid.NewGuid().ToString("N"));
-
-        public PlaylistTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
-        private Peru.Uri FileUri(string name)
-        {
-            return new Peru.Uri(Path.Combine(folder, name));
-        }
 
         private static PlaylistType TypeOf(string extension)
         {
@@ -78,7 +61,7 @@ namespace Tests
                     item.Duration = 61.5;
                 }
                 Assert.True(playlist.AddItem(new Peru.Uri("/music/b.mp3"), "Bob - Outro"));
-                Assert.True(PlaylistFactory.SavePlaylist(playlist, FileUri("list.m3u8")));
+                Assert.True(PlaylistFactory.SavePlaylist(playlist, At("list.m3u8")));
             }
             Assert.Equal("#EXTM3U\n#EXTINF:61.5,Ann - Café\n/music/a.mp3\n#EXTINF:-1,Bob - Outro\n/music/b.mp3\n",
                 File.ReadAllText(Path.Combine(folder, "list.m3u8")));
@@ -107,7 +90,7 @@ namespace Tests
         [InlineData(".xspf", All, true, false)]
         public void RoundTripKeepsWhatFormatHolds(string extension, PlaylistFile.PlaylistCaps caps, bool keepsTitles, bool keepsOffsets)
         {
-            Peru.Uri uri = FileUri("list" + extension);
+            Peru.Uri uri = At("list" + extension);
             using (PlaylistType type = TypeOf(extension))
             {
                 using (PlaylistFile playlist = PlaylistFactory.GetEmptyPlaylist())
@@ -158,11 +141,11 @@ namespace Tests
         [InlineData(".xspf", ">sub/my%20song.mp3<")]
         public void RelativeAndAbsolutePaths(string extension, string written)
         {
-            Peru.Uri uri = FileUri("list" + extension);
-            Peru.Uri song = FileUri("sub/my song.mp3");
+            Peru.Uri uri = At("list" + extension);
+            Peru.Uri song = At("sub/my song.mp3");
             using (PlaylistFile playlist = PlaylistFactory.GetEmptyPlaylist())
             {
-                Peru.Uri relative = FileUri("sub/my song.mp3");
+                Peru.Uri relative = At("sub/my song.mp3");
                 relative.MakeRelative(uri);
                 playlist.AddItem(relative, "Song");
                 playlist.AddItem(new Peru.Uri("/music/b.mp3"), "B");
@@ -188,7 +171,7 @@ namespace Tests
         [InlineData("text.pls", "/music/a.mp3\n", true)]
         public void UnreadableFileGivesNoPlaylist(string name, string content, bool supported)
         {
-            Peru.Uri uri = FileUri(name);
+            Peru.Uri uri = At(name);
             if (content != null)
                 File.WriteAllText(uri.Path, content);
             Assert.Equal(supported, PlaylistFactory.IsPlaylistSupported(uri));
@@ -205,7 +188,7 @@ namespace Tests
             {
                 for (int i = 0; i < items; i++)
                     playlist.AddItem(new Peru.Uri("/music/a.mp3"), "A");
-                Assert.False(PlaylistFactory.SavePlaylist(playlist, FileUri(name)));
+                Assert.False(PlaylistFactory.SavePlaylist(playlist, At(name)));
             }
             Assert.False(File.Exists(Path.Combine(folder, name)));
         }
