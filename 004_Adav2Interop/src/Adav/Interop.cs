@@ -102,6 +102,8 @@ namespace Adav2.Interop
 				{
 					ADAV_Release(adav_instance);
 				}
+				adav_instance = IntPtr.Zero;
+				drivesEnumerated = false;
 			}
 		}
 		public static IntPtr ADAVObject
