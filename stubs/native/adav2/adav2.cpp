@@ -77,6 +77,20 @@ int family(int medium) {
     return 0;
 }
 
+// Sets the tray's open or locked state.
+int tray(void* h, bool Drive::*state, bool value) {
+    Drive* d = as<Drive>(h);
+    if (!d) return fail(INVALIDPARAM, "tray: no drive");
+    d->*state = value;
+    return ok();
+}
+
+// A text member of a drive or disc (owned by it), or NULL.
+template <class T> const char16_t* text(void* h, std::u16string T::*field) {
+    T* o = as<T>(h);
+    return o ? (o->*field).c_str() : nullptr;
+}
+
 }  // namespace
 
 namespace adav {
@@ -316,20 +330,11 @@ PERU_EXPORT void ADAV_Release(void* obj) {
 
 // ---- Drive
 
-PERU_EXPORT const char16_t* ADAV_DriveGetNameW(void* h) {
-    Drive* d = as<Drive>(h);
-    return d ? d->name.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DriveGetNameW(void* h) { return text(h, &Drive::name); }
 
-PERU_EXPORT const char16_t* ADAV_DriveGetPathW(void* h) {
-    Drive* d = as<Drive>(h);
-    return d ? d->path.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DriveGetPathW(void* h) { return text(h, &Drive::path); }
 
-PERU_EXPORT const char16_t* ADAV_DriveGetRevisionW(void* h) {
-    Drive* d = as<Drive>(h);
-    return d ? d->revision.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DriveGetRevisionW(void* h) { return text(h, &Drive::revision); }
 
 PERU_EXPORT int32_t ADAV_DriveCheckDisc(void* h, int32_t, void*) {
     Drive* d = as<Drive>(h);
@@ -338,32 +343,15 @@ PERU_EXPORT int32_t ADAV_DriveCheckDisc(void* h, int32_t, void*) {
 
 PERU_EXPORT int32_t ADAV_DriveOpenTray(void* h) {
     Drive* d = as<Drive>(h);
-    if (!d) return fail(INVALIDPARAM, "OpenTray: no drive");
-    if (d->locked) return fail(DEVICE, "OpenTray: the tray of " + peru::utf8(d->name) + " is locked");
-    d->open = true;
-    return ok();
+    if (d && d->locked) return fail(DEVICE, "OpenTray: the tray of " + peru::utf8(d->name) + " is locked");
+    return tray(h, &Drive::open, true);
 }
 
-PERU_EXPORT int32_t ADAV_DriveCloseTray(void* h) {
-    Drive* d = as<Drive>(h);
-    if (!d) return fail(INVALIDPARAM, "CloseTray: no drive");
-    d->open = false;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_DriveCloseTray(void* h) { return tray(h, &Drive::open, false); }
 
-PERU_EXPORT int32_t ADAV_DriveLockTray(void* h) {
-    Drive* d = as<Drive>(h);
-    if (!d) return fail(INVALIDPARAM, "LockTray: no drive");
-    d->locked = true;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_DriveLockTray(void* h) { return tray(h, &Drive::locked, true); }
 
-PERU_EXPORT int32_t ADAV_DriveUnlockTray(void* h) {
-    Drive* d = as<Drive>(h);
-    if (!d) return fail(INVALIDPARAM, "UnlockTray: no drive");
-    d->locked = false;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_DriveUnlockTray(void* h) { return tray(h, &Drive::locked, false); }
 
 PERU_EXPORT int32_t ADAV_DriveCanCloseTray(void* h) { return as<Drive>(h) ? 1 : 0; }
 
@@ -433,20 +421,11 @@ PERU_EXPORT int64_t ADAV_DiscGetCapacityBytes(void* h) {
     return d->writable() ? d->capacity() - d->used() : d->used();
 }
 
-PERU_EXPORT const char16_t* ADAV_DiscManufacturerGetIdW(void* h) {
-    Disc* d = as<Disc>(h);
-    return d ? d->manufacturerId.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DiscManufacturerGetIdW(void* h) { return text(h, &Disc::manufacturerId); }
 
-PERU_EXPORT const char16_t* ADAV_DiscManufacturerGetNameW(void* h) {
-    Disc* d = as<Disc>(h);
-    return d ? d->manufacturerName.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DiscManufacturerGetNameW(void* h) { return text(h, &Disc::manufacturerName); }
 
-PERU_EXPORT const char16_t* ADAV_DiscGetMediaIdW(void* h) {
-    Disc* d = as<Disc>(h);
-    return d ? d->mediaId.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DiscGetMediaIdW(void* h) { return text(h, &Disc::mediaId); }
 
 PERU_EXPORT const double* ADAV_DiscGetWriteSpeedList(void* h, int32_t unit) {
     Disc* d = as<Disc>(h);
@@ -494,7 +473,4 @@ PERU_EXPORT int32_t ADAV_DiscDataSetTitleW(void* h, const char16_t* title) {
     return ok();
 }
 
-PERU_EXPORT const char16_t* ADAV_DiscDataGetTitleW(void* h) {
-    Disc* d = as<Disc>(h);
-    return d ? d->title.c_str() : nullptr;
-}
+PERU_EXPORT const char16_t* ADAV_DiscDataGetTitleW(void* h) { return text(h, &Disc::title); }

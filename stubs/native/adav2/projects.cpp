@@ -54,6 +54,14 @@ void* create(void* adav, Kind kind) {
     return static_cast<peru::Object*>(p);
 }
 
+// Sets one setting of a project.
+int set(void* h, int Project::*setting, int value) {
+    Project* p = as<Project>(h);
+    if (!p) return fail(INVALIDPARAM, "no project");
+    p->*setting = value;
+    return ok();
+}
+
 fs::path onDisc(const fs::path& data, const std::string& discPath) {
     return data / fs::path(discPath).relative_path();
 }
@@ -307,18 +315,10 @@ PERU_EXPORT int32_t ADAV_ProjectGetWriteMode(void* h) {
 }
 
 PERU_EXPORT int32_t ADAV_ProjectSetWriteMode(void* h, int32_t mode) {
-    Project* p = as<Project>(h);
-    if (!p || mode < -1 || mode > 1) return fail(INVALIDPARAM, "SetWriteMode: bad mode");
-    p->writeMode = mode;
-    return ok();
+    return mode < -1 || mode > 1 ? fail(INVALIDPARAM, "SetWriteMode: bad mode") : set(h, &Project::writeMode, mode);
 }
 
-PERU_EXPORT int32_t ADAV_ProjectSetType(void* h, int32_t type) {
-    Project* p = as<Project>(h);
-    if (!p) return fail(INVALIDPARAM, "SetType: no project");
-    p->type = type;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_ProjectSetType(void* h, int32_t type) { return set(h, &Project::type, type); }
 
 PERU_EXPORT int32_t ADAV_ProjectGetUDFVersion(void* h) {
     Project* p = as<Project>(h);
@@ -326,10 +326,8 @@ PERU_EXPORT int32_t ADAV_ProjectGetUDFVersion(void* h) {
 }
 
 PERU_EXPORT int32_t ADAV_ProjectSetUDFVersion(void* h, int32_t version) {
-    Project* p = as<Project>(h);
-    if (!p || version < 0 || version > 6 || !*udfNames[version]) return fail(INVALIDPARAM, "SetUDFVersion: bad version");
-    p->udf = version;
-    return ok();
+    bool known = version >= 0 && version <= 6 && *udfNames[version];
+    return known ? set(h, &Project::udf, version) : fail(INVALIDPARAM, "SetUDFVersion: bad version");
 }
 
 PERU_EXPORT int32_t ADAV_ProjectSetProgressCallback(void* h, ProgressCb cb, void* context) {
@@ -340,19 +338,9 @@ PERU_EXPORT int32_t ADAV_ProjectSetProgressCallback(void* h, ProgressCb cb, void
     return ok();
 }
 
-PERU_EXPORT int32_t ADAV_ProjectSetFinalizePolicy(void* h, int32_t policy) {
-    Project* p = as<Project>(h);
-    if (!p) return fail(INVALIDPARAM, "SetFinalizePolicy: no project");
-    p->finalize = policy;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_ProjectSetFinalizePolicy(void* h, int32_t policy) { return set(h, &Project::finalize, policy); }
 
-PERU_EXPORT int32_t ADAV_ProjectSetWriteOpenTray(void* h, int32_t openTray) {
-    Project* p = as<Project>(h);
-    if (!p) return fail(INVALIDPARAM, "SetWriteOpenTray: no project");
-    p->openTray = openTray;
-    return ok();
-}
+PERU_EXPORT int32_t ADAV_ProjectSetWriteOpenTray(void* h, int32_t openTray) { return set(h, &Project::openTray, openTray); }
 
 PERU_EXPORT int32_t ADAV_ProjectGetWriteOpenTray(void* h) {
     Project* p = as<Project>(h);
