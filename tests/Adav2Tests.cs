@@ -7,9 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class Adav2Tests : IDisposable
+    public class Adav2Tests : TempFolderTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "adav2-" + Guid.NewGuid().ToString("N"));
         private readonly string drives;
 
         public Adav2Tests()
@@ -19,11 +18,11 @@ namespace Tests
             Environment.SetEnvironmentVariable("ADAV2_DRIVES", drives);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             ADAV.Deinit();
             Environment.SetEnvironmentVariable("ADAV2_DRIVES", null);
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
 
         // 44.1 kHz 16-bit stereo PCM; audio past 10 s is left as silence (a sparse file).

@@ -13,7 +13,7 @@ namespace Tests
             Directory.CreateDirectory(folder);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(folder, true);
         }
