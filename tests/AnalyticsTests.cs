@@ -8,23 +8,16 @@ using Xunit;
 namespace Tests
 {
     // Sessions and events of 005 through the analytics_shared stand-in, as MusicStudio starts them with its value store.
-    public class AnalyticsTests : IDisposable
+    public class AnalyticsTests : TempFolderTests
     {
         private const string StoreUri = "registry:HKEY_CURRENT_USER/Software/Pelmerel/AnalyticsTests";
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "analytics-" + Guid.NewGuid().ToString("N"));
         private readonly string log;
 
         public AnalyticsTests()
         {
-            Directory.CreateDirectory(folder);
             log = Path.Combine(folder, "analytics.log");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             Environment.SetEnvironmentVariable("ANALYTICS_LOG", log);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
         }
 
         private List<string[]> Lines()
