@@ -7,6 +7,7 @@
 #include <sys/time.h>
 #include <unistd.h>
 
+#include <cerrno>
 #include <cstring>
 
 namespace peru {
@@ -73,6 +74,7 @@ HttpResponse httpRequest(const std::string& method, const std::string& url,
     request += "\r\n" + body;
     for (size_t sent = 0; sent < request.size();) {
         ssize_t n = send(fd, request.data() + sent, request.size() - sent, MSG_NOSIGNAL);
+        if (n < 0 && errno == EINTR) continue;  // Mono's GC signals interrupt blocking calls
         if (n <= 0) {
             close(fd);
             response.error = "cannot send to " + hostPort;
@@ -83,7 +85,8 @@ HttpResponse httpRequest(const std::string& method, const std::string& url,
     std::string raw;
     char buffer[65536];
     ssize_t n;
-    while ((n = recv(fd, buffer, sizeof(buffer), 0)) > 0) raw.append(buffer, size_t(n));
+    while ((n = recv(fd, buffer, sizeof(buffer), 0)) > 0 || (n < 0 && errno == EINTR))
+        if (n > 0) raw.append(buffer, size_t(n));
     close(fd);
 
     size_t headerEnd = raw.find("\r\n\r\n");
