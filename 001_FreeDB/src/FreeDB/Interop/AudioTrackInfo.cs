@@ -19,7 +19,7 @@ namespace FreeDB.Interop
           IntPtr pTrackInfo
         );
 
-        [DllImport("freedb_shared.dll", EntryPoint = "FreeDB_AudioCDInfo_getArtist", CallingConvention = CallingConvention.StdCall)]
+        [DllImport("freedb_shared.dll", EntryPoint = "FreeDB_AudioTrackInfo_getArtist", CallingConvention = CallingConvention.StdCall)]
         protected static extern IntPtr FreeDB_AudioTrackInfo_getArtist(
           IntPtr pTrackInfo
         );
