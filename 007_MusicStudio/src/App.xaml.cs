@@ -2,7 +2,8 @@
  * Starts and stops the application around the native MusicStudio library. BeforeStartup reads the
  * command line, runs the native pre-start check, registers and selects languages, and sets up the
  * native GUI. OnStartup then connects logging, initialises the native app, AppInfo and the
- * factories, and loads the drive-search setting. OnExit releases these in close to reverse order.
+ * factories, and starts the disc library with the stored drive-search setting. OnExit releases
+ * these in close to reverse order.
  * Types only holds shared delegates and enums.
  */
 using System;
@@ -142,6 +143,8 @@ namespace MusicStudio {
       MusicStudio.Interop.MusicStudio.ExtendedSearch = 
         AppInfo.ValueStore.LoadBool(Constants.Registry_Drive_Setting_ExtendedSearch, false);
       log.Info("-> Extended Drive Search: " + MusicStudio.Interop.MusicStudio.ExtendedSearch);
+      Adav2.Interop.ADAV.Init(MusicStudio.Interop.MusicStudio.ExtendedSearch);
+      Adav2.Interop.ADAV.UpdateDrives();
 
       // From now on, every language change in the UI is passed on to the native side.
       AshLangManager.LanguageChanged += new EventHandler(AshLangManager_LanguageChanged);

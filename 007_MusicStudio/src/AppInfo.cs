@@ -3,8 +3,8 @@
  * player, the genre list and links to the main window controls. The static constructor creates the
  * player lock and opens the store under HKEY_CURRENT_USER, except in design mode, where the store
  * stays null. Init reads the native features, upgrades the main menu settings and starts analytics
- * with that store. ShutDown disposes the project and player, ends analytics, disposes the store,
- * saves the genre list if it was loaded and deletes temp files. Several helpers fall back to
+ * with that store. ShutDown disposes the project and player, ends analytics, saves the genre list
+ * if it was loaded, disposes the store and deletes temp files. Several helpers fall back to
  * defaults when the store is null.
  */
 using System;
@@ -13,10 +13,9 @@ using System.Windows;
 using System.Windows.Controls;
 using MusicStudio.Controls;
 using Common.Wizard.Interfaces;
-using Ash_Inet.Ash_Inet2;
+using static Ash_Inet.Ash_Inet2;
 using MusicStudio.Interfaces;
 using System.Collections.Generic;
-using Code;
 using System.IO;
 using Common;
 using Peru;
@@ -24,7 +23,6 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using MusicStudio.Interop;
 using System.ComponentModel;
-using CommonCS;
 
 namespace MusicStudio {
   public static class AppInfo {
@@ -162,7 +160,7 @@ namespace MusicStudio {
         if (nNewVersion < 1) {
           nNewVersion = 1;
           newNewMarkerElements.Add(Constants.Registry_DisplayNewMarker_Entry.Replace("%SETTING%", Constants.Registry_NewMarker_FeedbackButton));
-          foreach (MainMenuPageButtonTypeEnum buttonType in Enum.GetValues(typeof(MainMenuPageButtonTypeEnum))) {
+          foreach (MainMenuPageButtonTypeEnum buttonType in System.Enum.GetValues(typeof(MainMenuPageButtonTypeEnum))) {
             newNewMarkerElements.Add(MusicStudio.Classes.Utils.GetMainMenuButtonTypeRegistryName(buttonType));
           }
         }
@@ -191,15 +189,15 @@ namespace MusicStudio {
       // use is disposed.
       Clear();
       MusicStudio.Interop.MusicStudio.AppAnalytics?.endSession();
-      if (valueStore != null) {
-        valueStore.Dispose();
-        valueStore = null;
-      }
-
       // The genre list is saved only if GenreList was read during this run.
       if (_genreList != null) {
         MusicStudio.Classes.GenreListHelper.StoreGenreList(_genreList);
         _genreList = null;
+      }
+
+      if (valueStore != null) {
+        valueStore.Dispose();
+        valueStore = null;
       }
 
       try {

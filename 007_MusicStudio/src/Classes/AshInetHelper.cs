@@ -152,7 +152,7 @@ public static class AshInetHelper
         // goes through the buy-now path with a fixed position parameter.
         if (menuID == AinetMenuID.AinetMenuIDContactUs)
         {
-            MainWindow.SendReport(true, true);
+            AppInfo.MainWindow.SendReport(true, true);
             return AinetResult.AinetResultOK;
         }
         else if (menuID == AinetMenuID.AinetMenuIDUpgrade)
@@ -161,12 +161,12 @@ public static class AshInetHelper
         }
         // EnsureHandle creates the interop window's handle if it does not exist yet, so native
         // processing always receives a window handle.
-        return ainet_ProcessMenuItem(MainWindow.AshInetInteropWindow.EnsureHandle(), (int)menuID);
+        return ainet_ProcessMenuItem(AppInfo.MainWindow.AshInetInteropWindow.EnsureHandle(), (int)menuID);
     }
 
     public static AinetResult ExecuteAshInetInAppMessageIndex(int index)
     {
-        return ainet_ProcessInAppMessage(MainWindow.AshInetInteropWindow.EnsureHandle(), index);
+        return ainet_ProcessInAppMessage(AppInfo.MainWindow.AshInetInteropWindow.EnsureHandle(), index);
     }
 
     public static AinetResult ExecuteAshInetMenuIdBuyNow(string sPosParam)
@@ -174,7 +174,7 @@ public static class AshInetHelper
         AshInetManager.OpenWebTargetInBrowser2("buynow", sPosParam);
         // Opens the buy-now web target first, then passes the literal ID 23 to native processing
         // and returns that call's result.
-        return ainet_ProcessMenuItem(MainWindow.AshInetInteropWindow.EnsureHandle(), 23);
+        return ainet_ProcessMenuItem(AppInfo.MainWindow.AshInetInteropWindow.EnsureHandle(), 23);
     }
 
     public static void ExecuteAshInetFeedbackFunction(string sPosParam)

@@ -1,0 +1,12 @@
+/*
+ * Ogg Vorbis audio (.ogg).
+ */
+namespace MusicStudio.Codecs
+{
+    public class OGGCodec : CodecBase
+    {
+        public OGGCodec() : base("OGG", "ogg")
+        {
+        }
+    }
+}

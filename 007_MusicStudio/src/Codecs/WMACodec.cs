@@ -1,0 +1,12 @@
+/*
+ * Windows Media Audio (.wma).
+ */
+namespace MusicStudio.Codecs
+{
+    public class WMACodec : CodecBase
+    {
+        public WMACodec() : base("WMA", "wma")
+        {
+        }
+    }
+}

@@ -1,0 +1,182 @@
+/*
+ * The main menu: one button per main-menu job. The group buttons (burn, modify, track mixer) show
+ * their jobs below the others. A button shows "New" until it is first used. A job button starts
+ * its job through startJob: project, settings, pages, first page. Entering this page ends the job
+ * that ran before.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Ash_Lang2.Interop;
+using Common;
+using Common.Logging.Classes;
+using Common.Logging.Interfaces;
+using MusicStudio.Classes;
+using MusicStudio.Interfaces;
+using static Ash_Inet.Ash_Inet2;
+
+namespace MusicStudio.Pages
+{
+    public partial class MainMenuPage : WizardPage
+    {
+        private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
+
+        /// <summary>
+        /// The jobs each group button shows.
+        /// </summary>
+        private static readonly Dictionary<MainMenuPageButtonTypeEnum, MainMenuPageButtonTypeEnum[]> groups = new Dictionary<MainMenuPageButtonTypeEnum, MainMenuPageButtonTypeEnum[]>
+        {
+            { MainMenuPageButtonTypeEnum.BURN, new[] { MainMenuPageButtonTypeEnum.BURN_AUDIO, MainMenuPageButtonTypeEnum.BURN_COPY_AUDIO, MainMenuPageButtonTypeEnum.BURN_MP3, MainMenuPageButtonTypeEnum.BURN_WMA, MainMenuPageButtonTypeEnum.BURN_MIXED } },
+            { MainMenuPageButtonTypeEnum.MODIFY, new[] { MainMenuPageButtonTypeEnum.MODIFY_FILE_TAGS, MainMenuPageButtonTypeEnum.MODIFY_CONVERT, MainMenuPageButtonTypeEnum.MODIFY_NORMALIZE, MainMenuPageButtonTypeEnum.MODIFY_ANALYZE, MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES } },
+            { MainMenuPageButtonTypeEnum.TRACK_MIXER, new[] { MainMenuPageButtonTypeEnum.TRACK_MIXER_NORMAL, MainMenuPageButtonTypeEnum.TRACK_MIXER_ADVANCED } }
+        };
+
+        private static readonly Dictionary<MainMenuPageButtonTypeEnum, string> buttonTexts = new Dictionary<MainMenuPageButtonTypeEnum, string>
+        {
+            { MainMenuPageButtonTypeEnum.RIP_DISC, "Rip audio CD" },
+            { MainMenuPageButtonTypeEnum.QUICK_RIP_DISC, "Quick rip" },
+            { MainMenuPageButtonTypeEnum.BURN, "Burn" },
+            { MainMenuPageButtonTypeEnum.BURN_AUDIO, "Burn audio CD" },
+            { MainMenuPageButtonTypeEnum.BURN_COPY_AUDIO, "Copy audio CD" },
+            { MainMenuPageButtonTypeEnum.BURN_MP3, "Burn MP3 disc" },
+            { MainMenuPageButtonTypeEnum.BURN_WMA, "Burn WMA disc" },
+            { MainMenuPageButtonTypeEnum.BURN_MIXED, "Burn files as they are" },
+            { MainMenuPageButtonTypeEnum.ORGANIZE, "Organize music" },
+            { MainMenuPageButtonTypeEnum.MODIFY, "Modify files" },
+            { MainMenuPageButtonTypeEnum.MODIFY_FILE_TAGS, "Edit file tags" },
+            { MainMenuPageButtonTypeEnum.MODIFY_CONVERT, "Convert" },
+            { MainMenuPageButtonTypeEnum.MODIFY_NORMALIZE, "Normalize" },
+            { MainMenuPageButtonTypeEnum.MODIFY_ANALYZE, "Analyze and repair" },
+            { MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES, "Edit audio files" },
+            { MainMenuPageButtonTypeEnum.RECORD, "Record" },
+            { MainMenuPageButtonTypeEnum.RECORD_LOOPBACK, "Record what you hear" },
+            { MainMenuPageButtonTypeEnum.RECORD_ALL, "Record all" },
+            { MainMenuPageButtonTypeEnum.COVER_EDITOR, "Cover editor" },
+            { MainMenuPageButtonTypeEnum.TRACK_MIXER, "Track mixer" },
+            { MainMenuPageButtonTypeEnum.TRACK_MIXER_NORMAL, "Mix tracks" },
+            { MainMenuPageButtonTypeEnum.TRACK_MIXER_ADVANCED, "Mix tracks (advanced)" },
+            { MainMenuPageButtonTypeEnum.VIDEO2MUSIC, "Video to music" },
+            { MainMenuPageButtonTypeEnum.PLAYLIST_GENERATOR, "Create a playlist" },
+            { MainMenuPageButtonTypeEnum.AUDIO_SPLITTER, "Split a recording" },
+            { MainMenuPageButtonTypeEnum.CUT_START_END, "Cut start and end" }
+        };
+
+        private static readonly Dictionary<MainMenuPageButtonTypeEnum, string> groupHelpTopics = new Dictionary<MainMenuPageButtonTypeEnum, string>
+        {
+            { MainMenuPageButtonTypeEnum.BURN, Constants.HelpTopic_BurnSelectionPage },
+            { MainMenuPageButtonTypeEnum.MODIFY, Constants.HelpTopic_ModifyPage },
+            { MainMenuPageButtonTypeEnum.TRACK_MIXER, Constants.HelpTopic_MainMenuPage }
+        };
+
+        public MainMenuPage()
+        {
+            InitializeComponent();
+            PageTitle = Lang._("MusicStudio.MainMenuPage.Title", "Main menu");
+            HelpTopic = Constants.HelpTopic_MainMenuPage;
+
+            foreach (MainMenuPageButtonTypeEnum buttonType in Enum.GetValues(typeof(MainMenuPageButtonTypeEnum)))
+            {
+                if (buttonType != MainMenuPageButtonTypeEnum.UNDEFINED && !groups.Values.Any(group => group.Contains(buttonType)))
+                    MainButtons.Children.Add(createButton(buttonType));
+            }
+        }
+
+        /// <summary>
+        /// Back on the main menu the previous job is over: its project is let go, and Next leads
+        /// nowhere until a job button sets it.
+        /// </summary>
+        public override void OnEnter(bool nextPage)
+        {
+            base.OnEnter(nextPage);
+            Next = null;
+            AppInfo.Project = null;
+        }
+
+        /// <summary>
+        /// Opens the service menu (licence and service items, then the in-app messages) at the
+        /// service button.
+        /// </summary>
+        public void ServiceMenuPageShow()
+        {
+            ContextMenu menu = new ContextMenu();
+            AshInetHelper.CreateAshInetMenu(menu, AinetMenuType.AinetMenuTypeService);
+            for (int i = 0; i < (AppInfo.InAppMessages?.Count ?? 0); i++)
+            {
+                int index = i;
+                MenuItem item = new MenuItem { Header = AppInfo.InAppMessages[i].ToString() };
+                item.Click += (sender, e) => AshInetHelper.ExecuteAshInetInAppMessageIndex(index);
+                menu.Items.Add(item);
+            }
+            menu.PlacementTarget = AppInfo.MainWindow.ServiceButton;
+            menu.IsOpen = true;
+        }
+
+        private Button createButton(MainMenuPageButtonTypeEnum buttonType)
+        {
+            string sMarkerName = Utils.GetMainMenuButtonTypeRegistryName(buttonType);
+            TextBlock newMarker = new TextBlock
+            {
+                Text = Lang._("MusicStudio.MainMenuPage.NewMarker", "New"),
+                FontWeight = FontWeights.Bold,
+                Visibility = Utils.IsNewMarkerShown(sMarkerName) ? Visibility.Visible : Visibility.Collapsed
+            };
+            StackPanel content = new StackPanel();
+            content.Children.Add(new TextBlock { Text = Lang._("MusicStudio.MainMenuPage.Button." + buttonType, buttonTexts[buttonType]) });
+            content.Children.Add(newMarker);
+
+            Button button = new Button { Content = content, MinWidth = 160, MinHeight = 60, Margin = new Thickness(6) };
+            button.Click += (sender, e) =>
+            {
+                Utils.ClearNewMarker(sMarkerName);
+                newMarker.Visibility = Visibility.Collapsed;
+                buttonClicked(buttonType);
+            };
+            return button;
+        }
+
+        private void buttonClicked(MainMenuPageButtonTypeEnum buttonType)
+        {
+            if (groups.ContainsKey(buttonType))
+            {
+                GroupButtons.Children.Clear();
+                foreach (MainMenuPageButtonTypeEnum jobType in groups[buttonType])
+                    GroupButtons.Children.Add(createButton(jobType));
+                HelpTopic = groupHelpTopics[buttonType];
+                return;
+            }
+
+            switch (buttonType)
+            {
+                // The issue that brings a job in adds its case here, e.g.
+                // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
+                default:
+                    log.Info("no job is joined to the main-menu button " + buttonType + " yet");
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Starts a job: loads the project's settings and makes it the current project, then builds
+        /// its pages (page constructors read AppInfo.Project), chains them from this page back to
+        /// this page, and moves to the first. A job without a project passes null.
+        /// </summary>
+        private void startJob(IProject project, Func<IWizardPage[]> createPages)
+        {
+            if (project != null)
+                project.Load(Constants.Registry_Output_Settings.Replace("%PROJECTID%", project.ID));
+            AppInfo.Project = project;
+
+            IWizardPage previous = this;
+            foreach (IWizardPage page in createPages())
+            {
+                previous.Next = page;
+                page.Prev = previous;
+                previous = page;
+            }
+            previous.Next = this;
+            AppInfo.Wizard.NextPage();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the maker's Common library: ILog, a logger of one class.
+using System;
+
+namespace Common.Logging.Interfaces
+{
+    public interface ILog
+    {
+        void Info(string text);
+        void Warning(string text);
+        void Error(string text);
+        void Exception(Exception exception);
+    }
+}

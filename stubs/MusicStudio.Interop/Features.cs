@@ -1,0 +1,16 @@
+// Stand-in for the maker's MusicStudio.Interop library: Features, the engine's switches; everything the program
+// offers is switched on.
+namespace MusicStudio.Interop
+{
+    public class Features
+    {
+        public bool EnableMp3Support { get { return true; } }
+        public bool EnableWmaSupport { get { return true; } }
+        public bool EnableOggSupport { get { return true; } }
+        public bool EnableWavSupport { get { return true; } }
+        public bool EnableFlacSupport { get { return true; } }
+        public bool EnableOpusSupport { get { return true; } }
+        public bool EnableAacSupport { get { return true; } }
+        public bool EnableApeSupport { get { return true; } }
+    }
+}
