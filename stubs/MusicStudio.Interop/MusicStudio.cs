@@ -81,6 +81,7 @@ namespace MusicStudio.Interop
         {
             AppAnalytics?.Dispose();
             AppAnalytics = null;
+            Player.StopAll();
         }
     }
 }
