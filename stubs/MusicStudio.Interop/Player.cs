@@ -96,7 +96,16 @@ namespace MusicStudio.Interop
                 long due = (long)((start + clock.Elapsed.TotalSeconds - Position) * rate);
                 while (due > 0)
                 {
-                    int read = reader.Read(buffer, 0, (int)Math.Min(due * reader.Channels, buffer.Length)) / reader.Channels;
+                    int read;
+                    try
+                    {
+                        read = reader.Read(buffer, 0, (int)Math.Min(due * reader.Channels, buffer.Length)) / reader.Channels;
+                    }
+                    catch (Exception)
+                    {
+                        // A source that fails while playing ends like one that has reached its end.
+                        read = 0;
+                    }
                     if (read == 0)
                     {
                         running = false;
