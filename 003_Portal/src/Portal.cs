@@ -86,7 +86,7 @@ namespace Portal
         
         public Peru.FileSystem CreateFileSystem()
         {
-            return new Peru.FileSystem(Instance);
+            return new Peru.FileSystem(PORTAL_PortalCreateFileSystem(Instance));
         }
         
         [DllImport("portal.dll", CallingConvention = CallingConvention.StdCall, ExactSpelling = true)]
