@@ -23,13 +23,7 @@ public:
     std::string title, imageUrl;
 };
 
-class SearchResult : public peru::Object {
-public:
-    ~SearchResult() override {
-        for (peru::Object* item : items) item->release();
-    }
-    std::vector<peru::Object*> items;
-};
+class SearchResult : public Items {};
 
 // Cache folder <$TMPDIR or /tmp>/<sub-folder>.
 class ImageManager : public peru::Object {
@@ -103,17 +97,8 @@ PERU_EXPORT void* PORTAL_Discogs_executeSearch(void* h, void* search) {
     return static_cast<peru::Object*>(result);
 }
 
-PERU_EXPORT int32_t PORTAL_Discogs_SearchResult_getItemCount(void* h) {
-    SearchResult* r = peru::as<SearchResult>(h);
-    return r ? int32_t(r->items.size()) : 0;
-}
-
-PERU_EXPORT void* PORTAL_Discogs_SearchResult_getItemAt(void* h, int32_t i) {
-    SearchResult* r = peru::as<SearchResult>(h);
-    if (!r || i < 0 || size_t(i) >= r->items.size()) return nullptr;
-    r->items[i]->addRef();
-    return r->items[i];
-}
+PERU_EXPORT int32_t PORTAL_Discogs_SearchResult_getItemCount(void* h) { return itemCount<SearchResult>(h); }
+PERU_EXPORT void* PORTAL_Discogs_SearchResult_getItemAt(void* h, int32_t i) { return itemAt<SearchResult>(h, i); }
 
 PERU_EXPORT char16_t* PORTAL_Discogs_SearchResultItem_getTitle(void* h) {
     SearchResultItem* item = peru::as<SearchResultItem>(h);

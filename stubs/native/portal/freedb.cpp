@@ -51,13 +51,7 @@ public:
     std::string genre, id, artist, album;
 };
 
-class QueryResponse : public peru::Object {
-public:
-    ~QueryResponse() override {
-        for (peru::Object* r : results) r->release();
-    }
-    std::vector<peru::Object*> results;
-};
+class QueryResponse : public Items {};
 
 class ReadResponse : public peru::Object {
 public:
@@ -142,23 +136,14 @@ PERU_EXPORT void* PORTAL_FreeDB_query(void* h, void* query) {
     if (!p || !q || !command(p, q->line(false), lines)) return nullptr;
     QueryResponse* response = new QueryResponse();
     if (lines[0].compare(0, 4, "200 ") == 0)
-        response->results.push_back(match(lines[0].substr(4)));
+        response->items.push_back(match(lines[0].substr(4)));
     else if (lines[0].compare(0, 3, "202") != 0)
-        for (size_t i = 1; i < lines.size(); i++) response->results.push_back(match(lines[i]));
+        for (size_t i = 1; i < lines.size(); i++) response->items.push_back(match(lines[i]));
     return static_cast<peru::Object*>(response);
 }
 
-PERU_EXPORT int32_t PORTAL_FreeDB_QueryResponse_getResultCount(void* h) {
-    QueryResponse* r = peru::as<QueryResponse>(h);
-    return r ? int32_t(r->results.size()) : 0;
-}
-
-PERU_EXPORT void* PORTAL_FreeDB_QueryResponse_getResult(void* h, int32_t i) {
-    QueryResponse* r = peru::as<QueryResponse>(h);
-    if (!r || i < 0 || size_t(i) >= r->results.size()) return nullptr;
-    r->results[i]->addRef();
-    return r->results[i];
-}
+PERU_EXPORT int32_t PORTAL_FreeDB_QueryResponse_getResultCount(void* h) { return itemCount<QueryResponse>(h); }
+PERU_EXPORT void* PORTAL_FreeDB_QueryResponse_getResult(void* h, int32_t i) { return itemAt<QueryResponse>(h, i); }
 
 PERU_EXPORT char16_t* PORTAL_FreeDB_QueryResult_getGenre(void* h) { return text(h, &QueryResult::genre); }
 PERU_EXPORT char16_t* PORTAL_FreeDB_QueryResult_getID(void* h) { return text(h, &QueryResult::id); }

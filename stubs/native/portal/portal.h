@@ -30,6 +30,28 @@ public:
     peru::Object* fileSystem = nullptr;
 };
 
+// Search results, query answers, album lists and post pages: objects owning a list of objects.
+class Items : public peru::Object {
+public:
+    ~Items() override {
+        for (peru::Object* item : items) item->release();
+    }
+    std::vector<peru::Object*> items;
+};
+
+template <class T> int32_t itemCount(void* handle) {
+    T* list = peru::as<T>(handle);
+    return list ? int32_t(list->items.size()) : 0;
+}
+
+// +1 item, nullptr for a bad index.
+template <class T> void* itemAt(void* handle, int32_t i) {
+    T* list = peru::as<T>(handle);
+    if (!list || i < 0 || size_t(i) >= list->items.size()) return nullptr;
+    list->items[i]->addRef();
+    return list->items[i];
+}
+
 // The portal behind a handle if it is of that kind.
 Portal* portalOf(void* handle, Kind kind);
 

@@ -7,13 +7,7 @@ using namespace portal;
 
 namespace {
 
-class List : public peru::Object {
-public:
-    ~List() override {
-        for (peru::Object* item : items) item->release();
-    }
-    std::vector<peru::Object*> items;
-};
+class List : public Items {};
 
 // An album or a photo: {id, name, created_time, updated_time}.
 class Item : public peru::Object {
@@ -46,21 +40,17 @@ public:
 };
 
 // Posts of a profile's feed, page by page.
-class PostsResult : public peru::Object {
+class PostsResult : public Items {
 public:
-    ~PostsResult() override {
-        for (peru::Object* post : posts) post->release();
-    }
     bool fetch() {
         Json answer;
         if (!requestJson("GET", url + "?page=" + std::to_string(pages), answer)) return false;
-        for (const Json& post : answer["data"].items) posts.push_back(new Post(post));
+        for (const Json& post : answer["data"].items) items.push_back(new Post(post));
         pages++;
         return true;
     }
     std::string url;
     int pages = 0;
-    std::vector<peru::Object*> posts;
 };
 
 class Video : public peru::Object {
@@ -111,17 +101,8 @@ char16_t* postText(void* h, const char* key) {
 
 // List, Album, Photo, Post
 
-PERU_EXPORT int32_t PORTAL_ListGetCount(void* h) {
-    List* l = peru::as<List>(h);
-    return l ? int32_t(l->items.size()) : 0;
-}
-
-PERU_EXPORT void* PORTAL_ListGetAt(void* h, int32_t i) {
-    List* l = peru::as<List>(h);
-    if (!l || i < 0 || size_t(i) >= l->items.size()) return nullptr;
-    l->items[i]->addRef();
-    return l->items[i];
-}
+PERU_EXPORT int32_t PORTAL_ListGetCount(void* h) { return itemCount<List>(h); }
+PERU_EXPORT void* PORTAL_ListGetAt(void* h, int32_t i) { return itemAt<List>(h, i); }
 
 PERU_EXPORT char16_t* PORTAL_AlbumGetId(void* h) { return itemText(h, false); }
 PERU_EXPORT char16_t* PORTAL_AlbumGetName(void* h) { return itemText(h, true); }
@@ -164,17 +145,8 @@ PERU_EXPORT int32_t PORTAL_Facebook_GetPostsResult_fetchNextPage(void* h) {
     return r && r->fetch() ? 1 : 0;
 }
 
-PERU_EXPORT int32_t PORTAL_Facebook_GetPostsResult_getPostCount(void* h) {
-    PostsResult* r = peru::as<PostsResult>(h);
-    return r ? int32_t(r->posts.size()) : 0;
-}
-
-PERU_EXPORT void* PORTAL_Facebook_GetPostsResult_getPost(void* h, int32_t i) {
-    PostsResult* r = peru::as<PostsResult>(h);
-    if (!r || i < 0 || size_t(i) >= r->posts.size()) return nullptr;
-    r->posts[i]->addRef();
-    return r->posts[i];
-}
+PERU_EXPORT int32_t PORTAL_Facebook_GetPostsResult_getPostCount(void* h) { return itemCount<PostsResult>(h); }
+PERU_EXPORT void* PORTAL_Facebook_GetPostsResult_getPost(void* h, int32_t i) { return itemAt<PostsResult>(h, i); }
 
 PERU_EXPORT void* PORTAL_Facebook_CreateAlbum(void* h, const char16_t* message, const char16_t* profileId) {
     Portal* p = portalOf(h, Kind::Facebook);
