@@ -9,6 +9,7 @@ using Xunit;
 namespace Tests
 {
     // 003 Portal through the portal stand-in and the web-service stand-in, as DiscInfoHelper (007) calls Discogs.
+    [Collection("FREEDB_SERVER")]
     public class PortalTests
     {
         private static readonly string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
