@@ -16,8 +16,6 @@ using Peru;
 using Common.Logging;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using MusicStudio.Classes.Types;
-using CueSheetInterop;
 using System.Globalization;
 using MusicStudio.Classes.Editor;
 using System.Collections.ObjectModel;
@@ -35,7 +33,7 @@ namespace MusicStudio.Classes
         /// </summary>
         static private string doubleToXmlString(double fValue)
         {
-            return String.Format("{0:f}", fValue).Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
+            return string.Format("{0:f}", fValue).Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
         }
 
         /// <summary>

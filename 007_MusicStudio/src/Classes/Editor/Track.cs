@@ -13,7 +13,7 @@ using System.Text;
 
 using Common.Logging.Interfaces;
 
-namespace MusicStudio.Classes.Editor
+namespace MusicStudio.Classes
 {
     internal class TrackConstants
     {
@@ -27,6 +27,10 @@ namespace MusicStudio.Classes.Editor
         public static readonly double CutMoveIconWidth = 16; //width of normal mode icon
         public static readonly double SnapDelta = 10; //delta for snapping 
     }
+}
+
+namespace MusicStudio.Classes.Editor
+{
     public class Track : ICloneable, IDisposable
     {
         public enum TrackTypeEnum
@@ -276,9 +280,9 @@ namespace MusicStudio.Classes.Editor
             List<float> dstList = new List<float>();
 
             int srcSampleCount = srcList.Count;
-            // Example: 100 samples at speed 0.5 give 50 target samples, and at speed 2 they give
-            // 200.
-            int dstSampleCount = (int)Math.Floor(srcSampleCount * fSpeedFactor);
+            // Example: 100 samples at speed 0.5 give 200 target samples, and at speed 2 they give
+            // 50.
+            int dstSampleCount = (int)Math.Floor(srcSampleCount / fSpeedFactor);
 
             // A size change of fewer than three samples returns the source unchanged; this also
             // covers an empty list, which never reaches the indexing below.
@@ -294,23 +298,16 @@ namespace MusicStudio.Classes.Editor
             {
                 // Maps each source index onto the target scale with integer division; for 10
                 // source and 20 target samples, index 1 maps to 1*19/9 = 2.
-                int iCurrent = iSrcIndex * (dstSampleCount - 1) / (srcSampleCount - 1);
+                int iCurrent = (int)((long)iSrcIndex * (dstSampleCount - 1) / (srcSampleCount - 1));
                 int ictu = iCurrent - iPrev;
                 float diffPrevCurAmp = srcList[iSrcIndex] - srcList[iSrcIndex - 1];
 
                 // When the target index advanced, values are interpolated linearly between the
-                // previous and the current source sample; when it did not, as when shrinking, the
-                // previous sample is added once.
-                for (int ictui = 0; ictui <= ictu; ictui++)
+                // previous and the current source sample, ending on the current one; when it did
+                // not, as when shrinking, nothing is added.
+                for (int ictui = 1; ictui <= ictu; ictui++)
                 {
-                    if (ictu == 0)
-                    {
-                        dstList.Add(srcList[iSrcIndex - 1]);
-                    }
-                    else
-                    {
-                        dstList.Add(srcList[iSrcIndex - 1] + diffPrevCurAmp * ictui / ictu);
-                    }
+                    dstList.Add(srcList[iSrcIndex - 1] + diffPrevCurAmp * ictui / ictu);
                 }
 
                 iPrev = iCurrent;
@@ -365,8 +362,8 @@ namespace MusicStudio.Classes.Editor
             double fSpeedFactor = this.SpeedFactor;
 
             double fSourceCutPos = fAtTimeStamp - this.TrackStart;
-            this.SourceEndTime = this.SourceStartTime + fSourceCutPos / fSpeedFactor;
-            peekTrack.SourceStartTime += (fSourceCutPos / fSpeedFactor);
+            this.SourceEndTime = this.SourceStartTime + fSourceCutPos * fSpeedFactor;
+            peekTrack.SourceStartTime += (fSourceCutPos * fSpeedFactor);
             peekTrack.TrackStart = fAtTimeStamp + fSilenceBetweenTracks;
 
             if (peekTrack.Duration <= 0)

@@ -11,7 +11,6 @@
  */
 using AppAnalytics;
 using Common;
-using MusicStudio.Classes.Player;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Pages.Editor;
 using System;
@@ -323,7 +322,7 @@ namespace MusicStudio.Classes.Editor
             m_trackNameFontSizePt = 9;
             m_trackNameMargin = 4;
             m_trackNameFont = new Typeface(
-                new FontFamily("Segeo UI"),
+                new FontFamily("Segoe UI"),
                 FontStyles.Normal,
                 FontWeights.Thin,
                 FontStretches.FromOpenTypeStretch(5),
@@ -489,7 +488,7 @@ namespace MusicStudio.Classes.Editor
             var deleteCutMarker = checkIsDeleteCutMarkerVisible();
             // The marker is deleted by its exact value, followed by a cut undo point. This does
             // not stop the rest of the handler, so the click also places the selection.
-            if(deleteCutMarker >= 0)
+            if(deleteCutMarker >= 0 && canDeleteCutMarkerVisible(deleteCutMarker))
             {
                 CutMarkers.Remove(deleteCutMarker);
                 m_trackManager.CreateUndoPointCut();
@@ -569,10 +568,12 @@ namespace MusicStudio.Classes.Editor
                         break;
                     // Near the From edge: the old To becomes the fixed end and the clicked time
                     // the moving end, and fixSelectionRange below puts the values back in order.
-                    // For 4..8 clicked at 4.02 this gives 4.02..8.
+                    // For 4..8 clicked at 4.02 this gives 4.02..8. The clicked time is the edge
+                    // the drag moves.
                     case -1: // left edge
                         {
                             double fTimestamp = getTimestampUnderMouseCursor();
+                            m_oldTimestamp = fTimestamp;
                             m_selectionRange.From = m_selectionRange.To;
                             m_selectionRange.To = fTimestamp;
                             if (m_selectionRangeRestrictToPoint)
@@ -581,9 +582,10 @@ namespace MusicStudio.Classes.Editor
                             }
                         }
                         break;
-                    // Near the To edge: nothing changes here, because MouseMove sets To whenever
-                    // the mouse is at or beyond To, so that edge keeps following the drag.
+                    // Near the To edge: the range stays, and To is marked as the edge the drag
+                    // moves.
                     case 1: // right edge
+                        m_oldTimestamp = m_selectionRange.To;
                         break;
                 }
                 // Starts the hold detection; it fires only if the press lasts at least 500 ms.
@@ -725,9 +727,8 @@ namespace MusicStudio.Classes.Editor
             nDirection = Math.Min(1, Math.Max(-1, nDirection));
             double fIncrement = getVirtualPositionFromPixel(nDirection);
 
-            // Only a marker at a position above zero counts as selected here; otherwise the
-            // selection moves instead.
-            if (m_fSelectedCutMarker > 0)
+            // A selected marker moves; otherwise the selection moves instead.
+            if (m_fSelectedCutMarker >= 0)
             {
                 moveSelectedCutMarkerToPosition(m_fSelectedCutMarker + fIncrement);
                 InvalidateVisual();
@@ -2474,18 +2475,18 @@ namespace MusicStudio.Classes.Editor
                 int rowIndex = m_trackManager.GetRowOf(currentSelectedTrack);
                 if (rowIndex < 0)
                 {
-                    return;
+                    continue;
                 }
 
                 if (currentSelectedTrack.TrackType != TrackType.TT_Frag)
                 {
-                    return;
+                    continue;
                 }
 
                 // is this track visible
                 if (currentSelectedTrack.TrackEnd < m_currentViewRange.From || currentSelectedTrack.TrackStart > m_currentViewRange.To)
                 {
-                    return;
+                    continue;
                 }
 
                 // Same row origin and vertical scale as in drawTracks, so the overlay lines up
@@ -2683,11 +2684,10 @@ namespace MusicStudio.Classes.Editor
             for (int i = 0; i < tracks.Count; i++)
             {
                 Track track = tracks[i];
-                // The scan of the manager's track list ends at the first track that finishes
-                // before the position.
+                // A track that finishes before the position is passed over.
                 if (track.TrackEnd < fExportFrom)
                 {
-                    return;
+                    continue;
                 }
                 else if (track.TrackStart < fExportFrom && track.TrackEnd > fExportFrom)
                 {
@@ -2776,13 +2776,13 @@ namespace MusicStudio.Classes.Editor
                             if (volumeLevel >= 0)
                             {
                                 // We did get a volume level to compare to 
-                                if (fValue <= (volumeLevel / 100) && (curPosition - lastSilence) >= minDuration)
+                                if (fValue <= (volumeLevel / 100) && (position - lastSilence) >= minDuration)
                                 {
-                                    // Positions are stored relative to the start of the track.
+                                    // Positions are timeline times, like every other marker.
                                     // With minDuration 5 and silence first found at 6 s, markers
                                     // land at 6 s and then only at quiet points 11 s or later.
-                                    lastSilence = curPosition;
-                                    newCutMarkers.Add(curPosition);
+                                    lastSilence = position;
+                                    newCutMarkers.Add(position);
                                 }
                             }
                             else
@@ -2790,10 +2790,10 @@ namespace MusicStudio.Classes.Editor
                                 // Without a level, markers fall at regular spacing: with
                                 // minDuration 30 at 1 pixel per second they land at 30, 60, 90 and
                                 // so on.
-                                if ((curPosition - lastSilence) >= minDuration)
+                                if ((position - lastSilence) >= minDuration)
                                 {
-                                    lastSilence = curPosition;
-                                    newCutMarkers.Add(curPosition);
+                                    lastSilence = position;
+                                    newCutMarkers.Add(position);
                                 }
                             }
                         }
@@ -3033,7 +3033,7 @@ namespace MusicStudio.Classes.Editor
                             CultureInfo.GetCultureInfo("en-us"),
                             System.Windows.FlowDirection.LeftToRight,
                             new Typeface(
-                                new FontFamily("Segeo UI"),
+                                new FontFamily("Segoe UI"),
                                 FontStyles.Normal,
                                 FontWeights.Thin,
                                 FontStretches.FromOpenTypeStretch(5),

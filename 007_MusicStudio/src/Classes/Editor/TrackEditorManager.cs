@@ -152,29 +152,23 @@ namespace MusicStudio.Classes.Editor
             {
                 int iRow = GetRowOf(selectedTrack);
                 DeleteTrack(selectedTrack);
-                // Clips starting beyond the clip's end plus the silence move right by the silence,
-                // and one starting exactly there is nudged by TrackDistance. Example: end 10 and
-                // silence 3 give position 13; a clip at 15 moves to 18, a clip at 13 moves by
-                // TrackDistance, and a clip at 12 stays.
-                double position = selectedTrack.TrackEnd + fSilenceDuration;
+                // Clips starting at or after the clip's end move right by the silence. Example:
+                // end 10 and silence 3; clips at 10 and 15 move to 13 and 18, a clip at 8 stays.
 
                 // Shift all next tracks
                 foreach (Track track in m_rowList[iRow])
                 {
-                    if (track.TrackStart > position)
+                    if (track.TrackStart >= selectedTrack.TrackEnd)
                     {
                         track.TrackStart += fSilenceDuration;
                     }
-                    if (track.TrackStart == position)
-                    {
-                        track.TrackStart += TrackConstants.TrackDistance;
-                    }
                 }
+                // The clip goes back into its row whether or not it is split.
+                InsertTrack(selectedTrack, iRow);
                 //splitting a track
                 if ((selectedTrack.TrackStart < fTimestamp) && (fTimestamp < selectedTrack.TrackEnd))
                 {
                     Track rearTrack = selectedTrack.CutAt(fTimestamp, fSilenceDuration);
-                    InsertTrack(selectedTrack, iRow);
                     if (rearTrack != null)
                     {
                         InsertTrack(rearTrack, iRow);
@@ -237,10 +231,9 @@ namespace MusicStudio.Classes.Editor
             for (int iRows = 0; iRows < m_rowList.Count; iRows++)
             {
                 ObservableCollection<Track> tracksInRow = m_rowList[iRows];
-                int TrackCounter = tracksInRow.Count;
-                for (int i = 0; i < TrackCounter; i++)
+                // A copy of the row is walked, so the pieces added below are not split again.
+                foreach (Track track in tracksInRow.ToList())
                 {
-                    Track track = tracksInRow[i];
                     tracksInRow.Remove(track);
                     // The clip is removed and a clone is cut instead. After each CutAt, the front
                     // part left in clone is added to the row, and the returned rear piece becomes
@@ -264,6 +257,7 @@ namespace MusicStudio.Classes.Editor
                             else
                             {
                                 clone = null;
+                                break;
                             }
                         }
                     }
@@ -352,16 +346,16 @@ namespace MusicStudio.Classes.Editor
                     totalDuration += track.Duration;
                 }
 
-                foreach (Track track in m_rowList[rowIndex])
-                {
-                    if (track.TrackStart > fInsertTimestamp)
-                    {
-                        track.TrackStart += totalDuration + 2 * TrackConstants.TrackDistance;
-                    }
-                }
                 //splitting a track
                 if ((selectedTrack.TrackStart <= fInsertTimestamp) && (fInsertTimestamp <= selectedTrack.TrackEnd))
                 {
+                    foreach (Track track in m_rowList[rowIndex])
+                    {
+                        if (track.TrackStart > fInsertTimestamp)
+                        {
+                            track.TrackStart += totalDuration + 2 * TrackConstants.TrackDistance;
+                        }
+                    }
                     Track rearTrack = selectedTrack.CutAt(fInsertTimestamp, totalDuration + 2 * TrackConstants.TrackDistance);
                     if (rearTrack != null)
                     {
@@ -500,7 +494,7 @@ namespace MusicStudio.Classes.Editor
                         {
                             selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + fOffsetSelected;
                             newTrack.SourceStartTime = selectedTrack.SourceEndTime;
-                            newTrack.SourceEndTime = newTrack.SourceStartTime + (selectedRange.To - selectedRange.From);
+                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - selectedRange.From), rightTrack.SourceEndTime);
 
                             rightTrack.TrackStart = selectedTrack.TrackEnd + TrackConstants.TrackDistance;
                             rightTrack.SourceStartTime = selectedTrack.SourceEndTime + fSelectedDuration;
@@ -520,7 +514,7 @@ namespace MusicStudio.Classes.Editor
                             // When the range starts at or before the clip, the cut piece runs from
                             // the clip's source start to the range end, and the remainder is
                             // placed one TrackDistance after the range start.
-                            newTrack.SourceEndTime = newTrack.SourceStartTime + (selectedRange.To - newTrack.TrackStart);
+                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - newTrack.TrackStart), rightTrack.SourceEndTime);
                             rightTrack.TrackStart = selectedRange.From + TrackConstants.TrackDistance;
                             rightTrack.SourceStartTime = newTrack.SourceEndTime;
                             if (rightTrack.Duration > 0)
