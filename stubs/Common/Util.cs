@@ -9,6 +9,14 @@ namespace Common
     public static class Util
     {
         /// <summary>
+        /// The file name (with its extension) of the URI, as shown to the user; "" for none.
+        /// </summary>
+        public static string GetFilenameFromUriWithoutQuotes(Peru.Uri uri)
+        {
+            return uri == null ? "" : uri.Filename;
+        }
+
+        /// <summary>
         /// The icon of the file named by a "winresicon" URI whose path is "file,index", at the given size; null when
         /// it cannot be read. Only the file's first icon can be had, whatever the index.
         /// </summary>

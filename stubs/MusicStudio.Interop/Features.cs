@@ -12,5 +12,9 @@ namespace MusicStudio.Interop
         public bool EnableOpusSupport { get { return true; } }
         public bool EnableAacSupport { get { return true; } }
         public bool EnableApeSupport { get { return true; } }
+        /// <summary>
+        /// The edit-files editor has three rows.
+        /// </summary>
+        public bool EditThreeTrackSupport { get { return true; } }
     }
 }
