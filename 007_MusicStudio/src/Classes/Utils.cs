@@ -1,6 +1,6 @@
 /*
  * Small helpers shared across the program: the main-menu settings and their "new" markers,
- * copies of Peru URIs and tolerant comparison of times.
+ * copies of Peru URIs, the URIs of CD tracks and tolerant comparison of times.
  */
 using System;
 using MusicStudio.Interfaces;
@@ -46,6 +46,15 @@ namespace MusicStudio.Classes
         public static Peru.Uri ClonePeruUri(Peru.Uri uri)
         {
             return uri == null ? null : new Peru.Uri(uri.ToString());
+        }
+
+        /// <summary>
+        /// The URI of CD track n (from 1) on the drive: &lt;drive&gt;/Track01.cda, ...; the audio
+        /// engine reads the track through it.
+        /// </summary>
+        public static Peru.Uri makeTrackURI(Peru.Uri driveUri, int trackNumber)
+        {
+            return new Peru.Uri(driveUri.ToString() + "Track" + trackNumber.ToString("00") + ".cda");
         }
 
         public static bool IsDoubleEqual(double a, double b, double epsilon = 1e-5)
