@@ -1,6 +1,6 @@
 /*
  * Expands the track tokens of name patterns (%TRACK%, %ARTIST%, %TITLE%, %TITLE_OR_FILENAME%,
- * %FILENAME%, %ALBUM%, %YEAR%) with the values of one track.
+ * %FILENAME%, %ALBUM%, %YEAR%) with the values of one track, and places file names in folders.
  */
 using System.IO;
 using System.Linq;
@@ -9,6 +9,29 @@ namespace MusicStudio.Classes
 {
     public static class FilenameGenerator
     {
+        /// <summary>
+        /// A relative path without extension; '/' or '\' in the pattern separate folders, e.g.
+        /// "%ARTIST%/%YEAR%/%ALBUM%/%TRACK% - %TITLE%".
+        /// </summary>
+        public static string Generate(MusicTrack track, string pattern)
+        {
+            return ReplaceTrackValuesInFormatString(track, pattern, true);
+        }
+
+        /// <summary>
+        /// The file in the folder (fileName may hold subfolders); made unique by " (2)", " (3)", ...
+        /// before the extension while such a file exists.
+        /// </summary>
+        public static Peru.Uri GenerateTargetUri(Peru.Uri folder, string fileName, bool bMakeUnique)
+        {
+            string path = Path.Combine(Peru.Pathes.UriToNativePath(folder), fileName.Replace('\\', '/').TrimStart('/'));
+            string extension = Path.GetExtension(path);
+            string stem = path.Substring(0, path.Length - extension.Length);
+            for (int n = 2; bMakeUnique && File.Exists(path); n++)
+                path = stem + " (" + n + ")" + extension;
+            return Peru.Pathes.NativePathToUri(path);
+        }
+
         /// <summary>
         /// With bFileNameSafe, characters a file name cannot hold are dropped from every value.
         /// </summary>

@@ -54,6 +54,7 @@ namespace MusicStudio.Classes
 
             this.title = baseTrack.Title;
             this.artist = baseTrack.Artist;
+            this.album = baseTrack.Album;
             this.composer = baseTrack.Composer;
             this.lyricist = baseTrack.Lyricist;
             this.length = baseTrack.Length;

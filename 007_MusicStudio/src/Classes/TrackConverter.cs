@@ -9,10 +9,8 @@
  */
 using System;
 using System.Linq;
-using MusicStudio.Classes.Playlists;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Classes.Projects;
-using MusicStudio.Classes.ResamplingWizard;
 using MusicStudio.Interfaces;
 using Peru.Interop.FileSystem;
 

@@ -1,6 +1,7 @@
 /*
  * One cover picture of a track. It keeps the image bytes, so they can be written to a file's tags
- * again, and decodes them into a full image and a thumbnail when first asked for.
+ * again, and decodes them into a full image and a thumbnail when first asked for. A picture read
+ * from tags in a format other than JPEG or PNG is stored again as PNG (WasCorrected).
  */
 using System;
 using System.IO;
@@ -22,7 +23,50 @@ namespace MusicStudio.Classes
         public TrackCoverArtWork(TrackCoverArtWork other)
         {
             if (other != null)
+            {
                 m_imageData = other.m_imageData;
+                WasCorrected = other.WasCorrected;
+            }
+        }
+
+        /// <summary>
+        /// The picture in an image file; not IsOk when it is missing or no image.
+        /// </summary>
+        public TrackCoverArtWork(Peru.Uri imageFile)
+        {
+            m_imageData = CoverArtWork.loadImageData(imageFile);
+        }
+
+        /// <summary>
+        /// A picture read from a file's tags.
+        /// </summary>
+        public TrackCoverArtWork(CoverArtWork picture)
+        {
+            m_imageData = picture.ImageData;
+            if (picture.MimeType != "image/jpeg" && picture.MimeType != "image/png" && CoverImage != null)
+            {
+                PngBitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(CoverImage));
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    encoder.Save(stream);
+                    m_imageData = stream.ToArray();
+                }
+                WasCorrected = true;
+            }
+        }
+
+        /// <summary>
+        /// Whether the picture read from the tags had to be stored in another format.
+        /// </summary>
+        public bool WasCorrected { get; }
+
+        /// <summary>
+        /// The picture to write into a file's tags as the given type.
+        /// </summary>
+        public CoverArtWork ToCoverArtWork(CoverArtWork.Types type)
+        {
+            return new CoverArtWork(type, m_imageData);
         }
 
         public bool IsOk

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class AACCodec : CodecBase
     {
-        public AACCodec() : base("AAC", "aac")
+        public AACCodec() : base("AAC", "aac", ".m4a", true)
         {
         }
     }

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class APECodec : CodecBase
     {
-        public APECodec() : base("APE", "ape")
+        public APECodec() : base("APE", "ape", ".ape", false)
         {
         }
     }

@@ -5,8 +5,9 @@ namespace MusicStudio.Codecs
 {
     public class AndroidFormat : CodecBase
     {
-        public AndroidFormat() : base("Android", "android")
+        public AndroidFormat() : base("Android", "android", ".mp3", true)
         {
+            IsDeviceFormat = true;
         }
     }
 }

@@ -5,8 +5,9 @@ namespace MusicStudio.Codecs
 {
     public class AppleFormat : CodecBase
     {
-        public AppleFormat() : base("Apple", "apple")
+        public AppleFormat() : base("Apple", "apple", ".m4a", true)
         {
+            IsDeviceFormat = true;
         }
     }
 }

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class FLACCodec : CodecBase
     {
-        public FLACCodec() : base("FLAC", "flac")
+        public FLACCodec() : base("FLAC", "flac", ".flac", false)
         {
         }
     }

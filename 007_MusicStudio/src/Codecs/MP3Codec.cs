@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class MP3Codec : CodecBase
     {
-        public MP3Codec() : base("MP3", "mp3")
+        public MP3Codec() : base("MP3", "mp3", ".mp3", true)
         {
         }
     }

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class OGGCodec : CodecBase
     {
-        public OGGCodec() : base("OGG", "ogg")
+        public OGGCodec() : base("OGG", "ogg", ".ogg", true)
         {
         }
     }

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class OPUSCodec : CodecBase
     {
-        public OPUSCodec() : base("OPUS", "opus")
+        public OPUSCodec() : base("OPUS", "opus", ".opus", true)
         {
         }
     }

@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class WAVCodec : CodecBase
     {
-        public WAVCodec() : base("WAV", "wav")
+        public WAVCodec() : base("WAV", "wav", ".wav", false)
         {
         }
     }

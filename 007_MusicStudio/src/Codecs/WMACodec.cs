@@ -5,7 +5,7 @@ namespace MusicStudio.Codecs
 {
     public class WMACodec : CodecBase
     {
-        public WMACodec() : base("WMA", "wma")
+        public WMACodec() : base("WMA", "wma", ".wma", true)
         {
         }
     }

@@ -5,8 +5,9 @@ namespace MusicStudio.Codecs
 {
     public class WindowsFormat : CodecBase
     {
-        public WindowsFormat() : base("Windows", "windows")
+        public WindowsFormat() : base("Windows", "windows", ".wma", true)
         {
+            IsDeviceFormat = true;
         }
     }
 }

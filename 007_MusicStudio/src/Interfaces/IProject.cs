@@ -1,5 +1,6 @@
 /*
- * A job of the main menu: its settings, and the hooks the wizard calls on every page change.
+ * A job of the main menu: its settings, its worker, and the hooks the wizard calls on every page
+ * change.
  */
 using System;
 using Common;
@@ -22,6 +23,17 @@ namespace MusicStudio.Interfaces
         /// baseID holds %SETTING% for the name of each setting.
         /// </summary>
         void Load(string baseID);
+        void Store(string baseID);
+
+        /// <summary>
+        /// The job's work, run by the progress page; null when the job has nothing left to run.
+        /// </summary>
+        IWorker CreateWorker();
+
+        /// <summary>
+        /// Releases folders, codec and devices and empties the lists.
+        /// </summary>
+        void CleanUp();
 
         bool CanLeavePage(bool nextPage, IWizardPage page);
         void OnEnterPage(bool nextPage, IWizardPage page);

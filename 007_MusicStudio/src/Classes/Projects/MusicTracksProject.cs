@@ -21,7 +21,6 @@ using MusicStudio.Classes.Worker;
 using MusicStudio.Interfaces;
 using Peru;
 using System.Windows.Threading;
-using CueData.Classes;
 using Common;
 using Common.Classes;
 using Common.Logging.Classes;
@@ -550,9 +549,9 @@ namespace MusicStudio.Classes.Projects
          }
          // Values supplied with the file only fill gaps. Tags already read from the file take
          // precedence.
-         if (!String.IsNullOrEmpty(file.Title) && String.IsNullOrEmpty(newTrack.Title)) newTrack.Title = file.Title;
-         if (!String.IsNullOrEmpty(file.Album) && String.IsNullOrEmpty(newTrack.Album)) newTrack.Album = file.Album;
-         if (!String.IsNullOrEmpty(file.Artist) && String.IsNullOrEmpty(newTrack.Artist)) newTrack.Artist = file.Artist;
+         if (!string.IsNullOrEmpty(file.Title) && string.IsNullOrEmpty(newTrack.Title)) newTrack.Title = file.Title;
+         if (!string.IsNullOrEmpty(file.Album) && string.IsNullOrEmpty(newTrack.Album)) newTrack.Album = file.Album;
+         if (!string.IsNullOrEmpty(file.Artist) && string.IsNullOrEmpty(newTrack.Artist)) newTrack.Artist = file.Artist;
 
          if (this.m_bDoCancelAddFileWorker) return 0;
 
