@@ -23,22 +23,15 @@ using Adav2.Interop;
 using MusicStudio.Interop;
 using FreeDB.Interop;
 using Amf2_Mediainfo.Interop;
-using MusicStudio.PlaylistImport;
-using Portal.Interop;
 using MusicStudio.Controls;
 using System.Windows.Controls.Primitives;
-using Ash_Inet.Ash_Inet2;
 using Common.ComponentAbout;
 using Common.Input;
-using LangID2.Interfaces;
-using MusicStudio.PlaylistExports;
 using MusicStudio.Interfaces;
 using Ash_Lang2;
 using LangID2;
-using StackOverflow;
 using Common.Lra;
 using CueSheet.Interop;
-using CommonCS;
 
 namespace MusicStudio {
   public partial class CoverEditorPage : WizardPage {
@@ -89,11 +82,14 @@ namespace MusicStudio {
       m_Window.Owner = owner;
       // Moving the main window moves the page, so the owned editor window must follow it.
       owner.LocationChanged += new EventHandler(owner_LocationChanged);
+      // The page lives as long as the main window; the editor goes with it.
+      owner.Closed += new EventHandler(owner_Closed);
       m_mainMenuPage = new WeakReference(mainMenuPage);
 
       ControlHostElement.SizeChanged += new SizeChangedEventHandler(ControlHostElement_SizeChanged);
       m_Window.ContentHost.GotoMainMenu += new MusicStudio.Classes.CoverEditorHwndHost.CoverEditorEventHandler(ContentHost_GotoMainMenu);
       m_Window.ContentHost.ShowHelpTopic += new CoverEditorHwndHost.SetStringHandler(ContentHost_ShowHelpTopic);
+      m_Window.ContentHost.SetPageTitle += new CoverEditorHwndHost.SetStringHandler(ContentHost_SetPageTitle);
 
       Loaded += new RoutedEventHandler(CoverEditorPage_Loaded);
       m_ResizeTimer = new DispatcherTimer();
@@ -114,6 +110,20 @@ namespace MusicStudio {
     void ContentHost_ShowHelpTopic(object sender, string sText) {
       HelpTopic = sText;
       App.Instance.ShowHelp(HelpTopic);
+    }
+
+    /// <summary>
+    /// The wizard shows the title when it enters the page, so a title the editor sets while its
+    /// page changes (inside OnEnter) is the one shown.
+    /// </summary>
+    void ContentHost_SetPageTitle(object sender, string sText) {
+      PageTitle = sText;
+    }
+
+    void owner_Closed(object sender, EventArgs e) {
+      idleTimer.Stop();
+      m_ResizeTimer.Stop();
+      m_Window.Dispose();
     }
 
     /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Ash_Lang2.Interop;
 using MusicStudio.Classes;
 using MusicStudio.Controls;
-using MusicStudio.Controls.Lists;
 
 namespace MusicStudio
 {

@@ -1,6 +1,7 @@
 // Stand-in for the maker's MusicStudio.Interop library: MusicStudio, the audio engine's start-up, shut-down and
 // application services. The engine itself is not needed to start: its checks pass, and its state is kept here.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using LangID2.Interop;
 
@@ -75,6 +76,23 @@ namespace MusicStudio.Interop
         public static void ShowHelp(string topic)
         {
             Trace.TraceInformation("MusicStudio.Interop: help for " + applicationName + " (" + languageId + "): " + topic);
+        }
+
+        /// <summary>
+        /// The cover-search web sites, read when asked from the environment variable COVERSEARCH_PROVIDERS:
+        /// "Name|address with %SEARCH%" entries separated by ';'. No site's address is known here, so without the
+        /// variable the list is empty.
+        /// </summary>
+        public static List<Classes.CoversearchProvider> CreateCovdersearchProviderList()
+        {
+            List<Classes.CoversearchProvider> providers = new List<Classes.CoversearchProvider>();
+            foreach (string entry in (Environment.GetEnvironmentVariable("COVERSEARCH_PROVIDERS") ?? string.Empty).Split(';'))
+            {
+                string[] parts = entry.Split(new[] { '|' }, 2);
+                if (parts.Length == 2 && parts[0].Trim().Length > 0 && parts[1].Trim().Length > 0)
+                    providers.Add(new Classes.CoversearchProvider(parts[0].Trim(), parts[1].Trim()));
+            }
+            return providers;
         }
 
         public static void DeInitAll()

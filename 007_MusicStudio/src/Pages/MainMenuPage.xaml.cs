@@ -22,6 +22,7 @@ namespace MusicStudio.Pages
     public partial class MainMenuPage : WizardPage
     {
         private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
+        private CoverEditorPage coverEditorPage;
 
         /// <summary>
         /// The jobs each group button shows.
@@ -149,6 +150,12 @@ namespace MusicStudio.Pages
 
             switch (buttonType)
             {
+                case MainMenuPageButtonTypeEnum.COVER_EDITOR:
+                    // One cover editor serves every visit; between them its window stays hidden.
+                    if (coverEditorPage == null)
+                        coverEditorPage = new CoverEditorPage(AppInfo.MainWindow, this);
+                    startJob(null, () => new IWizardPage[] { coverEditorPage });
+                    break;
                 // The issue that brings a job in adds its case here, e.g.
                 // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
                 default:
