@@ -410,8 +410,8 @@ namespace MusicStudio.Classes
                 // The placeholders are replaced inside the localized template, so a translation
                 // may put width and height in a different order.
                 return Lang._("MusicStudio.Dialogs.CoverSearchDialog.Label.Size", "Size: %WIDTH% x %HEIGHT%")
-                            .Replace("%WIDTH%", String.Format("{0:F0}", m_currentCoverImageSize.Width))
-                            .Replace("%HEIGHT%", String.Format("{0:F0}", m_currentCoverImageSize.Height));
+                            .Replace("%WIDTH%", string.Format("{0:F0}", m_currentCoverImageSize.Width))
+                            .Replace("%HEIGHT%", string.Format("{0:F0}", m_currentCoverImageSize.Height));
             }
         }
 
@@ -432,18 +432,18 @@ namespace MusicStudio.Classes
         /// <summary>
         /// Set from the download result, and cleared whenever IsLoading becomes true.
         /// </summary>
-        public String CurrentSelectedCoverUriString { get; set; }
+        public string CurrentSelectedCoverUriString { get; set; }
 
         /// <summary>
         /// Holds the cover the user wants shown. It is compared with CurrentLoadedCover after each
         /// load.
         /// </summary>
-        public String CurrentCoverToLoad { get; set; }
+        public string CurrentCoverToLoad { get; set; }
 
         /// <summary>
         /// Holds the URI of the image load that started last.
         /// </summary>
-        public String CurrentLoadedCover { get; set; }
+        public string CurrentLoadedCover { get; set; }
 
         #endregion
     }
