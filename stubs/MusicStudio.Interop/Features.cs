@@ -13,6 +13,10 @@ namespace MusicStudio.Interop
         public bool EnableAacSupport { get { return true; } }
         public bool EnableApeSupport { get { return true; } }
         /// <summary>
+        /// The codec page offers the device profiles (Apple, Android, Windows).
+        /// </summary>
+        public bool EnableDeviceFormats { get { return true; } }
+        /// <summary>
         /// The edit-files editor has three rows.
         /// </summary>
         public bool EditThreeTrackSupport { get { return true; } }

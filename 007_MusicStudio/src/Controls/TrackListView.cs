@@ -636,7 +636,9 @@ namespace MusicStudio.Controls
 				// reflection.
 				var moveMethod = this.ItemsSource.GetType().GetMethod("Move");
 				var indexOfMethod = this.ItemsSource.GetType().GetMethod("IndexOf");
-				foreach (var keyPair in aDraggedTracks)
+				// Tracks are moved from the far end first, so a move never shifts a track that is
+				// still to be moved past its target: 2 and 3 dropped on 5 end at 5 and 6.
+				foreach (var keyPair in nMoveDelta > 0 ? aDraggedTracks.OrderByDescending(k => k.Value) : aDraggedTracks.OrderBy(k => k.Value))
 				{
 					// The current index is looked up again because earlier moves in this loop
 					// shift the other tracks.

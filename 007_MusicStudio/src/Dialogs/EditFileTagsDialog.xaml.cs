@@ -449,19 +449,19 @@ namespace MusicStudio.Dialogs
                 return;
             }
 
-            // Each canHave result overwrites the enabled state set from EditableTags, so a field
-            // the file cannot hold stays disabled and UpdateTrackFromDlg skips it.
+            // Each canHave result narrows the enabled state set from EditableTags, so a field
+            // the caller or the file rules out stays disabled and UpdateTrackFromDlg skips it.
             using (TrackFileTag tag = new TrackFileTag( track, track.SourceURI ))
             {
                 // Enable/Disable the controls
-                TrackNumberBox.IsEnabled = tag.canHave(FileTag.Caps.TRACK);
-                TrackTitleBox.IsEnabled  = tag.canHave(FileTag.Caps.TITLE);
-                TrackAlbumBox.IsEnabled  = tag.canHave(FileTag.Caps.ALBUM);
-                TrackArtistBox.IsEnabled  = tag.canHave(FileTag.Caps.ARTIST);
-                TrackAlbumArtistBox.IsEnabled = tag.canHave(FileTag.Caps.ALBUMARTIST);
-                TrackGenreBox.IsEnabled  = tag.canHave(FileTag.Caps.GENRE);
-                TrackYearBox.IsEnabled  = tag.canHave(FileTag.Caps.YEAR);
-                TrackCover.IsEnabled  = tag.canHave(FileTag.Caps.ARTWORK);
+                TrackNumberBox.IsEnabled = TrackNumberBox.IsEnabled && tag.canHave(FileTag.Caps.TRACK);
+                TrackTitleBox.IsEnabled  = TrackTitleBox.IsEnabled && tag.canHave(FileTag.Caps.TITLE);
+                TrackAlbumBox.IsEnabled  = TrackAlbumBox.IsEnabled && tag.canHave(FileTag.Caps.ALBUM);
+                TrackArtistBox.IsEnabled  = TrackArtistBox.IsEnabled && tag.canHave(FileTag.Caps.ARTIST);
+                TrackAlbumArtistBox.IsEnabled = TrackAlbumArtistBox.IsEnabled && tag.canHave(FileTag.Caps.ALBUMARTIST);
+                TrackGenreBox.IsEnabled  = TrackGenreBox.IsEnabled && tag.canHave(FileTag.Caps.GENRE);
+                TrackYearBox.IsEnabled  = TrackYearBox.IsEnabled && tag.canHave(FileTag.Caps.YEAR);
+                TrackCover.IsEnabled  = TrackCover.IsEnabled && tag.canHave(FileTag.Caps.ARTWORK);
             }
 
             TrackNumber = track.TrackNumber;
@@ -540,6 +540,7 @@ namespace MusicStudio.Dialogs
             if ((tagsToUpdate & EditableTagsEnum.FLAG_TrackGenre) != 0)
             {
                 track.Genre = this.TrackGenre;
+                UserEnteredGenreText = this.TrackGenre;
             }
 
             if ((tagsToUpdate & EditableTagsEnum.FLAG_TrackYear) != 0)
@@ -575,12 +576,12 @@ namespace MusicStudio.Dialogs
         }
 
         /// <summary>
-        /// Runs the base OK handling and sets DoOpenNext only if that left Result true, so a
-        /// refused close does not request the next track.
+        /// Runs the OK handling (with its year check) and sets DoOpenNext only if that left Result
+        /// true, so a refused close does not request the next track.
         /// </summary>
         private void saveAndNextButton_Click(object sender, RoutedEventArgs e)
         {
-            base.m_okButton_MouseButtonUp(sender, e);
+            m_okButton_MouseButtonUp(sender, e);
             if (this.Result)
             {
                 this.DoOpenNext = true;

@@ -312,7 +312,11 @@ namespace MusicStudio.Pages
 			// CodecButton_FLAC; anything not found or not a ToggleButton yields null.
 			ToggleButton radioButton = parentPanel.FindName("CodecButton_" + codecName) as ToggleButton;
 			if(radioButton != null)
+			{
+				// The XAML buttons are wired here, like the ones CreateNewCodecButton makes.
+				radioButton.Click += button_Click;
 				return radioButton;
+			}
 			return null;
 		}
 
