@@ -1,7 +1,7 @@
 /*
- * A cover picture with buttons to load it from an image file and to remove it. CoverChanged is
- * raised when the user changes the cover; without a cover the placeholder image of the resources
- * is shown. The data provider tells the cover search what to look for.
+ * A cover picture with buttons to load it from an image file, to remove it and to search it on
+ * Discogs. CoverChanged is raised when the user changes the cover; without a cover the placeholder
+ * image of the resources is shown. The data provider tells the cover search what to look for.
  */
 using System;
 using System.IO;
@@ -29,9 +29,12 @@ namespace MusicStudio.Controls
             loadButton.Click += (sender, e) => loadCoverFromFile();
             Button removeButton = new Button { Content = Lang._("MusicStudio.Controls.CoverImageControl.Remove", "Remove"), Margin = new Thickness(2) };
             removeButton.Click += (sender, e) => changeCover(null);
+            Button searchButton = new Button { Content = Lang._("MusicStudio.Controls.CoverImageControl.Search", "Search..."), Margin = new Thickness(2) };
+            searchButton.Click += (sender, e) => searchCover();
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
             buttons.Children.Add(loadButton);
             buttons.Children.Add(removeButton);
+            buttons.Children.Add(searchButton);
             StackPanel panel = new StackPanel();
             panel.Children.Add(m_image);
             panel.Children.Add(buttons);
@@ -79,8 +82,23 @@ namespace MusicStudio.Controls
             if (dialog.ShowDialog(Window.GetWindow(this)) != true)
                 return;
             AppInfo.ValueStore?.StoreString(Constants.Registry_Pages_CoverImage_OpenFilePath, Path.GetDirectoryName(dialog.FileName));
+            changeCoverFromFile(dialog.FileName);
+        }
 
-            TrackCoverArtWork cover = new TrackCoverArtWork(Utils.PeruUriFromString(dialog.FileName));
+        /// <summary>
+        /// Searches Discogs for the provider's artist and album.
+        /// </summary>
+        private void searchCover()
+        {
+            string sSearchText = ((CoverSearchDataProvider?.Artist ?? "") + " " + (CoverSearchDataProvider?.AlbumName ?? "")).Trim();
+            CoverSearchDialog dialog = new CoverSearchDialog(Window.GetWindow(this), sSearchText);
+            if (dialog.HandleShowModal() && dialog.CoverUriString != null)
+                changeCoverFromFile(dialog.CoverUriString);
+        }
+
+        private void changeCoverFromFile(string sPathOrUri)
+        {
+            TrackCoverArtWork cover = new TrackCoverArtWork(Utils.PeruUriFromString(sPathOrUri));
             if (!cover.IsOk)
             {
                 MusicStudioMessagebox.ShowMessage(Window.GetWindow(this),

@@ -28,6 +28,7 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
 using Peru;
+using Uri = System.Uri;
 
 namespace MusicStudio.Dialogs
 {
@@ -141,7 +142,7 @@ namespace MusicStudio.Dialogs
 			}
 			else
 			{
-				log.Warning("DragDropCoverSearchDropDialog: Unsupported format in clipboard: " + Enum.GetNames(typeof(ClipboardFormat))?.ToString() + " (data type: " + data.GetType().ToString() + ")");
+				log.Warning("DragDropCoverSearchDropDialog: Unsupported format in clipboard: " + System.Enum.GetNames(typeof(ClipboardFormat))?.ToString() + " (data type: " + data.GetType().ToString() + ")");
 			}
 		}
 
@@ -176,8 +177,11 @@ namespace MusicStudio.Dialogs
 				object oBmp = e.Data.GetData(DataFormats.Bitmap, true);
 				try
 				{
-					BitmapSource sourceImage = null;
+					// WPF hands over a BitmapSource, which is stored as it is; only a
+					// System.Drawing bitmap is converted first.
+					BitmapSource sourceImage = oBmp as BitmapSource;
 					System.Drawing.Bitmap bmp = oBmp as System.Drawing.Bitmap;
+					if (null != bmp)
 					using (MemoryStream mem = new MemoryStream())
 					{
 						// The System.Drawing bitmap is re-encoded as JPEG in memory so it can be
