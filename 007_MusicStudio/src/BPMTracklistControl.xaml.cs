@@ -27,6 +27,8 @@ namespace MusicStudio
         {
             InitializeComponent();
             this.converter = new SecondsToTimeConverter();
+            // The button names what it shows: the tracks the list tempo cannot reach.
+            this.BpmWarningButton.Content = Ash_Lang2.Interop.Lang._("MusicStudio.Controls.BpmTracklistControl.Warning", "Tempo warning");
             // If the project does not implement INotifyPropertyChanged, this is null and the
             // control never subscribes, so the label stays at its initial value.
             this.m_notifyProject = AppInfo.Project as INotifyPropertyChanged;
