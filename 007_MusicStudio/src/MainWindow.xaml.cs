@@ -53,6 +53,17 @@ namespace MusicStudio {
       mainMenuPage.OnEntered(true);
     }
 
+    /// <summary>
+    /// Blurs the window's content while a progress window stands over it.
+    /// </summary>
+    public void BlurBackground() {
+      ((UIElement)Content).Effect = new System.Windows.Media.Effects.BlurEffect { Radius = 4 };
+    }
+
+    public void RevertBackground() {
+      ((UIElement)Content).Effect = null;
+    }
+
     public IWizardNavigationControl NavigationControl {
       get { return Navigation; }
     }
