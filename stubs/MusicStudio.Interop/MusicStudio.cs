@@ -79,6 +79,14 @@ namespace MusicStudio.Interop
         }
 
         /// <summary>
+        /// Frees the conversion memory the engine shares between conversions. The stand-in's conversions share none:
+        /// each source and encoder frees its own buffers on Dispose, so nothing is left to free here.
+        /// </summary>
+        public static void ClearTempDataMemoryManager()
+        {
+        }
+
+        /// <summary>
         /// The cover-search web sites, read when asked from the environment variable COVERSEARCH_PROVIDERS:
         /// "Name|address with %SEARCH%" entries separated by ';'. No site's address is known here, so without the
         /// variable the list is empty.

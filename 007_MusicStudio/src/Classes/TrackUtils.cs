@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Common.Logging;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
+using MusicStudio.Classes.Editor;
 using Peru;
 
 namespace MusicStudio.Classes
