@@ -16,16 +16,21 @@ namespace MusicStudio.Codecs
         /// </summary>
         private const string SettingsPageUri = "pack://application:,,,/MusicStudio;component/src/Controls/Codec/CodecSettingsPage.xaml";
 
+        private const int DefaultSampleRate = 44100;
+        private const int DefaultChannels = 2;
+        private const int DefaultBytesPerSample = 2;
+        private const int DefaultKBitRate = 192;
+
         public CodecBase(string name, string id, string fileExtension, bool isLossy)
         {
             Name = name;
             ID = id;
             FileExtension = new[] { fileExtension };
             IsLossy = isLossy;
-            SampleRate = 44100;
-            Channels = 2;
-            BytesPerSample = 2;
-            KBitRateNominal = 192;
+            SampleRate = DefaultSampleRate;
+            Channels = DefaultChannels;
+            BytesPerSample = DefaultBytesPerSample;
+            KBitRateNominal = DefaultKBitRate;
             KBitRateMin = 32;
             KBitRateMax = 320;
         }
@@ -56,16 +61,19 @@ namespace MusicStudio.Codecs
             get { return IsDeviceFormat ? null : SettingsPageUri; }
         }
 
+        /// <summary>
+        /// A job without stored settings gets the defaults.
+        /// </summary>
         public void Load(string baseKey)
         {
             Peru.ValueStore store = AppInfo.ValueStore;
             if (store == null || IsDeviceFormat)
                 return;
-            SampleRate = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_SampleRate), SampleRate);
-            Channels = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_Channels), Channels);
-            BytesPerSample = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_BytesPerSample), BytesPerSample);
-            AudioQuality = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_AudioQuality), AudioQuality);
-            KBitRateNominal = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_KBitRateNominal), KBitRateNominal);
+            SampleRate = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_SampleRate), DefaultSampleRate);
+            Channels = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_Channels), DefaultChannels);
+            BytesPerSample = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_BytesPerSample), DefaultBytesPerSample);
+            AudioQuality = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_AudioQuality), 0);
+            KBitRateNominal = store.LoadInt(baseKey.Replace("%SETTING%", Constants.Registry_Codec_Setting_KBitRateNominal), DefaultKBitRate);
         }
 
         public void Store(string baseKey)

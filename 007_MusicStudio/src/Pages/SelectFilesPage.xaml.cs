@@ -5,8 +5,9 @@
  * playlist's entries are added as tracks of their own, or each file once when the project handles
  * playlists as unique files. The page accepts every loaded track into the list (TrackLoaded) and
  * names the files that could not be added when a run ends. Tracks can be checked, removed,
- * reordered and their tags edited, as the project and the constructor allow. Next needs a checked
- * track and no run in progress.
+ * reordered and their tags edited, as the project and the constructor allow; below the list stand
+ * the total length, the estimated size and (for a tempo list) the list's tempo. Next needs a
+ * checked track and no run in progress.
  */
 using System;
 using System.Collections.Generic;
@@ -66,6 +67,7 @@ namespace MusicStudio.Pages
             IExtendedProjectSettings extendedSettings = m_project as IExtendedProjectSettings;
             ExtendedSettingsButton.Visibility = extendedSettings != null && extendedSettings.HasExtendedSettings ? Visibility.Visible : Visibility.Collapsed;
             SizeControl.Visibility = m_project.EstimateType != EstimateType.NONE ? Visibility.Visible : Visibility.Collapsed;
+            BpmControl.Visibility = m_project is IBpmTrackList ? Visibility.Visible : Visibility.Collapsed;
             DescriptionBox.Content = m_project.TracklistDescription;
             m_project.Tracks.CollectionChanged += (sender, e) => updateDescription();
             updateDescription();
