@@ -76,8 +76,8 @@ namespace MusicStudio.Classes.Editor
 
         /// <summary>
         /// Passed to TrackUtils.createTrackFromUri as its progress callback; when the listener
-        /// returns false, cancellation is requested and the abort flag is set, so the loop stops at
-        /// its next check.
+        /// returns false, cancellation is requested and the abort flag is set, so the current file
+        /// stops loading and the loop stops at its next check.
         /// </summary>
         public bool worker_loadItemsBackgroundProgress(Peru.Uri uri, double fProgress)
         {
@@ -89,7 +89,7 @@ namespace MusicStudio.Classes.Editor
                     m_bAborted = true;
                 }
             }
-            return !m_bAborted || this.CancellationPending;
+            return !m_bAborted && !this.CancellationPending;
         }
         private void worker_loadItemsBackground(object sender, DoWorkEventArgs e)
         {

@@ -325,7 +325,7 @@ namespace MusicStudio.Classes.Editor
                 new FontFamily("Segoe UI"),
                 FontStyles.Normal,
                 FontWeights.Thin,
-                FontStretches.FromOpenTypeStretch(5),
+                FontStretch.FromOpenTypeStretch(5),
                 new FontFamily("Verdana"));
 
             // Number of rows the manager is created with; it becomes 3 only for an
@@ -3036,7 +3036,7 @@ namespace MusicStudio.Classes.Editor
                                 new FontFamily("Segoe UI"),
                                 FontStyles.Normal,
                                 FontWeights.Thin,
-                                FontStretches.FromOpenTypeStretch(5),
+                                FontStretch.FromOpenTypeStretch(5),
                                 new FontFamily("Verdana")),
                             16.0,
                             m_thickLinePenBrush,

@@ -27,11 +27,11 @@ namespace MusicStudio.Classes.Projects
             CloseAppWithoutMessage = true;
         }
 
-        public string ID
+        public virtual string ID
         {
             get { return "video2music"; }
         }
-        public void CleanUp()
+        public virtual void CleanUp()
         {
             // Disposing before nulling releases the folder Uri, and the null check makes a
             // repeated CleanUp harmless.
@@ -57,7 +57,7 @@ namespace MusicStudio.Classes.Projects
         /// <summary>
         /// Each call builds a new worker that is given this project instance.
         /// </summary>
-        public IWorker CreateWorker()
+        public virtual IWorker CreateWorker()
         {
             return new Video2MusicWorker(this);
         }
@@ -88,7 +88,7 @@ namespace MusicStudio.Classes.Projects
 
         public ICodec Codec { get; set; }
         public string TrackXml { get; set; }
-        public void Load(string baseID)
+        public virtual void Load(string baseID)
         {
             // Filename is reset on every load and is never written by Store.
             Filename = "";
@@ -98,7 +98,7 @@ namespace MusicStudio.Classes.Projects
             string folder = AppInfo.ValueStore.LoadString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Path), "");
             SetSelectedFolder(folder);
         }
-        public void Store(string baseID)
+        public virtual void Store(string baseID)
         {
             // An unset or empty folder is stored as an empty string, so an older path does not
             // stay in the value store.

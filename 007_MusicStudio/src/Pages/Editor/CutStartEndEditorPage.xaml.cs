@@ -207,7 +207,7 @@ namespace MusicStudio.Pages.Editor
 			// from it. Unless paused, playback stops once the marker reaches the end of the
 			// selection.
 			if (currentState == MusicStudio.Interop.Player.PlayerState.Play ||
-				!Utils.IsDoubleEqual(TracksEditor.Control.PlayerMarker, fCurrentPosition, double.Epsilon))
+				!MusicStudio.Classes.Utils.IsDoubleEqual(TracksEditor.Control.PlayerMarker, fCurrentPosition, double.Epsilon))
 			{
 				TracksEditor.Control.PlayerMarker = fCurrentPosition;
 				if (currentState != MusicStudio.Interop.Player.PlayerState.Pause &&
@@ -412,11 +412,11 @@ namespace MusicStudio.Pages.Editor
 					bool bStopped = false;
 					// Lists at most six names, then "..." and the last failing file. With 10
 					// errors, iMaxErrors reaches -1 after the sixth name, so the message shows
-					// names 1–6, "..." and name 10.
+					// names 1–6, "..." and name 10; with exactly six it shows the six.
 					int iMaxErrors = 5;
 					foreach (string sErrorUri in result.ErrorUris)
 					{
-						Peru.Uri uri = Utils.PeruUriFromString(sErrorUri);
+						Peru.Uri uri = MusicStudio.Classes.Utils.PeruUriFromString(sErrorUri);
 						string sFileName = Common.Util.GetFilenameFromUriWithoutQuotes(uri);
 						uri.Dispose();
 
@@ -427,7 +427,7 @@ namespace MusicStudio.Pages.Editor
 						sErrors += sFileName;
 
 						iMaxErrors--;
-						if (iMaxErrors < 0)
+						if (iMaxErrors < 0 && sErrorUri != result.ErrorUris[result.ErrorUris.Count - 1])
 						{
 							bStopped = true;
 							break;
@@ -436,7 +436,7 @@ namespace MusicStudio.Pages.Editor
 
 					if (bStopped)
 					{
-						Peru.Uri uri = Utils.PeruUriFromString(result.ErrorUris[result.ErrorUris.Count - 1]);
+						Peru.Uri uri = MusicStudio.Classes.Utils.PeruUriFromString(result.ErrorUris[result.ErrorUris.Count - 1]);
 						string sFileName = Common.Util.GetFilenameFromUriWithoutQuotes(uri);
 						uri.Dispose();
 

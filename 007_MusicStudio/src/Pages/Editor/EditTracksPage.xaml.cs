@@ -366,11 +366,11 @@ namespace MusicStudio.Pages.Editor
         private void Player_PlayerPosition(MusicStudio.Controls.Player sender, double fCurrentPosition, double fDuration)
         {
             MusicStudio.Interop.Player.PlayerState playerState = this.Player.LastEventPlayerState;
-            if (playerState == MusicStudio.Interop.Player.PlayerState.Stopped ||
+            if (playerState == MusicStudio.Interop.Player.PlayerState.Stop ||
                     !MusicStudio.Classes.Utils.IsDoubleEqual(this.TracksEditor.Control.PlayerMarker, fCurrentPosition, double.Epsilon))
             {
                 this.TracksEditor.Control.PlayerMarker = fCurrentPosition;
-                if ((playerState != MusicStudio.Interop.Player.PlayerState.Paused) &&
+                if ((playerState != MusicStudio.Interop.Player.PlayerState.Pause) &&
                     (this.TracksEditor.Control.PlayerMarkerReachedSelectionEnd() == true))
                 {
                     this.Player.Stop();
@@ -549,9 +549,10 @@ namespace MusicStudio.Pages.Editor
                     sRet += "\n";
                 sRet += sFilename;
 
-                // The counter goes below zero only after nMaxCount + 1 names have been added.
+                // The counter goes below zero only after nMaxCount + 1 names have been added; the
+                // last name is never cut off.
                 --nMaxCount;
-                if (nMaxCount < 0)
+                if (nMaxCount < 0 && sUri != aFiles[aFiles.Count - 1])
                 {
                     bAbort = true;
                     break;
@@ -796,6 +797,7 @@ namespace MusicStudio.Pages.Editor
             dialog.VolumeFactor = 100;
             if (dialog.HandleShowModal())
             {
+                if (this.TracksEditor.Control.OnlySingleRow) this.TracksEditor.Control.SelectedTrack = this.TracksEditor.Control.FindTrackOnSelectionPosition();
                 this.TracksEditor.TrackManager.FadeSelection(this.TracksEditor.Control.SelectedTrack, this.TracksEditor.Control.SelectionRange, dialog.VolumeFactor / 100, dialog.VolumeFactor / 100);
                 this.TracksEditor.TrackManager.CreateUndoPoint();
                 this.updateEditTracksPageMenuItemDataContext();
@@ -1158,7 +1160,7 @@ namespace MusicStudio.Pages.Editor
                         {
                             // Passing the progress callback also lets an abort click interrupt a
                             // slow open, because the callback returns false once aborted.
-                            Track trackChecked = MusicStudio.Classes.Editor.TrackUtils.createTrackFromUri(track.Uri, true, worker_loadItemsBackgroundProgress);
+                            Track trackChecked = MusicStudio.Classes.TrackUtils.createTrackFromUri(track.Uri, true, worker_loadItemsBackgroundProgress);
 
                             if (bgWorker.CancellationPending || this.m_bAborted == true)
                             {
