@@ -49,6 +49,15 @@ namespace MusicStudio.Pages.Editor
             TracksEditor.Drop += TracksEditor_Drop;
             TracksEditor.PropertyChanged += (sender, e) => update();
 
+            InsertFileButton.Click += (sender, e) => openFile();
+            ZoomInButton.Click += (sender, e) => TracksEditor.Control.ZoomIn();
+            ZoomOutButton.Click += (sender, e) => TracksEditor.Control.ZoomOut();
+            ZoomAllButton.Click += (sender, e) => TracksEditor.Control.ZoomAll();
+            UndoButton.Click += (sender, e) => { TracksEditor.TrackManager.UndoCut(); update(); };
+            RedoButton.Click += (sender, e) => { TracksEditor.TrackManager.RedoCut(); update(); };
+            SetCutMarkerButton.Click += (sender, e) => setCutMarkers(TracksEditor.Control.SetCutMarker);
+            AutoCutButton.Click += (sender, e) => setCutMarkers(autoCut);
+
             Player.AudioSource = null;
             Player.SetTitleAndAlbumVisibility(false);
             Player.DoAllowTracklistNavigation = false;
@@ -69,11 +78,10 @@ namespace MusicStudio.Pages.Editor
         private void update()
         {
             bool bHasTrack = TracksEditor.TrackManager.TrackCount() > 0;
-            SetCutMarkerButton.IsEnabled = bHasTrack;
-            AutoCutButton.IsEnabled = bHasTrack;
-            ZoomInButton.IsEnabled = bHasTrack;
-            ZoomOutButton.IsEnabled = bHasTrack;
-            ZoomAllButton.IsEnabled = bHasTrack;
+            foreach (UIElement element in new UIElement[] { SetCutMarkerButton, AutoCutButton, ZoomInButton, ZoomOutButton, ZoomAllButton })
+            {
+                element.IsEnabled = bHasTrack;
+            }
             m_dataContext.IsUndoEnabled = TracksEditor.TrackManager.CanDoUndoCut;
             m_dataContext.IsRedoEnabled = TracksEditor.TrackManager.CanDoRedoCut;
 
@@ -85,7 +93,19 @@ namespace MusicStudio.Pages.Editor
             }
         }
 
-        private void AddButton_Click(object sender, RoutedEventArgs e)
+        private void setCutMarkers(Action setMarkers)
+        {
+            setMarkers();
+            TracksEditor.TrackManager.CreateUndoPointCut();
+            update();
+        }
+
+        private void autoCut()
+        {
+            TracksEditor.Control.AutoCutMarker(m_project.AutoCutVolLevel, m_project.AutoCutLength);
+        }
+
+        private void openFile()
         {
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
             string sFolder = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_Editor_EditTracks_OpenFilePath, string.Empty);
@@ -178,54 +198,14 @@ namespace MusicStudio.Pages.Editor
             TracksEditor.TrackManager.ClearUndoStackCut(false);
             TracksEditor.TrackManager.AddTrack(result.Tracks[0]);
             TracksEditor.Control.ZoomAll();
-            if (m_project.AutoCut)
-            {
-                TracksEditor.Control.AutoCutMarker(m_project.AutoCutVolLevel, m_project.AutoCutLength);
-            }
-            TracksEditor.TrackManager.CreateUndoPointCut();
             m_project.CloseAppWithoutMessage = false;
-            update();
-        }
-
-        private void SetCutMarkerButton_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.Control.SetCutMarker();
-            TracksEditor.TrackManager.CreateUndoPointCut();
-            update();
-        }
-
-        private void AutoCutButton_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.Control.AutoCutMarker(m_project.AutoCutVolLevel, m_project.AutoCutLength);
-            TracksEditor.TrackManager.CreateUndoPointCut();
-            update();
-        }
-
-        private void ZoomInButton_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.Control.ZoomIn();
-        }
-
-        private void ZoomOutButton_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.Control.ZoomOut();
-        }
-
-        private void ZoomAllButton_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.Control.ZoomAll();
-        }
-
-        private void editUndo_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.TrackManager.UndoCut();
-            update();
-        }
-
-        private void editRedo_Click(object sender, RoutedEventArgs e)
-        {
-            TracksEditor.TrackManager.RedoCut();
-            update();
+            setCutMarkers(() =>
+            {
+                if (m_project.AutoCut)
+                {
+                    autoCut();
+                }
+            });
         }
 
         public override bool CanLeavePage(bool nextPage)
