@@ -14,7 +14,9 @@ using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
+using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
+using MusicStudio.Pages.Editor;
 using static Ash_Inet.Ash_Inet2;
 
 namespace MusicStudio.Pages
@@ -158,10 +160,30 @@ namespace MusicStudio.Pages
                     break;
                 // The issue that brings a job in adds its case here, e.g.
                 // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
+                case MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES: StartEditFiles(null); break;
+                case MainMenuPageButtonTypeEnum.VIDEO2MUSIC: startJob(new Video2MusicProject(), () => editorPages(new EditTracksPage(EditTracksPage.DialogModeEnum.Video2AudioMode, null))); break;
+                case MainMenuPageButtonTypeEnum.AUDIO_SPLITTER: startJob(new CutRoomProject(), () => editorPages(new CutRoomEditorPage())); break;
+                case MainMenuPageButtonTypeEnum.CUT_START_END: startJob(new CutRoomProject(), () => editorPages(new CutStartEndEditorPage())); break;
                 default:
                     log.Info("no job is joined to the main-menu button " + buttonType + " yet");
                     break;
             }
+        }
+
+        /// <summary>
+        /// The edit-files job; sProjectFile (may be null) is a project file the editor opens first.
+        /// </summary>
+        public void StartEditFiles(string sProjectFile)
+        {
+            startJob(new EditTracksProject(), () => editorPages(new EditTracksPage(EditTracksPage.DialogModeEnum.NormalEditorMode, sProjectFile)));
+        }
+
+        /// <summary>
+        /// An editor page, then the output format, the output folder and file name, and the run.
+        /// </summary>
+        private static IWizardPage[] editorPages(IWizardPage editorPage)
+        {
+            return new IWizardPage[] { editorPage, new CodecPage(null), new OutputPage(), new ProgressPage() };
         }
 
         /// <summary>

@@ -57,6 +57,10 @@ namespace MusicStudio.Classes.Worker
 
             using (AudioSource source = new AudioSource(sTrackXml, project.Codec.SampleRate, project.Codec.Channels, project.Codec.BytesPerSample))
             {
+                if (!source.IsOk)
+                {
+                    throw new Exception(Ash_Lang2.Interop.Lang._("MusicStudio.Video2MusicWorker.Error.Source", "The audio of the edited files could not be read."));
+                }
                 TrackConverter converter = new TrackConverter(source, project.Codec, target, false);
                 converter.ConvertCallback = (progress, streamIndex) =>
                 {

@@ -112,7 +112,10 @@ namespace MusicStudio.Pages.Editor
             Button button = new Button { Content = sText, Margin = new Thickness(2, 0, 2, 0) };
             button.Click += (sender, e) =>
             {
-                if (Editor == null || m_tracks.Count == 0)
+                // Undo and redo replace the timeline's tracks by copies; tracks no longer on it
+                // are left alone.
+                m_tracks = m_tracks.FindAll(track => Editor != null && Editor.TrackManager.GetRowOf(track) >= 0);
+                if (m_tracks.Count == 0)
                     return;
                 action();
                 Editor.TrackManager.CreateUndoPoint();
