@@ -51,6 +51,11 @@ namespace MusicStudio {
       mainMenuPage.OnEnter(true);
       showPage(mainMenuPage);
       mainMenuPage.OnEntered(true);
+
+      // A file given with -open is an edit-files project, opened once the window is shown.
+      if (!string.IsNullOrEmpty(App.Instance.OpenFile)) {
+        Loaded += (sender, e) => mainMenuPage.StartEditFiles(App.Instance.OpenFile);
+      }
     }
 
     /// <summary>
