@@ -11,7 +11,8 @@ namespace MusicStudio.Classes.Projects
     public class CutRoomProject : Video2MusicProject
     {
         /// <summary>
-        /// Owned here: the setter stores a copy, because the given Uri belongs to a track.
+        /// Owned here: the setter stores a copy, because the given Uri belongs to a track. Another
+        /// source also names the output after it (the output page lets the user change the name).
         /// </summary>
         private Peru.Uri m_sourceUri = null;
 
@@ -27,6 +28,10 @@ namespace MusicStudio.Classes.Projects
             get { return m_sourceUri; }
             set
             {
+                if (value != null && (m_sourceUri == null || m_sourceUri.ToString() != value.ToString()))
+                {
+                    Filename = Peru.Pathes.GetFileNameWithoutExtension(value);
+                }
                 if (m_sourceUri != null) { m_sourceUri.Dispose(); }
                 m_sourceUri = Utils.ClonePeruUri(value);
             }
