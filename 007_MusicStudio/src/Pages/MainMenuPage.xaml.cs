@@ -158,6 +158,23 @@ namespace MusicStudio.Pages
                         coverEditorPage = new CoverEditorPage(AppInfo.MainWindow, this);
                     startJob(null, () => new IWizardPage[] { coverEditorPage });
                     break;
+                case MainMenuPageButtonTypeEnum.ORGANIZE:
+                    startJob(new OrganizeProject(), () => new IWizardPage[] { new SelectFilesPage(), new OutputPage(), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.MODIFY_FILE_TAGS:
+                    startJob(new EditFileTagsProject(), () => new IWizardPage[] { new SelectFilesPage(), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.MODIFY_CONVERT:
+                    startJob(new ConvertAudioProject(), () => new IWizardPage[] { new SelectFilesPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.MODIFY_ANALYZE:
+                    // The results page is last: its Next leads back here, and its repairs run
+                    // their own progress pages and return to it.
+                    startJob(new AnalyzeAudioFilesProject(), () => new IWizardPage[] { new SelectFilesPage(), new ProgressPage(), new AnalyzeFilesPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.PLAYLIST_GENERATOR:
+                    startJob(new PlaylistGeneratorProject(), () => new IWizardPage[] { new SelectFilesPage(), new PlaylistFormatPage(), new OutputPage(), new ProgressPage() });
+                    break;
                 // The issue that brings a job in adds its case here, e.g.
                 // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
                 case MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES: StartEditFiles(null); break;

@@ -119,6 +119,8 @@ namespace MusicStudio.Classes.Projects
 
         public void updateHasOnlyOneCustomSubFolder()
         {
+            OutputFormatProjectHelper.updateHasOnlyOneCustomSubFolder(this, CreateSubfolder, CustomSubfolder, IsInDesignMode);
+            OnPropertyChanged("HasOnlyOneCustomSubFolder");
         }
 
         public Peru.Uri SelectedFolder

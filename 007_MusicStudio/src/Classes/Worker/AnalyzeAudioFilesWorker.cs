@@ -137,7 +137,7 @@ namespace MusicStudio.Classes.Worker
 		#region helper
 		private bool internalProgressCallback(Types.ProgressType progressType, string progressText, double progress)
 		{
-			if (progress != double.NaN)
+			if (!double.IsNaN(progress))
 			{
 				this.fireProgress(progressType, progressText, progress);
 			}
@@ -358,7 +358,7 @@ namespace MusicStudio.Classes.Worker
 				{
 					dProgress = (double)position / (double)maxBytes;
 				}
-				if (dProgress == double.NaN)
+				if (double.IsNaN(dProgress))
 				{
 					log.Warning("MoveFileProgressCallback: parameter 'progress' of type double is 'NaN'");
 					dProgress = 0;
@@ -769,7 +769,7 @@ namespace MusicStudio.Classes.Worker
 			string sVal = string.Empty;
 			using (TrackFileTag tagEdit = new TrackFileTag(track, track.SourceURI))
 			{
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_Title))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.TITLE))
 				{
 					sVal = track.Title;
 					if (sVal == null || sVal.Length < 1)
@@ -777,7 +777,7 @@ namespace MusicStudio.Classes.Worker
 						return false;
 					}
 				}
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_Artist))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.ARTIST))
 				{
 					sVal = track.Artist;
 					if (sVal == null || sVal.Length < 1)
@@ -789,7 +789,7 @@ namespace MusicStudio.Classes.Worker
 						}
 					}
 				}
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_Album))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.ALBUM))
 				{
 					sVal = track.Album;
 					if (sVal == null || sVal.Length < 1)
@@ -797,14 +797,14 @@ namespace MusicStudio.Classes.Worker
 						return false;
 					}
 				}
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_CoverArt))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.ARTWORK))
 				{
 					if (track.FrontCoverArt == null)
 					{
 						return false;
 					}
 				}
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_Genre))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.GENRE))
 				{
 					sVal = track.Genre;
 					if (sVal == null || sVal.Length < 1)
@@ -812,7 +812,7 @@ namespace MusicStudio.Classes.Worker
 						return false;
 					}
 				}
-				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Caps_Track))
+				if (tagEdit.canHave(MusicStudio.Interop.Classes.FileTag.Caps.TRACK))
 				{
 					sVal = track.TrackNumber;
 					if (sVal == null || sVal.Length < 1)

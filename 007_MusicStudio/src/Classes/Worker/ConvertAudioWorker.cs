@@ -120,6 +120,9 @@ namespace MusicStudio.Classes.Worker
                     log.Exception(exc);
                     this.LastError = exc;
                     this.LastErrorUserMessage = exc.Message;
+                    this.FailedFiles.Add(track.SourceURI.ToString());
+                    tempFile.Dispose();
+                    continue;
                 }
                 catch (Exception exc)
                 {
@@ -204,7 +207,7 @@ namespace MusicStudio.Classes.Worker
                 }
 
                 // write file tags
-                if (FileTag.AreSupported(this.currentTargetFile))
+                if (Interop.Classes.FileTag.AreSupported(this.currentTargetFile))
                 {
                     TrackFileTag tag = null;
                     try
