@@ -167,6 +167,9 @@ namespace MusicStudio.Pages
                 case MainMenuPageButtonTypeEnum.MODIFY_CONVERT:
                     startJob(new ConvertAudioProject(), () => new IWizardPage[] { new SelectFilesPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
                     break;
+                case MainMenuPageButtonTypeEnum.MODIFY_NORMALIZE:
+                    startJob(new NormalizeProject(), () => new IWizardPage[] { new SelectFilesPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
+                    break;
                 case MainMenuPageButtonTypeEnum.MODIFY_ANALYZE:
                     // The results page is last: its Next leads back here, and its repairs run
                     // their own progress pages and return to it.
