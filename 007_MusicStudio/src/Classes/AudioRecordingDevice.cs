@@ -1016,11 +1016,11 @@ namespace MusicStudio.Classes
                     }
                 }
 
-                // Worker errors reach the caller only through this callback, invoked on the worker
+                // Worker errors reach the caller only through this callback, posted to the UI
                 // thread.
                 if (this.m_currentRecordingErrorCallback != null)
                 {
-                    this.m_currentRecordingErrorCallback(this, LastRecordingErrorType, LastLocalizedRecordingErrorMessage);
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(this.m_currentRecordingErrorCallback, this, LastRecordingErrorType, LastLocalizedRecordingErrorMessage);
                 }
             }
             finally

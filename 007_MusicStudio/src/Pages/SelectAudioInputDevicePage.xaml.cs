@@ -11,7 +11,6 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
 using MusicStudio.Dialogs;
-using MusicStudio.Tools;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,8 +20,6 @@ using Ash_Lang2.Interop;
 using MusicStudio.Interfaces;
 using MusicStudio.Classes.Projects;
 using Peru.Interface;
-using MusicStudio.Workers;
-using MusicStudio.UpdateManager;
 
 namespace MusicStudio.Pages
 {
@@ -242,12 +239,12 @@ namespace MusicStudio.Pages
 
 		private void ApiButton_Click(object sender, RoutedEventArgs e)
 		{
-			if(!(sender is Button))
+			if(!(sender is System.Windows.Controls.Primitives.ToggleButton))
 			{
 				return;
 			}
 
-			string tag = ((Button)sender).Tag as string;
+			string tag = ((System.Windows.Controls.Primitives.ToggleButton)sender).Tag as string;
 			// Tags must match the XAML Tag strings exactly; an unknown tag leaves the API
 			// unchanged.
 			if(tag == "MMSystem")
@@ -292,6 +289,7 @@ namespace MusicStudio.Pages
 					// Reports the device's last error through the same handler used for
 					// asynchronous recording errors, and starts no recording.
 					AudioInDevice_OnRecordingError(this, iAudioInDevice.AudioInDevice.LastRecordingErrorType, iAudioInDevice.AudioInDevice.LastLocalizedRecordingErrorMessage);
+					this.TestAudioDeviceButton.IsEnabled = true;
 					return;
 				}
 
