@@ -184,6 +184,10 @@ namespace MusicStudio.Pages
                 case MainMenuPageButtonTypeEnum.VIDEO2MUSIC: startJob(new Video2MusicProject(), () => editorPages(new EditTracksPage(EditTracksPage.DialogModeEnum.Video2AudioMode, null))); break;
                 case MainMenuPageButtonTypeEnum.AUDIO_SPLITTER: startJob(new CutRoomProject(), () => editorPages(new CutRoomEditorPage())); break;
                 case MainMenuPageButtonTypeEnum.CUT_START_END: startJob(new CutRoomProject(), () => editorPages(new CutStartEndEditorPage())); break;
+                // Recording all sources has nothing of its own: it records as RECORD does.
+                case MainMenuPageButtonTypeEnum.RECORD:
+                case MainMenuPageButtonTypeEnum.RECORD_ALL: startJob(new RecordProject(false), recordPages); break;
+                case MainMenuPageButtonTypeEnum.RECORD_LOOPBACK: startJob(new RecordProject(true), recordPages); break;
                 default:
                     log.Info("no job is joined to the main-menu button " + buttonType + " yet");
                     break;
@@ -204,6 +208,15 @@ namespace MusicStudio.Pages
         private static IWizardPage[] editorPages(IWizardPage editorPage)
         {
             return new IWizardPage[] { editorPage, new CodecPage(null), new OutputPage(), new ProgressPage() };
+        }
+
+        /// <summary>
+        /// The device, the output format and folder, then the recordings; the job ends on the
+        /// record page (the project has no worker).
+        /// </summary>
+        private static IWizardPage[] recordPages()
+        {
+            return new IWizardPage[] { new SelectAudioInputDevicePage(), new CodecPage(null), new OutputPage(), new RecordPage() };
         }
 
         /// <summary>

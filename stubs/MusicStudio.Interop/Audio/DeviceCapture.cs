@@ -4,12 +4,14 @@ using System.Collections.Generic;
 using System.Threading;
 using MusicStudio.Interop.Classes;
 using Peru.Media;
+using Peru.Types;
 
 namespace MusicStudio.Interop.Audio
 {
     /// <summary>
-    /// A capture thread takes the device's blocks (about 20 ms each), reports levels and position, and queues the
-    /// blocks for the reader; with no reader the oldest are dropped. The stream ends when a callback returns false.
+    /// A capture thread takes the device's blocks (about 20 ms each), reports levels and position (while paused, once
+    /// per read timeout), and queues the blocks for the reader; with no reader the oldest are dropped. The stream ends
+    /// when a callback returns false.
     /// </summary>
     internal class DeviceCapture : SampleReader
     {
@@ -46,6 +48,10 @@ namespace MusicStudio.Interop.Audio
                 {
                     AudioSource.RecordingReadTimeoutCallbackHandler timeout = ReadTimeoutCallback;
                     if (stopping || (timeout != null && !timeout()))
+                        break;
+                    // A paused device still reports its (unchanged) position, so a recording can be ended while paused.
+                    AudioSource.RecordingCallbackHandler paused = RecordingCallback;
+                    if (device.State == AudioDeviceState.PAUSED && paused != null && !paused(CapturedFrames / (double)SampleRate))
                         break;
                     continue;
                 }

@@ -266,6 +266,18 @@ namespace MusicStudio.Classes.Projects
             
         }
 
+        /// <summary>
+        /// The job ends on the record page and no progress page stores the settings, so leaving
+        /// that page stores them: file name, folder and device.
+        /// </summary>
+        public override void OnLeavePage(bool nextPage, Common.IWizardPage page)
+        {
+            base.OnLeavePage(nextPage, page);
+
+            if (page is Pages.RecordPage)
+                Store(Constants.Registry_Output_Settings.Replace("%PROJECTID%", ID));
+        }
+
         public override IWorker CreateWorker()
         {
             // Returns null: this project type supplies no worker.
