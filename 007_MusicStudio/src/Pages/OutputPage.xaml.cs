@@ -110,7 +110,8 @@ namespace MusicStudio.Pages
                     m_selectionProject.OutputPageSelection = KeepAllBox.IsChecked == true ? OutputPagesChangeOptions.KeepAll : m_changeOptions;
                 m_formatProject.OutputFileFormat = FileFormatBox.Text.Trim();
                 m_formatProject.CreateSubfolder = CreateSubfolderBox.IsChecked == true;
-                m_formatProject.CustomSubfolder = SubfolderBox.Text.Trim();
+                // Without subfolders the pattern has none, as the example shows.
+                m_formatProject.CustomSubfolder = SubfolderBox.IsEnabled ? SubfolderBox.Text.Trim() : "";
                 m_formatProject.updateHasOnlyOneCustomSubFolder();
             }
         }
