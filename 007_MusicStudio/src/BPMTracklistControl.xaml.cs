@@ -35,6 +35,8 @@ namespace MusicStudio
             // The initial label reads "0.0" and the warning button starts hidden.
             this.updateListSpeed(0);
             this.updateWarningVisibility(false);
+            // Nothing is loading before files are added.
+            this.updateLoadingVisibility(false);
         }
 
         ~BPMTracklistControl()
