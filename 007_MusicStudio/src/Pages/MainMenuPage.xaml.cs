@@ -178,6 +178,11 @@ namespace MusicStudio.Pages
                 case MainMenuPageButtonTypeEnum.PLAYLIST_GENERATOR:
                     startJob(new PlaylistGeneratorProject(), () => new IWizardPage[] { new SelectFilesPage(), new PlaylistFormatPage(), new OutputPage(), new ProgressPage() });
                     break;
+                case MainMenuPageButtonTypeEnum.TRACK_MIXER_NORMAL:
+                case MainMenuPageButtonTypeEnum.TRACK_MIXER_ADVANCED:
+                    startJob(new TrackMixerProject(buttonType == MainMenuPageButtonTypeEnum.TRACK_MIXER_ADVANCED),
+                             () => new IWizardPage[] { new SelectFilesPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
+                    break;
                 // The issue that brings a job in adds its case here, e.g.
                 // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
                 case MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES: StartEditFiles(null); break;

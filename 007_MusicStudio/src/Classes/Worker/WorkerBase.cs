@@ -3,11 +3,13 @@
  * records an exception as the last error (with a message for the user and a log line), rethrowing
  * it when DoThrowExceptionsOnExecute. Progress and questions go to the listeners on the executing
  * thread; without a listener progress goes nowhere and every question is answered "continue".
- * Aborted may be set from any thread; workers poll it between items.
+ * Aborted may be set from any thread; workers poll it between items. renderTrackXml encodes a
+ * track XML, as the rendering workers need it.
  */
 using System;
 using System.Collections.Generic;
 using MusicStudio.Interfaces;
+using MusicStudio.Interop.Classes;
 
 namespace MusicStudio.Classes.Worker
 {
@@ -90,6 +92,51 @@ namespace MusicStudio.Classes.Worker
             }
             Types.WorkerContinueWarningHandler handler = OnAskForContinue;
             return handler == null || handler(message, nSecondsToAutoContinue);
+        }
+
+        /// <summary>
+        /// Renders one track XML with the codec to folder/sFilename plus the codec's extension
+        /// (made unique) and returns the file, or null after an abort (the partial file is
+        /// deleted). Progress of the given type, its text naming the file at %FILENAME%, runs over
+        /// the nIndex-th of nCount equal shares.
+        /// </summary>
+        protected Peru.Uri renderTrackXml(string sTrackXml, ICodec codec, Peru.Uri folder, string sFilename, Types.ProgressType progressType, string sProgressText, int nIndex, int nCount)
+        {
+            if (codec == null)
+            {
+                throw new ArgumentException(GetType().Name + " - codec = null");
+            }
+            string sName = sFilename + codec.FileExtension[0];
+            Peru.Uri target = FilenameGenerator.GenerateTargetUri(folder, sName, true);
+            string sText = sProgressText.Replace("%FILENAME%", sName);
+            log.Info(GetType().Name + " - rendering " + target.ToString());
+
+            using (AudioSource source = new AudioSource(sTrackXml, codec.SampleRate, codec.Channels, codec.BytesPerSample))
+            {
+                if (!source.IsOk)
+                {
+                    throw new Exception(Ash_Lang2.Interop.Lang._("MusicStudio.WorkerBase.Error.Source", "The audio of the files could not be read."));
+                }
+                TrackConverter converter = new TrackConverter(source, codec, target, false);
+                converter.ConvertCallback = (progress, streamIndex) =>
+                {
+                    fireProgress(progressType, sText, Utils.calculateAllProgress(progress, nIndex, nCount));
+                    return !Aborted;
+                };
+                converter.Execute();
+            }
+
+            if (Aborted)
+            {
+                if (Peru.System.FileExists(target))
+                {
+                    Peru.System.DeleteFile(target);
+                }
+                target.Dispose();
+                return null;
+            }
+            DoneFiles.Add(target.ToString());
+            return target;
         }
 
         public Exception LastError { get; set; }
