@@ -17,6 +17,10 @@ namespace MusicStudio.Interop
         /// </summary>
         public bool EnableDeviceFormats { get { return true; } }
         /// <summary>
+        /// After a CD lookup the rip page opens the drag-and-drop cover search.
+        /// </summary>
+        public bool HasDragAndDropCoverSearch { get { return true; } }
+        /// <summary>
         /// The edit-files editor has three rows.
         /// </summary>
         public bool EditThreeTrackSupport { get { return true; } }

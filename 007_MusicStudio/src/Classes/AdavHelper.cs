@@ -1,5 +1,6 @@
 /*
- * Burning and erasing through the disc library, and the list of drives it found at start-up.
+ * Burning and erasing through the disc library, the list of drives it found at start-up, and
+ * the drive a project remembers.
  * BurnProgressCallback is one slot for the one burn or erase that runs at a time: the worker sets
  * it before and clears it after; every progress report of the library goes to its current value,
  * and its answer false makes the library stop with the ABORTED error.
@@ -32,6 +33,31 @@ namespace MusicStudio.Classes
                 drives.Add(new AdavDrive(ADAV.GetDrive(i)));
             }
             return drives;
+        }
+
+        /// <summary>
+        /// The drive a project remembered under the setting (source or target) if it is still
+        /// there, else the first drive, else null.
+        /// </summary>
+        public static AdavDrive LoadSelectedDrive(string sProjectID, string sSetting)
+        {
+            string sPath = AppInfo.ValueStore.LoadString(driveSettingName(sProjectID, sSetting), "");
+            List<AdavDrive> drives = GetDrives();
+            return drives.Find(drive => drive.Path == sPath) ?? (drives.Count > 0 ? drives[0] : null);
+        }
+
+        /// <summary>
+        /// Remembers the drive's path under the setting; nothing without a drive.
+        /// </summary>
+        public static void StoreSelectedDrive(string sProjectID, string sSetting, AdavDrive drive)
+        {
+            if (drive != null)
+                AppInfo.ValueStore.StoreString(driveSettingName(sProjectID, sSetting), drive.Path);
+        }
+
+        private static string driveSettingName(string sProjectID, string sSetting)
+        {
+            return Constants.Registry_Drive_Settings.Replace("%PROJECTID%", sProjectID).Replace("%SETTING%", sSetting);
         }
 
         /// <summary>

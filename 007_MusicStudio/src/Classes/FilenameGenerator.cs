@@ -38,10 +38,13 @@ namespace MusicStudio.Classes
         public static string ReplaceTrackValuesInFormatString(MusicTrack track, string format, bool bFileNameSafe)
         {
             string title = track.Title ?? "";
+            // The name of the source file without its extension: the pattern gives the name, the
+            // caller adds the extension of the output.
+            string name = Path.GetFileNameWithoutExtension(track.Filename ?? "");
             string[,] tokens =
             {
-                { "%TITLE_OR_FILENAME%", title.Length > 0 ? title : track.Filename },
-                { "%FILENAME%", track.Filename },
+                { "%TITLE_OR_FILENAME%", title.Length > 0 ? title : name },
+                { "%FILENAME%", name },
                 { "%TRACK%", track.TrackNumber },
                 { "%ARTIST%", track.DisplayArtist },
                 { "%TITLE%", title },

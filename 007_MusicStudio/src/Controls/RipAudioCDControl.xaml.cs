@@ -15,12 +15,11 @@ using Common.Logging.Interfaces;
 using FreeDB.Interop;
 
 using MusicStudio.Classes;
-using MusicStudio.Classes.ProjectSettings;
 using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 
 using Peru;
-using Peru.Log;
+using static Peru.Log;
 using Peru.ObjectModel;
 
 using System;
@@ -582,10 +581,10 @@ namespace MusicStudio.Controls
          // other confirmed result loads the cover.
          if (dialog.HandleShowModal())
          {
-            String selectedUriString = dialog.CoverUriString;
+            string selectedUriString = dialog.CoverUriString;
             if (selectedUriString == null)
             {
-               MusicStudioMessagebox.ShowMessage(Utils.FindAnchestor<System.Windows.Window>(this, bUseVisualTreeHelper: false),
+               MusicStudioMessagebox.ShowMessage(MusicStudio.Classes.Utils.FindAnchestor<System.Windows.Window>(this, bUseVisualTreeHelper: false),
                                                  Lang._("MusicStudio.Messages.Information.Caption", "Information"),
                                                  Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoFileSelected",
                                                  "Could not set cover artwork. Please try again and select a valid image file."));
@@ -600,12 +599,12 @@ namespace MusicStudio.Controls
       /// Turns the chosen URI string into a cover object and shows it only if it loaded OK. Any
       /// exception is logged and swallowed, so a bad URI leaves the current cover unchanged.
       /// </summary>
-      private void updateTrackCoverArtwork(String coverUri)
+      private void updateTrackCoverArtwork(string coverUri)
       {
          Uri coverPeruUri = null;
          try
          {
-            coverPeruUri = Utils.PeruUriFromString(coverUri);
+            coverPeruUri = MusicStudio.Classes.Utils.PeruUriFromString(coverUri);
             if (!BaseObject.IsNullOrNull(coverPeruUri))
             {
                var coverCoverArtWork = new TrackCoverArtWork(coverPeruUri);
@@ -842,7 +841,12 @@ namespace MusicStudio.Controls
             {
                var comboBoxItem = GenreBox.ItemContainerGenerator.ContainerFromItem(item) as ComboBoxItem;
                if (comboBoxItem != null && comboBoxItem.IsHighlighted)
-                  GenreListHelper.DeleteGenreIfUserDefined(item as String);
+               {
+                  GenreListHelper.DeleteGenreIfUserDefined(item as string);
+                  // The list just changed under the loop, and the typed text stays.
+                  e.Handled = true;
+                  return;
+               }
             }
          }
       }

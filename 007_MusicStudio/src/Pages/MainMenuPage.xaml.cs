@@ -183,6 +183,31 @@ namespace MusicStudio.Pages
                     startJob(new TrackMixerProject(buttonType == MainMenuPageButtonTypeEnum.TRACK_MIXER_ADVANCED),
                              () => new IWizardPage[] { new SelectFilesPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
                     break;
+                case MainMenuPageButtonTypeEnum.RIP_DISC:
+                case MainMenuPageButtonTypeEnum.QUICK_RIP_DISC:
+                    startJob(new RipAudioCDProject(buttonType == MainMenuPageButtonTypeEnum.QUICK_RIP_DISC), () => new IWizardPage[] {
+                        new DriveSelectionPage(Types.DriveType.READ), new RipAudioCDPage(), new CodecPage(null), new OutputPage(), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.BURN_AUDIO:
+                    startJob(new BurnAudioCDProject(), () => new IWizardPage[] {
+                        new SelectFilesPage(), new DriveSelectionPage(Types.DriveType.WRITE), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.BURN_COPY_AUDIO:
+                    // The first progress page buffers the source disc, the second burns the copy.
+                    startJob(new CopyAudioCDProject(), () => new IWizardPage[] {
+                        new DriveSelectionPage(Types.DriveType.READ), new RipAudioCDPage(), new ProgressPage(), new DriveSelectionPage(Types.DriveType.WRITE), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.BURN_MP3:
+                case MainMenuPageButtonTypeEnum.BURN_WMA:
+                    // The codec page offers only the format of the button (the factory's own codec object).
+                    ICodec forcedCodec = CodecFactory.FindCodecById(buttonType == MainMenuPageButtonTypeEnum.BURN_MP3 ? "mp3" : "wma");
+                    startJob(new BurnFormatProject(false), () => new IWizardPage[] {
+                        new SelectFilesPage(), new CodecPage(forcedCodec), new DriveSelectionPage(Types.DriveType.WRITE), new ProgressPage() });
+                    break;
+                case MainMenuPageButtonTypeEnum.BURN_MIXED:
+                    startJob(new BurnFormatProject(true), () => new IWizardPage[] {
+                        new SelectFilesPage(), new DriveSelectionPage(Types.DriveType.WRITE), new ProgressPage() });
+                    break;
                 // The issue that brings a job in adds its case here, e.g.
                 // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
                 case MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES: StartEditFiles(null); break;

@@ -5,6 +5,7 @@ namespace Common.Logging.Interfaces
 {
     public interface ILog
     {
+        void Debug(string text);
         void Info(string text);
         void Warning(string text);
         void Error(string text);

@@ -16,6 +16,7 @@ namespace Common.Logging.Classes
                 this.className = className;
             }
 
+            public void Debug(string text) { LogManager.Instance.Write("DEBUG", className, text); }
             public void Info(string text) { LogManager.Instance.Write("INFO", className, text); }
             public void Warning(string text) { LogManager.Instance.Write("WARNING", className, text); }
             public void Error(string text) { LogManager.Instance.Write("ERROR", className, text); }

@@ -68,20 +68,20 @@ namespace MusicStudio.Classes.Worker
                 Types.ProgressType progressType = Types.ProgressType.UNKNOWN;
                 string progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.please_wait", "Please wait...");
 
-                // The burn library reports erasing with the BURNING action, so eraseDisc decides
-                // whether BURNING is shown as erasing or as writing. Any other action keeps
+                // The burn library reports erasing with the PROJECTWRITE action, so eraseDisc decides
+                // whether PROJECTWRITE is shown as erasing or as writing. Any other action keeps
                 // UNKNOWN and the please-wait text.
-                if (action == Adav2.Interop.Types.Actions.BUFFERING)
+                if (action == Adav2.Interop.Types.Actions.PROJECTPREBUFFERING)
                 {
                     progressType = Types.ProgressType.BUFFERING;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.buffering", "Buffering...");
                 }
-                else if (action == Adav2.Interop.Types.Actions.BURNING && this.eraseDisc)
+                else if (action == Adav2.Interop.Types.Actions.PROJECTWRITE && this.eraseDisc)
                 {
                     progressType = Types.ProgressType.ERASEDISC;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.erasedisc", "Erasing Disc...");
                 }
-                else if (action == Adav2.Interop.Types.Actions.BURNING && !this.eraseDisc)
+                else if (action == Adav2.Interop.Types.Actions.PROJECTWRITE && !this.eraseDisc)
                 {
                     progressType = Types.ProgressType.BURNAUDIOCD;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.burnaudiocd", "Burning Audio CD...");
@@ -98,7 +98,7 @@ namespace MusicStudio.Classes.Worker
                     this.fireProgress(progressType, progressText, 0);
                 }
             }
-            // Returning false once Aborted is set asks the library to stop. An ABORT error code
+            // Returning false once Aborted is set asks the library to stop. An ABORTED error code
             // that reaches DoExecute is then logged as a user abort and not rethrown.
             return !this.Aborted;
         }
@@ -165,7 +165,7 @@ namespace MusicStudio.Classes.Worker
                     this.audioProject.WriteMode = burnProject.ProjectWriteMode;
                     // Track-at-once mode always burns with no pause, whatever pause the
                     // constructor took from the project.
-                    if (burnProject.ProjectWriteMode == Adav2.Interop.Types.WriteModes.TAO)
+                    if (burnProject.ProjectWriteMode == Adav2.Interop.Types.WriteModes.ADAV_WRITEMODE_TAO)
                     {
                         // set it to zero for TAO mode.
                         this.trackPauseSeconds = 0.0;
@@ -192,14 +192,14 @@ namespace MusicStudio.Classes.Worker
 
                 // Burn the audio CD.
                 log.Info("BurnAudioCDWorker - Writing: start");
-                // Progress from this call arrives through writer_ProgressCallback as BURNING with
+                // Progress from this call arrives through writer_ProgressCallback as PROJECTWRITE with
                 // eraseDisc false.
                 AdavHelper.BurnProjectToTargetDisc(this.audioProject, drive);
             }
             catch (Adav2.Interop.ADAVException exc)
             {
                 // Check for a user abort.
-                if (exc.ErrorCode == Adav2.Interop.Types.Results.ABORT)
+                if (exc.ErrorCode == Adav2.Interop.Types.Results.ABORTED)
                 {
                     // abort by the user, so do not write error log.
                     if (this.eraseDisc)

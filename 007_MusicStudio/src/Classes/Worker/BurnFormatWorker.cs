@@ -11,7 +11,6 @@ using System;
 using Peru;
 using PeruUri = Peru.Uri;
 using Ash_Lang2.Interop;
-using Adav2.Interop.Types;
 using MusicStudio.Interop.Classes;
 
 using MusicStudio.Interfaces;
@@ -80,17 +79,17 @@ namespace MusicStudio.Classes.Worker
                 Types.ProgressType progressType = Types.ProgressType.UNKNOWN;
                 string progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.please_wait", "Please wait...");
 
-                if (action == Adav2.Interop.Types.Actions.BUFFERING)
+                if (action == Adav2.Interop.Types.Actions.PROJECTPREBUFFERING)
                 {
                     progressType = Types.ProgressType.BUFFERING;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.buffering", "Buffering...");
                 }
-                else if (action == Adav2.Interop.Types.Actions.BURNING && this.eraseDisc)
+                else if (action == Adav2.Interop.Types.Actions.PROJECTWRITE && this.eraseDisc)
                 {
                     progressType = Types.ProgressType.ERASEDISC;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.erasedisc", "Erasing Disc...");
                 }
-                else if (action == Adav2.Interop.Types.Actions.BURNING && !this.eraseDisc)
+                else if (action == Adav2.Interop.Types.Actions.PROJECTWRITE && !this.eraseDisc)
                 {
                     progressType = Types.ProgressType.BURNAUDIOCD;
                     progressText = Ash_Lang2.Interop.Lang._("MusicStudio.burnaudiocdworker.progresstext.burnaudiofiles", "Burning Audio Files...");
@@ -350,7 +349,7 @@ namespace MusicStudio.Classes.Worker
             catch (Adav2.Interop.ADAVException exc)
             {
                 // Check for a user abort.
-                if (exc.ErrorCode == Adav2.Interop.Types.Results.ABORT)
+                if (exc.ErrorCode == Adav2.Interop.Types.Results.ABORTED)
                 {
                     // abort by the user, so do not write error log.
                     if (this.eraseDisc)
