@@ -53,12 +53,6 @@ File* newFile(const std::string& uri) {
 
 std::string absolute(const char16_t* path) { return fs::absolute(utf8(path)).lexically_normal().string(); }
 
-template <class T> void* itemAt(const std::vector<T*>& list, int32_t i) {
-    if (i < 0 || size_t(i) >= list.size()) return nullptr;
-    list[i]->addRef();
-    return handle(list[i]);
-}
-
 // A bad index appends.
 template <class T> int32_t insertAt(std::vector<T*>& list, int32_t i, void* item) {
     T* o = as<T>(item);

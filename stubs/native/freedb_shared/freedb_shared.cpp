@@ -608,9 +608,7 @@ PERU_EXPORT int32_t FreeDB_AudioCDInfo_getTrackInfoCount(void* h) {
 
 PERU_EXPORT void* FreeDB_AudioCDInfo_getTrackInfo(void* h, int32_t i) {
     CDInfo* c = as<CDInfo>(h);
-    if (!c || i < 0 || size_t(i) >= c->tracks.size()) return nullptr;
-    c->tracks[i]->addRef();
-    return static_cast<Object*>(c->tracks[i]);
+    return c ? itemAt(c->tracks, i) : nullptr;
 }
 
 // AudioTrackInfo

@@ -67,6 +67,13 @@ template <class T> T* as(void* handle) {
     return handle ? dynamic_cast<T*>(static_cast<Object*>(handle)) : nullptr;
 }
 
+// +1 item of a list, nullptr for a bad index.
+template <class T> void* itemAt(const std::vector<T*>& list, int32_t i) {
+    if (i < 0 || size_t(i) >= list.size()) return nullptr;
+    list[i]->addRef();
+    return static_cast<Object*>(list[i]);
+}
+
 // +1 string object for managed Peru.String, or nullptr for a null text.
 void* newString(const std::u16string& text);
 void* newString(const std::string& utf8);

@@ -166,9 +166,7 @@ PERU_EXPORT int32_t playlist_shared_Playlist_getItemsCount(void* playlist) {
 
 PERU_EXPORT void* playlist_shared_Playlist_getItemAt(void* playlist, int32_t index) {
     Playlist* pl = as<Playlist>(playlist);
-    if (!pl || index < 0 || size_t(index) >= pl->items.size()) return nullptr;
-    pl->items[index]->addRef();
-    return handle(pl->items[index]);
+    return pl ? itemAt(pl->items, index) : nullptr;
 }
 
 PERU_EXPORT int32_t playlist_shared_Playlist_addItem(void* playlist, void* item) {

@@ -47,9 +47,7 @@ template <class T> int32_t itemCount(void* handle) {
 // +1 item, nullptr for a bad index.
 template <class T> void* itemAt(void* handle, int32_t i) {
     T* list = peru::as<T>(handle);
-    if (!list || i < 0 || size_t(i) >= list->items.size()) return nullptr;
-    list->items[i]->addRef();
-    return list->items[i];
+    return list ? peru::itemAt(list->items, i) : nullptr;
 }
 
 // The portal behind a handle if it is of that kind.
