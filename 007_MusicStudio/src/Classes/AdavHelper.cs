@@ -71,6 +71,7 @@ namespace MusicStudio.Classes
             DiscEraser eraser = new DiscEraser(eraseProject);
             eraser.ProgressCallback += forwardProgress;
             eraser.Erase();
+            System.GC.KeepAlive(eraser);
             drive.Reload();
         }
 
@@ -84,6 +85,7 @@ namespace MusicStudio.Classes
             DiscWriter writer = new DiscWriter(discProject);
             writer.ProgressCallback += forwardProgress;
             writer.Write();
+            System.GC.KeepAlive(writer);
             target.SelectedTargetDrive.BaseDrive.Reload();
         }
 

@@ -207,6 +207,7 @@ namespace MusicStudio.Pages
 				{
 					ICodec codec = selectedButton.DataContext as ICodec;
 					selected_codec.Codec = codec;
+					AppInfo.GetProjectAs<IMusicTracks>()?.updateEstimatedSize();
 					NavigateToCodecSettingsPage(codec.SettingsPage);
 				}
 			}
@@ -293,6 +294,7 @@ namespace MusicStudio.Pages
 				{
 					// open the selected settings codec page
 					selected_codec.Codec = codec;
+					AppInfo.GetProjectAs<IMusicTracks>()?.updateEstimatedSize();
 
 					if(selectedButton != null && selectedButton != button)
 						selectedButton.IsChecked = false;

@@ -2,7 +2,7 @@
  * The page where the output goes: the folder (ISelectedOutputFolder; the user's Music folder when
  * none is set), the name of a single output file (ISelectedFilename) and the name pattern of many
  * (IOutputFormat: file-name pattern and, optionally, a subfolder pattern, shown for the first
- * checked track). IOutputPageSelection decides which patterns may be changed, and whether the user
+ * checked track, and the folder tree of all checked tracks). IOutputPageSelection decides which patterns may be changed, and whether the user
  * may keep folders and names as they are. The values go to the project when the page is left;
  * Next needs a folder, a valid file name and a pattern.
  */
@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows;
 using Ash_Lang2.Interop;
 using MusicStudio.Classes;
+using MusicStudio.Classes.Projects;
 using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 
@@ -27,6 +28,7 @@ namespace MusicStudio.Pages
         /// </summary>
         private readonly OutputPagesChangeOptions m_changeOptions = OutputPagesChangeOptions.ChangeFolders | OutputPagesChangeOptions.ChangeFilenames;
         private bool m_bFilling;
+        private OutputFormatProjectHelper.OutputFolderTreeWorker m_folderTreeWorker;
 
         public OutputPage()
         {
@@ -136,6 +138,7 @@ namespace MusicStudio.Pages
             FileFormatBox.IsEnabled = !bKeepAll && (m_changeOptions & OutputPagesChangeOptions.ChangeFilenames) != 0;
             CreateSubfolderBox.IsEnabled = !bKeepAll && (m_changeOptions & OutputPagesChangeOptions.ChangeFolders) != 0;
             SubfolderBox.IsEnabled = CreateSubfolderBox.IsEnabled && CreateSubfolderBox.IsChecked == true;
+            updateFolderTree();
 
             MusicTrack track = AppInfo.GetProjectAs<IMusicTracks>()?.Tracks.FirstOrDefault(t => t.IsChecked);
             if (track == null || bKeepAll)
@@ -147,6 +150,25 @@ namespace MusicStudio.Pages
             ICodec codec = AppInfo.GetProjectAs<ISelectedCodec>()?.Codec;
             string extension = codec != null ? codec.FileExtension[0] : Path.GetExtension(track.Filename);
             PreviewText.Text = Lang._("MusicStudio.Pages.OutputPage.Preview", "For example:") + " " + FilenameGenerator.Generate(track, pattern) + extension;
+        }
+
+        /// <summary>
+        /// Rebuilds the folder tree of the subfolder pattern off the UI thread. A run still going is
+        /// cancelled; only the newest run's tree is shown.
+        /// </summary>
+        private void updateFolderTree()
+        {
+            if (m_folderTreeWorker != null && m_folderTreeWorker.IsBusy)
+                m_folderTreeWorker.CancelAsync();
+            FolderTree.Visibility = SubfolderBox.IsEnabled ? Visibility.Visible : Visibility.Collapsed;
+            var worker = new OutputFormatProjectHelper.OutputFolderTreeWorker(SubfolderBox.IsEnabled, AppInfo.GetProjectAs<IMusicTracks>(), SubfolderBox.Text.Trim(), AppInfo.IsDesignMode, null);
+            worker.OnNewOutputFolderTree += (sender, tree, userData) => Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                if (sender == m_folderTreeWorker && tree != null)
+                    FolderTree.ItemsSource = tree;
+            }));
+            m_folderTreeWorker = worker;
+            worker.RunWorkerAsync();
         }
     }
 }

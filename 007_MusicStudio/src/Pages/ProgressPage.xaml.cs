@@ -155,8 +155,10 @@ namespace MusicStudio.Pages
             if (m_worker != null)
             {
                 ProgressBar.Value = m_worker.Aborted || m_worker.LastError != null ? ProgressBar.Value : 1.0;
-                text += Environment.NewLine + Lang._("MusicStudio.Pages.ProgressPage.Result.Files", "Files done: %DONE%, failed: %FAILED%")
-                    .Replace("%DONE%", m_worker.DoneFiles.Count.ToString()).Replace("%FAILED%", m_worker.FailedFiles.Count.ToString());
+                // A worker that reports no files (an audio-CD burn or copy) ends on its message alone.
+                if (m_worker.DoneFiles.Count + m_worker.FailedFiles.Count > 0)
+                    text += Environment.NewLine + Lang._("MusicStudio.Pages.ProgressPage.Result.Files", "Files done: %DONE%, failed: %FAILED%")
+                        .Replace("%DONE%", m_worker.DoneFiles.Count.ToString()).Replace("%FAILED%", m_worker.FailedFiles.Count.ToString());
                 foreach (string file in m_worker.FailedFiles)
                     text += Environment.NewLine + "  " + Utils.PeruUriToDisplayPath(new Peru.Uri(file), true, true);
             }

@@ -209,7 +209,7 @@ namespace MusicStudio.Classes.Projects
 
                // The added size is computed here and stored on the track, so that a later removal
                // can subtract exactly that amount.
-               if (this.EstimateType == EstimateType.CODEC && this is ISelectedCodec)
+               if (this.EstimateType == EstimateType.CODEC && (this as ISelectedCodec)?.Codec != null)
                {
                   ICodec codec = (this as ISelectedCodec).Codec;
                   track.EstimatedFileSize = calcEstimatedFileSize(track, codec);
