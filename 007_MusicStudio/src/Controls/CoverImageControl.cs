@@ -1,6 +1,6 @@
 /*
  * A cover picture with buttons to load it from an image file, to remove it and to search it on
- * Discogs. CoverChanged is raised when the user changes the cover; without a cover the placeholder
+ * Discogs. CoverChanged is raised whenever the cover is set; without a cover the placeholder
  * image of the resources is shown. The data provider tells the cover search what to look for.
  */
 using System;
@@ -28,7 +28,7 @@ namespace MusicStudio.Controls
             Button loadButton = new Button { Content = Lang._("MusicStudio.Controls.CoverImageControl.Load", "Load..."), Margin = new Thickness(2) };
             loadButton.Click += (sender, e) => loadCoverFromFile();
             Button removeButton = new Button { Content = Lang._("MusicStudio.Controls.CoverImageControl.Remove", "Remove"), Margin = new Thickness(2) };
-            removeButton.Click += (sender, e) => changeCover(null);
+            removeButton.Click += (sender, e) => CoverArt = null;
             Button searchButton = new Button { Content = Lang._("MusicStudio.Controls.CoverImageControl.Search", "Search..."), Margin = new Thickness(2) };
             searchButton.Click += (sender, e) => searchCover();
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
@@ -54,6 +54,7 @@ namespace MusicStudio.Controls
             {
                 m_coverArt = value;
                 showCover();
+                CoverChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -61,12 +62,6 @@ namespace MusicStudio.Controls
         {
             m_image.Source = (m_coverArt != null && m_coverArt.IsOk) ? m_coverArt.CoverImage
                 : Application.Current?.Resources["MusicStudio.Style.AudioCDCoverImage"] as ImageSource;
-        }
-
-        private void changeCover(TrackCoverArtWork cover)
-        {
-            CoverArt = cover;
-            CoverChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -106,7 +101,7 @@ namespace MusicStudio.Controls
                     Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.Text", "The image could not be loaded."));
                 return;
             }
-            changeCover(cover);
+            CoverArt = cover;
         }
     }
 }
