@@ -104,10 +104,10 @@ namespace MusicStudio.Classes.Editor
         public void HandleSpeedChanged(double fOldSpeedFactor)
         {
             // Call this after the speed has changed, passing the old factor; each modifier's
-            // offset from SourceStartTime is scaled by new over old speed, as is its duration.
+            // offset from SourceStartTime is scaled by old over new speed, as is its duration.
             // Example: source start 2, old speed 1, new speed 2, and a modifier at 5 lasting 1
-            // moves to (5-2)*2+2 = 8 and lasts 2.
-            double fDiffFactor = this.SpeedFactor / fOldSpeedFactor;
+            // moves to (5-2)*0.5+2 = 3.5 and lasts 0.5.
+            double fDiffFactor = fOldSpeedFactor / this.SpeedFactor;
             foreach (ITrackModifier modifier in TrackModifier)
             {
                 modifier.Timestamp = (modifier.Timestamp - this.SourceStartTime) * fDiffFactor + this.SourceStartTime;
