@@ -27,8 +27,8 @@ namespace MusicStudio {
     private bool m_bNavigating;
 
     /// <summary>
-    /// Raised when the window is about to close. Each handler gets its own arguments, so a handler
-    /// that always writes Cancel cannot drop another one's veto.
+    /// Raised when the window is about to close, with its own arguments for each handler; any
+    /// handler that cancels keeps the window open.
     /// </summary>
     public event CancelEventHandler MainWindowClosing;
 

@@ -843,7 +843,7 @@ namespace MusicStudio.Controls
                if (comboBoxItem != null && comboBoxItem.IsHighlighted)
                {
                   GenreListHelper.DeleteGenreIfUserDefined(item as string);
-                  // The list just changed under the loop, and the typed text stays.
+                  // Deleting changed the list, so the loop ends; handling the key keeps the text.
                   e.Handled = true;
                   return;
                }

@@ -177,8 +177,7 @@ namespace MusicStudio.Dialogs
 				object oBmp = e.Data.GetData(DataFormats.Bitmap, true);
 				try
 				{
-					// WPF hands over a BitmapSource, which is stored as it is; only a
-					// System.Drawing bitmap is converted first.
+					// A BitmapSource is stored as it is; a System.Drawing bitmap is converted to one.
 					BitmapSource sourceImage = oBmp as BitmapSource;
 					System.Drawing.Bitmap bmp = oBmp as System.Drawing.Bitmap;
 					if (null != bmp)

@@ -11,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
 using Common;
-using Common.Logging.Classes;
-using Common.Logging.Interfaces;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
@@ -23,7 +21,6 @@ namespace MusicStudio.Pages
 {
     public partial class MainMenuPage : WizardPage
     {
-        private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
         private CoverEditorPage coverEditorPage;
 
         /// <summary>
@@ -208,8 +205,6 @@ namespace MusicStudio.Pages
                     startJob(new BurnFormatProject(true), () => new IWizardPage[] {
                         new SelectFilesPage(), new DriveSelectionPage(Types.DriveType.WRITE), new ProgressPage() });
                     break;
-                // The issue that brings a job in adds its case here, e.g.
-                // case MainMenuPageButtonTypeEnum.X: startJob(new XProject(), () => new IWizardPage[] { new FirstPage(), ... }); break;
                 case MainMenuPageButtonTypeEnum.MODIFY_EDIT_FILES: StartEditFiles(null); break;
                 case MainMenuPageButtonTypeEnum.VIDEO2MUSIC: startJob(new Video2MusicProject(), () => editorPages(new EditTracksPage(EditTracksPage.DialogModeEnum.Video2AudioMode, null))); break;
                 case MainMenuPageButtonTypeEnum.AUDIO_SPLITTER: startJob(new CutRoomProject(), () => editorPages(new CutRoomEditorPage())); break;
@@ -218,9 +213,6 @@ namespace MusicStudio.Pages
                 case MainMenuPageButtonTypeEnum.RECORD:
                 case MainMenuPageButtonTypeEnum.RECORD_ALL: startJob(new RecordProject(false), recordPages); break;
                 case MainMenuPageButtonTypeEnum.RECORD_LOOPBACK: startJob(new RecordProject(true), recordPages); break;
-                default:
-                    log.Info("no job is joined to the main-menu button " + buttonType + " yet");
-                    break;
             }
         }
 
