@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Interop;
+using Ash_Inet;
 using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;
@@ -84,14 +85,11 @@ namespace MusicStudio {
     }
 
     /// <summary>
-    /// The "contact us" request of the service menu. The maker's report service is not part of
-    /// this program, so the request (and its two options) is logged and the user told.
+    /// The "contact us" request of the service menu, handed with its two options to the maker's
+    /// report service.
     /// </summary>
     public void SendReport(bool bOption1, bool bOption2) {
-      log.Info("SendReport(" + bOption1 + ", " + bOption2 + ")");
-      MessageBox.Show(this,
-        Lang._("MusicStudio.MainWindow.Message.SendReport.Text", "Sending a report is not available in this version."),
-        Codeman.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information);
+      AshInetManager.SendReport(bOption1, bOption2);
     }
 
     /// <summary>

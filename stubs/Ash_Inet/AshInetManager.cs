@@ -1,5 +1,5 @@
-// Stand-in for the maker's Ash_Inet library: AshInetManager, the maker's web pages. No address of them is known
-// here, so nothing is opened, and a purchase ("buynow") is refused.
+// Stand-in for the maker's Ash_Inet library: AshInetManager, the maker's web pages and report service. No address
+// of them is known here, so nothing is opened or sent, and a purchase ("buynow") is refused.
 using System.Diagnostics;
 
 namespace Ash_Inet
@@ -14,6 +14,11 @@ namespace Ash_Inet
         public static void OpenWebTargetInBrowser(string target)
         {
             OpenWebTargetInBrowser2(target, string.Empty);
+        }
+
+        public static void SendReport(bool bOption1, bool bOption2)
+        {
+            Trace.TraceWarning("Ash_Inet: the report service (" + bOption1 + ", " + bOption2 + ") is not available");
         }
     }
 }
