@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Interop;
+using Ash_Inet;
 using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;
@@ -27,8 +28,8 @@ namespace MusicStudio {
     private bool m_bNavigating;
 
     /// <summary>
-    /// Raised when the window is about to close. Each handler gets its own arguments, so a handler
-    /// that always writes Cancel cannot drop another one's veto.
+    /// Raised when the window is about to close, with its own arguments for each handler; any
+    /// handler that cancels keeps the window open.
     /// </summary>
     public event CancelEventHandler MainWindowClosing;
 
@@ -84,14 +85,11 @@ namespace MusicStudio {
     }
 
     /// <summary>
-    /// The "contact us" request of the service menu. The maker's report service is not part of
-    /// this program, so the request (and its two options) is logged and the user told.
+    /// The "contact us" request of the service menu, handed with its two options to the maker's
+    /// report service.
     /// </summary>
     public void SendReport(bool bOption1, bool bOption2) {
-      log.Info("SendReport(" + bOption1 + ", " + bOption2 + ")");
-      MessageBox.Show(this,
-        Lang._("MusicStudio.MainWindow.Message.SendReport.Text", "Sending a report is not available in this version."),
-        Codeman.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information);
+      AshInetManager.SendReport(bOption1, bOption2);
     }
 
     /// <summary>
