@@ -1,6 +1,9 @@
-// Stand-in for the maker's native audio engine: file formats told from the content, and the decoders that read them.
+// Stand-in for the maker's native audio engine: file formats told from the content, and the decoders that read them
+// (WAV, MP3, Ogg Vorbis and Opus here; the first audio stream of any other file through the ffmpeg program).
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using NLayer;
 using NVorbis;
@@ -81,7 +84,8 @@ namespace MusicStudio.Interop.Audio
         }
 
         /// <summary>
-        /// A decoder for the file; throws when it cannot be read or its format cannot be decoded.
+        /// A decoder for the file; throws when it cannot be read or its format cannot be decoded. Of a format not
+        /// decoded here, ffmpeg writes the first audio stream to a temporary WAV file, deleted with the reader.
         /// </summary>
         public static SampleReader Open(string path)
         {
@@ -97,7 +101,37 @@ namespace MusicStudio.Interop.Audio
                 case ContentType.Opus:
                     return new OpusReader(File.OpenRead(path));
                 default:
-                    throw new InvalidDataException("The format of '" + path + "' cannot be decoded.");
+                    string wav = Path.GetTempFileName();
+                    try
+                    {
+                        Ffmpeg("-i", path, "-map", "0:a:0", "-f", "wav", wav);
+                        return new WavReader(new FileStream(wav, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose));
+                    }
+                    catch
+                    {
+                        File.Delete(wav);
+                        throw;
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Runs the ffmpeg program (output files are overwritten); throws with its messages when it fails.
+        /// </summary>
+        public static void Ffmpeg(params string[] arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("ffmpeg", "-nostdin -v error -y "
+                + string.Join(" ", arguments.Select(a => "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(info))
+            {
+                string errors = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new InvalidDataException("ffmpeg failed: " + errors.Trim());
             }
         }
     }

@@ -1,4 +1,5 @@
-// Stand-in for the maker's native audio engine: the encoders behind AudioFormat (RIFF/WAVE PCM, Ogg Vorbis).
+// Stand-in for the maker's native audio engine: the encoders behind AudioFormat (RIFF/WAVE PCM, Ogg Vorbis; MP3, AAC,
+// WMA and FLAC through the ffmpeg program; APE, which ffmpeg cannot encode, stays RIFF/WAVE PCM under its name).
 using System;
 using System.IO;
 using Encoding = System.Text.Encoding;
@@ -92,6 +93,38 @@ namespace MusicStudio.Interop.Audio
     }
 
     /// <summary>
+    /// MP3, AAC, WMA or FLAC, by the file's extension: the PCM is written as RIFF/WAVE, which ffmpeg encodes into that
+    /// format (the lossy ones at the given bit rate) when the file is finished.
+    /// </summary>
+    internal class FfmpegWriter : WavWriter
+    {
+        private readonly string path;
+        private readonly int bitRate;
+
+        public FfmpegWriter(Stream stream, string path, int sampleRate, int channels, int bytesPerSample, int bitRate)
+            : base(stream, sampleRate, channels, bytesPerSample)
+        {
+            this.path = path;
+            this.bitRate = bitRate;
+        }
+
+        protected override void Finish()
+        {
+            base.Finish();
+            string encoded = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(path));
+            try
+            {
+                AudioFile.Ffmpeg("-i", path, "-b:a", bitRate.ToString(), encoded);
+                File.Copy(encoded, path, true);
+            }
+            finally
+            {
+                File.Delete(encoded);
+            }
+        }
+    }
+
+    /// <summary>
     /// Ogg Vorbis through OggVorbisEncoder (variable bit rate).
     /// </summary>
     internal class VorbisWriter : SampleWriter
@@ -116,10 +149,17 @@ namespace MusicStudio.Interop.Audio
             return 1f;
         }
 
+        /// <summary>
+        /// For one channel the quality is raised to the next one OggVorbisEncoder writes a faithful stream with: below
+        /// 0.05 (22.05 kHz), from 0.2 to 0.5 and from 0.6 to 0.8 (32 kHz and above) its stream is unreadable or noise.
+        /// </summary>
         public VorbisWriter(Stream stream, int sampleRate, int channels, float quality)
         {
             this.stream = stream;
             this.channels = channels;
+            if (channels == 1)
+                quality = quality < 0.05f ? 0.05f : quality >= 0.2f && quality < 0.5f ? 0.5f
+                    : quality >= 0.6f && quality < 0.8f ? 0.8f : quality;
             VorbisInfo info = VorbisInfo.InitVariableBitRate(channels, sampleRate, quality);
             ogg.PacketIn(HeaderPacketBuilder.BuildInfoPacket(info));
             ogg.PacketIn(HeaderPacketBuilder.BuildCommentsPacket(new Comments()));

@@ -12,7 +12,9 @@ namespace MusicStudio.Interop.Classes
             None,
             Pcm,
             Vorbis,
-            Opus
+            Opus,
+            Ffmpeg,
+            Flac
         }
 
         private readonly string path;
@@ -23,8 +25,9 @@ namespace MusicStudio.Interop.Classes
 
         /// <summary>
         /// Describes the file to write; nothing is written before AudioEncoder.Encode. The encoder is chosen by the
-        /// file's extension: .ogg/.oga Ogg Vorbis, .opus Ogg Opus, .wav PCM; .mp3 .flac .ape .aac .m4a .mp4 .wma
-        /// cannot be encoded here, so their PCM is written in a RIFF/WAVE container under the requested name.
+        /// file's extension: .ogg/.oga Ogg Vorbis, .opus Ogg Opus, .wav PCM; .mp3 MP3, .aac .m4a .mp4 AAC, .wma WMA and
+        /// .flac FLAC through ffmpeg; .ape cannot be encoded (ffmpeg has no APE encoder), so its PCM is written in a
+        /// RIFF/WAVE container under the requested name.
         /// </summary>
         public AudioFormat(Peru.Uri file, int sampleRate, int channels, int bytesPerSample, double audioQuality,
             int bitRateNominal, int bitRateMin, int bitRateMax)
@@ -36,14 +39,18 @@ namespace MusicStudio.Interop.Classes
             switch (Path.GetExtension(path).ToLowerInvariant())
             {
                 case ".wav":
-                case ".mp3":
-                case ".flac":
                 case ".ape":
+                    encoding = Encoding.Pcm;
+                    break;
+                case ".mp3":
                 case ".aac":
                 case ".m4a":
                 case ".mp4":
                 case ".wma":
-                    encoding = Encoding.Pcm;
+                    encoding = Encoding.Ffmpeg;
+                    break;
+                case ".flac":
+                    encoding = Encoding.Flac;
                     break;
                 case ".ogg":
                 case ".oga":
@@ -65,11 +72,15 @@ namespace MusicStudio.Interop.Classes
             BytesPerSample = bytesPerSample;
         }
 
+        private bool lossy
+        {
+            get { return encoding == Encoding.Vorbis || encoding == Encoding.Opus || encoding == Encoding.Ffmpeg; }
+        }
+
         public bool IsOk
         {
             get
             {
-                bool lossy = encoding == Encoding.Vorbis || encoding == Encoding.Opus;
                 return encoding != Encoding.None && SampleRate > 0 && Channels > 0 && BytesPerSample >= 1 && BytesPerSample <= 4
                     && (!lossy || bitRateNominal > 0 || (encoding == Encoding.Vorbis && audioQuality > 0 && audioQuality <= 1));
             }
@@ -87,13 +98,13 @@ namespace MusicStudio.Interop.Classes
         internal int BytesPerSample { get; }
 
         /// <summary>
-        /// Bit/s: the nominal bit rate for Ogg Vorbis/Opus, else PCM's rate × channels × bytes × 8.
+        /// Bit/s: the nominal bit rate for Ogg Vorbis/Opus, MP3, AAC and WMA, else PCM's rate × channels × bytes × 8.
         /// </summary>
         public int BitRate
         {
             get
             {
-                if ((encoding == Encoding.Vorbis || encoding == Encoding.Opus) && bitRateNominal > 0)
+                if (lossy && bitRateNominal > 0)
                     return bitRateNominal;
                 return SampleRate * Channels * BytesPerSample * 8;
             }
@@ -112,7 +123,7 @@ namespace MusicStudio.Interop.Classes
         /// </summary>
         public long getEstimatedFileSize(double seconds)
         {
-            if (encoding == Encoding.Pcm)
+            if (!lossy)
                 return (long)((double)SampleRate * Channels * BytesPerSample * seconds) + 44;
             return (long)(BitRate * seconds / 8);
         }
@@ -134,6 +145,10 @@ namespace MusicStudio.Interop.Classes
                         break;
                     case Encoding.Opus:
                         writer = new OpusWriter(stream, SampleRate, Channels, bitRateNominal);
+                        break;
+                    case Encoding.Ffmpeg:
+                    case Encoding.Flac:
+                        writer = new FfmpegWriter(stream, path, SampleRate, Channels, BytesPerSample, BitRate);
                         break;
                     default:
                         writer = new WavWriter(stream, SampleRate, Channels, BytesPerSample);
