@@ -150,8 +150,9 @@ namespace MusicStudio.Interop.Audio
         }
 
         /// <summary>
-        /// For one channel the quality is raised to the next one OggVorbisEncoder writes a faithful stream with: below
-        /// 0.05 (22.05 kHz), from 0.2 to 0.5 and from 0.6 to 0.8 (32 kHz and above) its stream is unreadable or noise.
+        /// The quality is kept where OggVorbisEncoder writes a faithful stream. For one channel it is raised to the next
+        /// such quality: below 0.05 (22.05 kHz), from 0.2 to 0.5 and from 0.6 to 0.8 (32 kHz and above) its stream is
+        /// unreadable or noise. For two channels it is capped at 0.5: above it the stream is noise.
         /// </summary>
         public VorbisWriter(Stream stream, int sampleRate, int channels, float quality)
         {
@@ -160,6 +161,8 @@ namespace MusicStudio.Interop.Audio
             if (channels == 1)
                 quality = quality < 0.05f ? 0.05f : quality >= 0.2f && quality < 0.5f ? 0.5f
                     : quality >= 0.6f && quality < 0.8f ? 0.8f : quality;
+            else
+                quality = Math.Min(quality, 0.5f);
             VorbisInfo info = VorbisInfo.InitVariableBitRate(channels, sampleRate, quality);
             ogg.PacketIn(HeaderPacketBuilder.BuildInfoPacket(info));
             ogg.PacketIn(HeaderPacketBuilder.BuildCommentsPacket(new Comments()));
