@@ -94,6 +94,8 @@ namespace Tests
             {
                 Assert.IsType(kind, portal);
                 Assert.Equal(name.ToLowerInvariant(), portal.Name);
+                using (Peru.FileSystem fileSystem = portal.CreateFileSystem())
+                    Assert.DoesNotContain(fileSystem.Instance, new[] { IntPtr.Zero, portal.Instance });
             }
         }
 

@@ -10,7 +10,7 @@ namespace Portal
     {
         public Album(ListItem item) : base(item.Instance)
         { 
-            OwnsInstance = false;
+            item.OwnsInstance = false;
         }
 
         public Album(IntPtr _instance) : base(_instance)

@@ -55,7 +55,8 @@ namespace Adav2.Interop
             }
             set
             {
-                ADAV_ProjectSetUDFVersion(adavProjectObject, value);
+                if (ADAV_ProjectSetUDFVersion(adavProjectObject, value) != Types.Bool.TRUE)
+                    throw new ADAVException();
             }
         }
 

@@ -7,7 +7,7 @@ namespace Portal.Facebook
         public Album(global::Portal.Album album)
             : base(album.Instance)
         {
-            base.OwnsInstance = false;
+            album.OwnsInstance = false;
         }
 
         public Album(IntPtr _instance) : base(_instance)

@@ -9,7 +9,7 @@ namespace Portal.Picasa
     {
         public Album(global::Portal.Album album) : base(album.Instance)
         {
-            OwnsInstance = false;
+            album.OwnsInstance = false;
         }
 
         public Album(IntPtr _instance) : base(_instance) { }

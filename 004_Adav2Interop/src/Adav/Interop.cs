@@ -92,6 +92,7 @@ namespace Adav2.Interop
 			{
 				throw new Exception("Could not create ADAV Object");
 			}
+			ownsInstance = true;
 		}
 		public static void Deinit()
 		{
