@@ -27,13 +27,13 @@ namespace MusicStudio.Classes
 		private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
 
         /// <summary>
-        /// Uses the 'f' format with the culture's default digit count, then swaps the culture
-        /// separator for '.', so values are rounded to that precision on save. For example, 1.5
-        /// becomes "1.50" even where the culture writes 1,50.
+        /// Uses the round-trip 'R' format, then swaps the culture separator for '.', so values
+        /// keep all their digits on save. For example, 12.345 becomes "12.345" even where the
+        /// culture writes 12,345.
         /// </summary>
         static private string doubleToXmlString(double fValue)
         {
-            return string.Format("{0:f}", fValue).Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
+            return string.Format("{0:R}", fValue).Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
         }
 
         /// <summary>
