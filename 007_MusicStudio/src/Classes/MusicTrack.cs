@@ -169,7 +169,7 @@ namespace MusicStudio.Classes
             CurrentCoverType = track.CurrentCoverType;
 
             Filename = track.Filename;
-            SourceURI = Utils.ClonePeruUri(track.SourceURI);
+            SourceURI = track.SourceURI;
             TargetPath = track.TargetPath;
             TargetFilename = track.TargetFilename;
             TempSourceURI = track.TempSourceURI;
