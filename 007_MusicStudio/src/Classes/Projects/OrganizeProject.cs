@@ -137,6 +137,7 @@ namespace MusicStudio.Classes.Projects
         public bool SetSelectedFolder(string newFolderPathOrUri)
         {
             if (m_selectedFolder != null) m_selectedFolder.Dispose();
+            m_selectedFolder = null;
 
             return setSelectedFolderUri(Utils.PeruUriFromString(newFolderPathOrUri));
         }
@@ -440,9 +441,9 @@ namespace MusicStudio.Classes.Projects
             }
 
             // check if tree has max one subfolder at each level
-            var hasOnlyOneSubFolder = true;
-            // Each top-level folder is checked on its own, and the number of top-level folders is
-            // not compared. Two artists with one album each therefore still give true.
+            // Two or more top-level folders already give false, for example two artists with one
+            // album each; a single top-level folder is then checked down its chain.
+            var hasOnlyOneSubFolder = tree.Count == 1;
             for(int i=0;i<tree.Count && hasOnlyOneSubFolder;i++)
             {
                 hasOnlyOneSubFolder = hasMaxOneSubFolder(tree[i]);
