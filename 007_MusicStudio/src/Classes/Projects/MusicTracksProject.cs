@@ -288,7 +288,10 @@ namespace MusicStudio.Classes.Projects
       /// </summary>
       protected void stopLoadingBeatValues()
       {
-         if (bpmWorker != null) bpmWorker.CancelAsync();
+         lock (bpmLocker)
+         {
+            if (bpmWorker != null) bpmWorker.CancelAsync();
+         }
       }
       public bool IsAddingFiles
       {
@@ -324,10 +327,13 @@ namespace MusicStudio.Classes.Projects
          // cancel all conversion worker
          if (convertWorkerList.Count > 0)
          {
-            foreach (TrackConverterWorker trackConverterWorker in convertWorkerList)
+            lock (convertWorkerList)
             {
-               trackConverterWorker.TrackConverter.Aborted = true;
-               trackConverterWorker.CancelAsync();
+               foreach (TrackConverterWorker trackConverterWorker in convertWorkerList)
+               {
+                  trackConverterWorker.TrackConverter.Aborted = true;
+                  trackConverterWorker.CancelAsync();
+               }
             }
          }
          // wait till alle conversion workers are finished
@@ -504,7 +510,16 @@ namespace MusicStudio.Classes.Projects
             }
          }
 
-         if (bAlreadyInPendingList || this.m_bDoCancelAddFileWorker) return 0;
+         if (bAlreadyInPendingList || this.m_bDoCancelAddFileWorker)
+         {
+            // A cancelled track leaves the pending list again (a duplicate was never put on it),
+            // so a later run does not refuse it as a duplicate.
+            lock (trackListLock)
+            {
+               this._pendingTracksToAdd.Remove(newTrack);
+            }
+            return 0;
+         }
 
          Peru.Uri truncatedRoot = root;
          // Without a root, the file's own URI is used as the base for the relative path.
@@ -553,7 +568,14 @@ namespace MusicStudio.Classes.Projects
          if (!string.IsNullOrEmpty(file.Album) && string.IsNullOrEmpty(newTrack.Album)) newTrack.Album = file.Album;
          if (!string.IsNullOrEmpty(file.Artist) && string.IsNullOrEmpty(newTrack.Artist)) newTrack.Artist = file.Artist;
 
-         if (this.m_bDoCancelAddFileWorker) return 0;
+         if (this.m_bDoCancelAddFileWorker)
+         {
+            lock (trackListLock)
+            {
+               this._pendingTracksToAdd.Remove(newTrack);
+            }
+            return 0;
+         }
 
          int iResult = -1;
          // A track that failed the load test is never offered to OnTrackLoaded, and it leaves the
@@ -722,7 +744,10 @@ namespace MusicStudio.Classes.Projects
       /// </summary>
       private void trackConverterWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
       {
-         convertWorkerList.Remove(sender as TrackConverterWorker);
+         lock (convertWorkerList)
+         {
+            convertWorkerList.Remove(sender as TrackConverterWorker);
+         }
          if (convertWorkerList.Count < 1) MusicStudio.Interop.MusicStudio.ClearTempDataMemoryManager();
          System.GC.Collect();
          System.GC.WaitForPendingFinalizers();
@@ -741,12 +766,21 @@ namespace MusicStudio.Classes.Projects
             if (trackConverter.Track.SupportsFileTags)
             {
                TrackFileTag fileTag = new TrackFileTag(trackConverter.Track, trackConverter.Track.TempSourceURI);
-               fileTag.Store(true);
-               fileTag.Dispose();
+               try
+               {
+                  fileTag.Store(true);
+               }
+               finally
+               {
+                  fileTag.Dispose();
+               }
             }
             if (trackConverter.Aborted)
             {
-               convertWorkerList.Remove(sender as TrackConverterWorker);
+               lock (convertWorkerList)
+               {
+                  convertWorkerList.Remove(sender as TrackConverterWorker);
+               }
                trackConverter = null;
                System.GC.Collect();
                System.GC.WaitForPendingFinalizers();
