@@ -34,7 +34,7 @@ namespace MusicStudio.Classes.Worker
 
             // The source's tags, read into a track; pieces get no tags when they cannot be read.
             MusicTrack source = new MusicTrack();
-            source.SourceURI = Utils.ClonePeruUri(cutRoomProject.SourceUri);
+            source.SourceURI = cutRoomProject.SourceUri;
             bool bCopyTags = source.SupportsFileTags;
             try
             {
