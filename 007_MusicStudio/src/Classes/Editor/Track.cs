@@ -401,14 +401,21 @@ namespace MusicStudio.Classes.Editor
                     //cut modifier (half inside left, half inside right)
                     ITrackModifier leftModifier = modifier.CutAt(fAtSourceTimestamp);
                     // A failed modifier split is only logged; the original object stays with this
-                    // track, and whatever its CutAt returned is added to the new track.
+                    // track, and the new track gets the returned rear part only when there is one.
                     if (leftModifier == null)
                     {
                         log.Warning("could not split track modifier (modifier timestamp: " + fAtSourceTimestamp.ToString() + " / track split time: " + fAtTimeStamp.ToString() + " ): " + modifier.ToString());
                     }
                     this.TrackModifier.Add(modifier);
-                    peekTrack.TrackModifier.Add(leftModifier);
+                    if (leftModifier != null) { peekTrack.TrackModifier.Add(leftModifier); }
                 }
+            }
+            // Modifier times are the source start plus the offset on the timeline, and the new
+            // track's source start moved by the cut times the speed, so its modifiers move by the
+            // difference to keep their places on the timeline; at speed 1 that is 0.
+            foreach (ITrackModifier modifier in peekTrack.TrackModifier)
+            {
+                modifier.Timestamp += peekTrack.SourceStartTime - fAtSourceTimestamp;
             }
             
             return peekTrack;
