@@ -4,9 +4,10 @@
  * pasting, deleting ranges, fades and speed changes. Most edits remove the affected clip, change
  * its source window or position, and put the resulting pieces back through InsertTrack or
  * AddTrack, then raise CollectionChanged so the view can redraw. Timeline positions (TrackStart,
- * Range) become source times by adding the offset from TrackStart to SourceStartTime. Undo and
- * redo keep deep copies of the whole row layout and, separately, of the cut-marker list, pushed by
- * CreateUndoPoint and CreateUndoPointCut.
+ * Range) become source times by adding the offset from TrackStart, times the clip's speed, to
+ * SourceStartTime; fade timestamps add the plain offset. Undo and redo keep deep copies of the
+ * whole row layout and, separately, of the cut-marker list, pushed by CreateUndoPoint and
+ * CreateUndoPointCut.
  */
 using System;
 using System.Collections.Generic;
@@ -88,16 +89,16 @@ namespace MusicStudio.Classes.Editor
         /// </summary>
         public int AddTrack(Track newTrack)
         {
+            // A negative start is pulled to 0 before the fit check, so the row is checked for the
+            // span the clip will really take.
+            if (newTrack.TrackStart < 0)
+            {
+                newTrack.TrackStart = 0;
+            }
             int rowIndex = findRowIndex(newTrack);
             if (rowIndex >= 0)
             {
                 ObservableCollection<Track> trackList = m_rowList[rowIndex];
-                // The fit check used the unclamped start; a negative start is only pulled to 0
-                // when the clip is stored.
-                if (newTrack.TrackStart < 0)
-                {
-                    newTrack.TrackStart = 0;
-                }
                 trackList.Add(newTrack);
                 CollectionChanged();
             }
@@ -294,7 +295,7 @@ namespace MusicStudio.Classes.Editor
                 double fOffsetStart = selectedRange.From - selectedTrack.TrackStart;
                 if (fOffsetStart > 0)
                 {
-                    copiedTrack.SourceStartTime = copiedTrack.SourceStartTime + fOffsetStart;
+                    copiedTrack.SourceStartTime = copiedTrack.SourceStartTime + fOffsetStart * copiedTrack.SpeedFactor;
                 }
                 else
                 {
@@ -305,7 +306,7 @@ namespace MusicStudio.Classes.Editor
                 // The source end is only ever shortened. Example with range 10..14: a clip at 8
                 // with source start 2 gets source 4..8, and a clip at 12 with source start 2 gets
                 // corrector 2 and end 2+4-2 = 4.
-                fNewSourceEndTime = copiedTrack.SourceStartTime + (selectedRange.To - selectedRange.From) - fDurationCorrector;
+                fNewSourceEndTime = copiedTrack.SourceStartTime + ((selectedRange.To - selectedRange.From) - fDurationCorrector) * copiedTrack.SpeedFactor;
                 if (fNewSourceEndTime <= copiedTrack.SourceEndTime)
                 {
                     copiedTrack.SourceEndTime = fNewSourceEndTime;
@@ -413,6 +414,7 @@ namespace MusicStudio.Classes.Editor
         /// </summary>
         public bool MoveTrackToStartPosition(Track track, double fNewStartPosition)
         {
+            fNewStartPosition = Math.Max(0, fNewStartPosition);
             if (Utils.IsDoubleEqual(track.TrackStart, fNewStartPosition, double.Epsilon))
             {
                 return false;
@@ -492,12 +494,12 @@ namespace MusicStudio.Classes.Editor
                         // 2..6.
                         if (fOffsetSelected > 0)
                         {
-                            selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + fOffsetSelected;
+                            selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + fOffsetSelected * selectedTrack.SpeedFactor;
                             newTrack.SourceStartTime = selectedTrack.SourceEndTime;
-                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - selectedRange.From), rightTrack.SourceEndTime);
+                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - selectedRange.From) * newTrack.SpeedFactor, rightTrack.SourceEndTime);
 
                             rightTrack.TrackStart = selectedTrack.TrackEnd + TrackConstants.TrackDistance;
-                            rightTrack.SourceStartTime = selectedTrack.SourceEndTime + fSelectedDuration;
+                            rightTrack.SourceStartTime = selectedTrack.SourceEndTime + fSelectedDuration * rightTrack.SpeedFactor;
 
                             if (selectedTrack.Duration > 0)
                             {
@@ -514,7 +516,7 @@ namespace MusicStudio.Classes.Editor
                             // When the range starts at or before the clip, the cut piece runs from
                             // the clip's source start to the range end, and the remainder is
                             // placed one TrackDistance after the range start.
-                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - newTrack.TrackStart), rightTrack.SourceEndTime);
+                            newTrack.SourceEndTime = Math.Min(newTrack.SourceStartTime + (selectedRange.To - newTrack.TrackStart) * newTrack.SpeedFactor, rightTrack.SourceEndTime);
                             rightTrack.TrackStart = selectedRange.From + TrackConstants.TrackDistance;
                             rightTrack.SourceStartTime = newTrack.SourceEndTime;
                             if (rightTrack.Duration > 0)
@@ -531,7 +533,7 @@ namespace MusicStudio.Classes.Editor
                         double fOffsetSelected = selectedRange.From - selectedTrack.TrackStart;
                         if (fOffsetSelected > 0)
                         {
-                            selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + fOffsetSelected;
+                            selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + fOffsetSelected * selectedTrack.SpeedFactor;
                             newTrack.SourceStartTime = selectedTrack.SourceEndTime;
                             if (selectedTrack.Duration > 0)
                             {
@@ -588,8 +590,8 @@ namespace MusicStudio.Classes.Editor
                 copiedTrack = (Track)selectedTrack.Clone();
                 // Example: a clip at 8 with source start 0 and range 10..14 gives a clone with
                 // source 2..6 starting at 10.
-                copiedTrack.SourceStartTime = selectedTrack.SourceStartTime + (selectedRange.From - selectedTrack.TrackStart);
-                copiedTrack.SourceEndTime = copiedTrack.SourceStartTime + (selectedRange.To - selectedRange.From);
+                copiedTrack.SourceStartTime = selectedTrack.SourceStartTime + (selectedRange.From - selectedTrack.TrackStart) * selectedTrack.SpeedFactor;
+                copiedTrack.SourceEndTime = copiedTrack.SourceStartTime + (selectedRange.To - selectedRange.From) * copiedTrack.SpeedFactor;
                 if (bChangeGivenTrack == true)
                 {
                     selectedTrack.SourceEndTime = copiedTrack.SourceStartTime;
@@ -706,7 +708,7 @@ namespace MusicStudio.Classes.Editor
                         double fOffsetSelected = selectedRange.From - sourceTrack.TrackStart;
                         if (fOffsetSelected > 0)
                         {
-                            sourceTrack.SourceEndTime = sourceTrack.SourceStartTime + fOffsetSelected;
+                            sourceTrack.SourceEndTime = sourceTrack.SourceStartTime + fOffsetSelected * sourceTrack.SpeedFactor;
                             if (bKeepSilentGap)
                             {
                                 track.TrackStart = sourceTrack.TrackEnd + fSelectedDuration;
@@ -716,7 +718,7 @@ namespace MusicStudio.Classes.Editor
                                 track.TrackStart = sourceTrack.TrackEnd;
                             }
 
-                            track.SourceStartTime = sourceTrack.SourceEndTime + fSelectedDuration;
+                            track.SourceStartTime = sourceTrack.SourceEndTime + fSelectedDuration * track.SpeedFactor;
 
                             // Pieces without a positive Duration are not reinserted.
                             if (sourceTrack.Duration > 0)
@@ -736,7 +738,7 @@ namespace MusicStudio.Classes.Editor
                             // start. A range covering the whole clip removes it entirely.
                             if (selectedRange.To < sourceTrack.TrackEnd)
                             {
-                                sourceTrack.SourceEndTime = sourceTrack.SourceStartTime + (selectedRange.To - sourceTrack.TrackStart);
+                                sourceTrack.SourceEndTime = sourceTrack.SourceStartTime + (selectedRange.To - sourceTrack.TrackStart) * sourceTrack.SpeedFactor;
                                 track.TrackStart = bKeepSilentGap == true ? sourceTrack.TrackEnd : selectedRange.From;
                                 track.SourceStartTime = sourceTrack.SourceEndTime;
                                 if (track.Duration > 0)
