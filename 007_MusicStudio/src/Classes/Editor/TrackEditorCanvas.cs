@@ -439,28 +439,31 @@ namespace MusicStudio.Classes.Editor
         /// Runs on a thread-pool thread, because a System.Timers.Timer without a
         /// SynchronizingObject raises Elapsed there. The track becomes draggable only if the
         /// selection is still a point or spans at most 2 pixels, for example 0.2 s at 10 pixels per
-        /// second. The cursor and the redraw go through Dispatcher.BeginInvoke because UI objects
-        /// may only be touched on the UI thread.
+        /// second. The check, the arming, the cursor and the redraw go through
+        /// Dispatcher.BeginInvoke, so they run on the UI thread in turn with the mouse handlers.
         /// </summary>
         private void m_clickTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            double distance = m_selectionRange.To - m_selectionRange.From;
-            double pixelSizeInVirtual = getVirtualPositionFromPixel(2);
-            // Selections can be reversed during a drag, so the span is turned positive before it
-            // is compared.
-            if (distance < 0) distance *= -1;
+            Dispatcher.BeginInvoke( new Action(
+                delegate
+                {
+                    // A tick that was already queued when mouse-up stopped the timer must not arm
+                    // the drag after the release.
+                    if (!m_moveTrackTimer.Enabled) return;
+                    double distance = m_selectionRange.To - m_selectionRange.From;
+                    double pixelSizeInVirtual = getVirtualPositionFromPixel(2);
+                    // Selections can be reversed during a drag, so the span is turned positive
+                    // before it is compared.
+                    if (distance < 0) distance *= -1;
 
-            if (this.m_selectionRange.IsPoint || distance <= pixelSizeInVirtual)
-            {
-                m_moveTrackTimer.Stop();
-                m_trackMoveable = true;
-                Dispatcher.BeginInvoke( new Action(
-                    delegate
+                    if (this.m_selectionRange.IsPoint || distance <= pixelSizeInVirtual)
                     {
+                        m_moveTrackTimer.Stop();
+                        m_trackMoveable = true;
                         this.Cursor = Cursors.Hand;
                         InvalidateVisual();
-                    }));
-            }
+                    }
+                }));
         }
         //---------- Mouse-Routines ---------------------
         private void TrackEditorCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -2232,8 +2235,9 @@ namespace MusicStudio.Classes.Editor
                             {
                                 // SourceStartTime shifts into the source audio: at 2 s into a
                                 // track trimmed to start 5 s into its source, the value at 7 s /
-                                // TrackValueInterval is used.
-                                nCurrentValueIndex = (int)((fRelPos + track.SourceStartTime) / TrackConstants.TrackValueInterval);
+                                // TrackValueInterval is used. The amplitudes are resampled for the
+                                // speed, so the source start is divided by it.
+                                nCurrentValueIndex = (int)((fRelPos + track.SourceStartTime / track.SpeedFactor) / TrackConstants.TrackValueInterval);
                             }
                             if (nCurrentValueIndex >= 0 && nCurrentValueIndex < aValues.Length)
                             {
@@ -2412,7 +2416,7 @@ namespace MusicStudio.Classes.Editor
                     double fRelPos = fPos - m_moveTrack.TrackStart;
                     if (fRelPos > 0)
                     {
-                        nCurrentValueIndex = (int)((fRelPos + m_moveTrack.SourceStartTime) / TrackConstants.TrackValueInterval);
+                        nCurrentValueIndex = (int)((fRelPos + m_moveTrack.SourceStartTime / m_moveTrack.SpeedFactor) / TrackConstants.TrackValueInterval);
                     }
                     if (nCurrentValueIndex >= 0 && nCurrentValueIndex < aValues.Length)
                     {
@@ -2511,7 +2515,7 @@ namespace MusicStudio.Classes.Editor
                         double fRelPos = fPos - currentSelectedTrack.TrackStart;
                         if (fRelPos > 0)
                         {
-                            nCurrentValueIndex = (int)((fRelPos + currentSelectedTrack.SourceStartTime) / TrackConstants.TrackValueInterval);
+                            nCurrentValueIndex = (int)((fRelPos + currentSelectedTrack.SourceStartTime / currentSelectedTrack.SpeedFactor) / TrackConstants.TrackValueInterval);
                         }
                         if (nCurrentValueIndex >= 0 && nCurrentValueIndex < aValues.Length)
                         {
@@ -2762,7 +2766,7 @@ namespace MusicStudio.Classes.Editor
                         {
                             // Index into the amplitude array, as in drawTracks; the first step, at
                             // the track start, has no value.
-                            nCurrentValueIndex = (int)((curPosition + track.SourceStartTime) / TrackConstants.TrackValueInterval);
+                            nCurrentValueIndex = (int)((curPosition + track.SourceStartTime / track.SpeedFactor) / TrackConstants.TrackValueInterval);
                         }
                         if (nCurrentValueIndex >= 0 && nCurrentValueIndex < aValues.Length)
                         {
