@@ -147,7 +147,7 @@ namespace MusicStudio.Classes.Editor
                 cutOutAreaOuter.X = getPixelPositionFromVirtual(posTimePosition);
                 // The right area runs from the end marker to the larger of the content width and
                 // the visible end, so it also covers empty space past the track.
-                posTimePosition = getPixelPositionFromVirtual(Math.Max(getMaxVirtualWidth(),m_currentViewRange.To)) - cutOutAreaOuter.X;
+                posTimePosition = getPixelPositionFromVirtual(Math.Max(getMaxVirtualWidth(),m_currentViewRange.To) - m_currentViewRange.From) - cutOutAreaOuter.X;
                 if (posTimePosition > 0)
                 {
                     cutOutAreaOuter.Width = posTimePosition;
