@@ -681,9 +681,10 @@ namespace MusicStudio.Pages.Editor
             if (bChanged)
                 this.TracksEditor.TrackManager.CreateUndoPoint();
 
-            this.updateEditTracksPageMenuItemDataContext();
             this.TracksEditor.Control.SelectedTrack = null;
             this.TracksEditor.Control.SelectionRange.To = this.TracksEditor.Control.SelectionRange.From;
+            // The menu states are computed from the reset selection.
+            this.updateEditTracksPageMenuItemDataContext();
         }
 
         private void editPaste_Click(object sender, RoutedEventArgs e)
