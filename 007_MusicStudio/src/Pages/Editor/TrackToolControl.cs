@@ -164,7 +164,13 @@ namespace MusicStudio.Pages.Editor
                 double fOldSpeedFactor = track.SpeedFactor;
                 track.RemoveAllModifierOfType(modifierType);
                 if (Track.isChangedSpeedOrPitchFactor(fFactor))
-                    track.TrackModifier.Add(create(fFactor, track));
+                {
+                    // The new modifier spans the clip at the old speed, as the others do, before
+                    // the speed change rescales them all.
+                    ITrackModifier modifier = create(fFactor, track);
+                    modifier.Duration /= fOldSpeedFactor;
+                    track.TrackModifier.Add(modifier);
+                }
                 if (Track.isChangedSpeedOrPitchFactor(track.SpeedFactor / fOldSpeedFactor))
                     Editor.TrackManager.HandleTrackSpeedChanged(track, fOldSpeedFactor);
             }
