@@ -136,7 +136,7 @@ namespace MusicStudio.Classes.Worker
 				{
 					lock (this.aTracks)
 					{
-						if (this.aTracks[0] == curTrack)
+						if (this.aTracks.Count > 0 && this.aTracks[0] == curTrack)
 						{
 							// It is still there? Not replaced?
 							this.aTracks.RemoveAt(0);
