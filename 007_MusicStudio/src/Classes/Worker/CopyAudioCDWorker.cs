@@ -188,8 +188,11 @@ namespace MusicStudio.Classes.Worker
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
 
-                //Revert needed copy source and destination
-                this.RevertProjectTrackList();
+                //Revert needed copy source and destination; a burn failure keeps the buffered files
+                if (this.ExecutionStep == CopyWorkerAction.RipTracks)
+                {
+                    this.RevertProjectTrackList();
+                }
                 
                 // A rip failure becomes an abort with a user message and no exception. A burn
                 // failure is rethrown to the caller.
