@@ -320,8 +320,6 @@ namespace MusicStudio.Controls
          // listener at once.
          m_FreeDBInfoRetrieveWorker?.Cancel(blocking: true);
 
-         m_lastValidDiscChecksum = 0;
-
          // The new worker gets this page as its listener, so its log entries, disc choice and
          // completion come back through the IFreeDBBackgroundWorkerListener methods below.
          m_FreeDBInfoRetrieveWorker = (new FreeDBBackgroundWorker(drive, this));
@@ -378,6 +376,8 @@ namespace MusicStudio.Controls
                projectMusicTracksInfo.Tracks.Clear();
             }
             coverImage.CoverArt = null;
+            // The disc is read again on re-entry.
+            m_lastValidDiscChecksum = 0;
          }
 
          if (nextPage)
