@@ -499,7 +499,12 @@ namespace MusicStudio.Controls
 						// after it run after OnDrop has already run.
 						DragDrop.DoDragDrop(this, data, effects);
 						e.Handled = true;
-						this.CaptureMouse();
+						// Only a drag that OnDrop has not ended keeps the mouse, so the next move
+						// ends it.
+						if (m_draggedItem != null)
+						{
+							this.CaptureMouse();
+						}
 					}
 				}
 			}
@@ -638,14 +643,17 @@ namespace MusicStudio.Controls
 				var indexOfMethod = this.ItemsSource.GetType().GetMethod("IndexOf");
 				// Tracks are moved from the far end first, so a move never shifts a track that is
 				// still to be moved past its target: 2 and 3 dropped on 5 end at 5 and 6.
+				int nPlaced = 0;
 				foreach (var keyPair in nMoveDelta > 0 ? aDraggedTracks.OrderByDescending(k => k.Value) : aDraggedTracks.OrderBy(k => k.Value))
 				{
 					// The current index is looked up again because earlier moves in this loop
 					// shift the other tracks.
 					int nIndex = (int)indexOfMethod.Invoke(this.ItemsSource, new object[] { keyPair.Key });
-					// Targets are clamped to the list bounds; in a 10-item list a track recorded
-					// at 8 with delta 3 goes to 9, not 11.
-					int targetIndex2Move = Math.Min(Math.Max(0, keyPair.Value + nMoveDelta), this.Items.Count - 1);
+					// Targets are clamped to the list bounds less the places already taken by the
+					// tracks moved before; in a 10-item list a track recorded at 8 with delta 3
+					// goes to 9, not 11, and one recorded at 7 then goes to 8.
+					int targetIndex2Move = Math.Min(Math.Max(nMoveDelta > 0 ? 0 : nPlaced, keyPair.Value + nMoveDelta), this.Items.Count - 1 - (nMoveDelta > 0 ? nPlaced : 0));
+					nPlaced++;
 					if (nIndex >= 0 && nIndex != targetIndex2Move)
 					{
 						moveMethod.Invoke(this.ItemsSource, new object[] { nIndex, targetIndex2Move });
