@@ -204,7 +204,7 @@ namespace MusicStudio {
       if (m_bWindowShown) {
         try {
           Point position = ControlHostElement.TranslatePoint(new Point(0, 0), this);
-          Point screenPos = ControlHostElement.PointToScreen(position);
+          Point screenPos = this.PointToScreen(position);
           // Screen pixels are divided by the DPI ratio because Left and Top are in WPF units. At a
           // ratio of 1.5, a screen X of 300 becomes Left 200.
           m_Window.Left = screenPos.X / dpiX;
