@@ -175,8 +175,9 @@ namespace MusicStudio.Classes
 
         private void LoadSearchResults_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A cancelled run leaves all state unchanged.
-            if (e.Cancelled)
+            // A cancelled run leaves all state unchanged, and so does a run whose DoWork ended
+            // before a newer operation started, which now owns the loading state.
+            if (e.Cancelled || (m_LoadingWorker != null && m_LoadingWorker != sender))
                 return;
 
             this.IsLoading = false;
@@ -218,7 +219,8 @@ namespace MusicStudio.Classes
 
         private void GetSelectedCoverImage_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            // A newer operation started after this DoWork ended owns the loading state.
+            if (e.Cancelled || (m_LoadingWorker != null && m_LoadingWorker != sender))
                 return;
 
             // Applies the image only if no other cover was selected in the meantime; otherwise the
@@ -247,10 +249,11 @@ namespace MusicStudio.Classes
                         {
                             byte[] imageData = MusicStudio.Interop.Classes.CoverArtWork.loadImageData(imageUri);
                             // Decodes the bytes with Constants.MAX_ONLINE_LOADED_COVER_SIZE as the
-                            // limit argument. The size text then uses the decoded image's Width
-                            // and Height, cast to int.
+                            // limit argument. The size text then uses the decoded bitmap's pixel
+                            // size, whatever its dpi, or another image's Width and Height, cast to int.
                             CurrentCoverImage = ImageHelper.byteArrayToBitmap(imageData, Constants.MAX_ONLINE_LOADED_COVER_SIZE);
-                            CurrentCoverImageSize = new System.Drawing.Size((int)CurrentCoverImage.Width, (int)CurrentCoverImage.Height);
+                            System.Windows.Media.Imaging.BitmapSource coverBitmap = CurrentCoverImage as System.Windows.Media.Imaging.BitmapSource;
+                            CurrentCoverImageSize = (coverBitmap != null) ? new System.Drawing.Size(coverBitmap.PixelWidth, coverBitmap.PixelHeight) : new System.Drawing.Size((int)CurrentCoverImage.Width, (int)CurrentCoverImage.Height);
 
                             imageData = null;
                         }

@@ -520,9 +520,11 @@ namespace MusicStudio.Dialogs
 					return;
 				m_currentCoverImage = value;
 				firePropertyChanged("CurrentCoverImage");
-				// Width and Height are truncated to int, e.g. 299.9 becomes 299; a null image
-				// resets the size to Empty, which the status text shows as no image.
-				CurrentCoverImageSize = (null == m_currentCoverImage) ? System.Drawing.Size.Empty : new System.Drawing.Size((int)m_currentCoverImage.Width, (int)m_currentCoverImage.Height);
+				// A bitmap gives its size in pixels, whatever its dpi; any other image its Width and
+				// Height truncated to int, e.g. 299.9 becomes 299; a null image resets the size to
+				// Empty, which the status text shows as no image.
+				BitmapSource bmpSource = m_currentCoverImage as BitmapSource;
+				CurrentCoverImageSize = (null == m_currentCoverImage) ? System.Drawing.Size.Empty : (null != bmpSource) ? new System.Drawing.Size(bmpSource.PixelWidth, bmpSource.PixelHeight) : new System.Drawing.Size((int)m_currentCoverImage.Width, (int)m_currentCoverImage.Height);
 			}
 		}
 		/// <summary>Currently set cover image size</summary>
