@@ -50,9 +50,9 @@ namespace MusicStudio.Dialogs
             FLAG_TrackCover             = 0x0040,
             FLAG_TrackAlbumArtist       = 0x0080,
             /// <summary>
-            /// Covers bits 0x01 to 0x40, from track number through cover.
+            /// Covers bits 0x01 to 0x80, from track number through album artist.
             /// </summary>
-            FLAG_ALL                    = 0x007F,
+            FLAG_ALL                    = 0x00FF,
             /// <summary>
             /// 0xF4 = 0x80 + 0x40 + 0x20 + 0x10 + 0x04, that is album artist, cover, year, genre
             /// and album; track number, title and artist are left out and stay per track.
