@@ -159,9 +159,11 @@ namespace MusicStudio.Classes.Worker
                 // trackIndex 2 and trackCount 4.
                 ++this.trackIndex;
 
-                // An abort between tracks returns at once; nothing is burned.
+                // An abort between tracks returns at once; nothing is burned, and the temp files
+                // converted so far are removed.
                 if (this.Aborted)
                 {
+                    this.CleanUpTempTrackFiles();
                     return;
                 }
 
@@ -295,6 +297,7 @@ namespace MusicStudio.Classes.Worker
             if (this.Aborted)
             {
                 this.dataProject = null;
+                this.CleanUpTempTrackFiles();
                 return;
             }
             // If every file failed or was skipped, the worker ends with a user message but no
@@ -384,9 +387,12 @@ namespace MusicStudio.Classes.Worker
                 // Runs in every outcome; clearing the slot stops later burns from calling back
                 // into this worker.
                 this.dataProject = null;
+                this.eraseDisc = false;
 
                 // deactivate burn progress events.
                 AdavHelper.BurnProgressCallback = null;
+
+                this.CleanUpTempTrackFiles();
             }
         }
 
