@@ -141,7 +141,8 @@ namespace MusicStudio.Classes.Worker
                 {
                     log.Info("BurnAudioCDWorker - Erasing: start");
                     // eraseDisc is true only while EraseAndReloadDisc runs. If that call throws,
-                    // the flag stays true, so the catch logs the failure as an erase error.
+                    // the flag stays true until the finally, so the catch logs the failure as an
+                    // erase error.
                     this.eraseDisc = true;
                     AdavHelper.EraseAndReloadDisc(drive.SelectedTargetDrive.BaseDrive);
                     this.eraseDisc = false;
@@ -186,6 +187,10 @@ namespace MusicStudio.Classes.Worker
                         {
                             this.audioProject.AddTrack(source, this.trackPauseSeconds);
                             count++;
+                        }
+                        else
+                        {
+                            source.Dispose();
                         }
                     }
                 }
@@ -238,6 +243,7 @@ namespace MusicStudio.Classes.Worker
                     this.audioProject.Dispose();
                 }
                 this.audioProject = null;
+                this.eraseDisc = false;
 
                 // deactivate burn progress events.
                 AdavHelper.BurnProgressCallback = null;
