@@ -46,7 +46,8 @@ namespace MusicStudio.Classes
         {
             get 
             {
-                if (IsInDesignMode)
+                // The sample albums are added once, on the first read.
+                if (IsInDesignMode && m_Albumlist.Count == 0)
                 {
                     DiscInfoHelper.FreeDBAlbumResult album = new DiscInfoHelper.FreeDBAlbumResult();
                     album.AlbumName = "Album 1";
