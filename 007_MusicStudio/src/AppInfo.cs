@@ -149,6 +149,9 @@ namespace MusicStudio {
     /// </summary>
     public static void ensureUpdatedMainMenuRegistrySettings() {
       using (ValueStore mainMenuStore = openSubValueStore(Constants.Registry_SubStore_MainMenu)) {
+        if (mainMenuStore == null) {
+          return;
+        }
         int nVersion = mainMenuStore.LoadInt(Constants.Registry_Version, 0);
         int nNewVersion = nVersion;
         List<string> newNewMarkerElements = new List<string>();
