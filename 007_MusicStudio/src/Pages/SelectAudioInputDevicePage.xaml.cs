@@ -264,7 +264,7 @@ namespace MusicStudio.Pages
 		private void TestAudioDeviceButton_Click(object sender, EventArgs e)
 		{
 			IAudioInDevice iAudioInDevice = AppInfo.GetProjectAs<IAudioInDevice>();
-			if(iAudioInDevice == null)
+			if(iAudioInDevice == null || iAudioInDevice.AudioInDevice == null)
 			{
 				return;
 			}
