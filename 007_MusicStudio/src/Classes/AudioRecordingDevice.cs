@@ -256,7 +256,7 @@ namespace MusicStudio.Classes
         /// During the probe the position callback aborts at the first data. If
         /// LastRecordingErrorType is still null afterwards, the device counts as usable. Example:
         /// the device opens and no exception occurs, so m_nCanRecord becomes 1 and later reads skip
-        /// the probe.
+        /// the probe. A read before the probe while a recording runs gives true and does not probe.
         /// </summary>
         public bool CanRecord
         {
@@ -274,6 +274,13 @@ namespace MusicStudio.Classes
 
                 if (this.m_nCanRecord < 0)
                 {
+                    // A running recording shows the device records; it is not stopped for a probe,
+                    // which runs on a later read.
+                    if (this.m_recordingThread != null)
+                    {
+                        return true;
+                    }
+
                     // Set to 0 before probing, so any read while the probe runs returns false
                     // rather than starting another probe.
                     this.m_nCanRecord = 0;
@@ -373,10 +380,17 @@ namespace MusicStudio.Classes
         /// Uses the project codec if the current project is a RecordProject with a codec, otherwise
         /// the codec found by the name "MP3"; no file is written and DontAddFile is set. If the
         /// worker cannot start, the "Start.Recording" key and the internal-error message are set
-        /// and reported synchronously to the callback.
+        /// and reported synchronously to the callback. While a recording runs nothing is started.
         /// </summary>
         public void StartTestRecordingAsync(RecordingErrorHandler errorCallback)
         {
+            // A running recording keeps its codec, target, mode and callback; no test is started.
+            if (this.m_recordingThread != null)
+            {
+                log.Warning("AudioRecordingDevice: Recording already running (Test-Mode: True)");
+                return;
+            }
+
             RecordProject project = AppInfo.GetProjectAs<RecordProject>();
             if (project != null && project.Codec != null)
             {
@@ -1021,6 +1035,12 @@ namespace MusicStudio.Classes
                 if (this.m_currentRecordingErrorCallback != null)
                 {
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(this.m_currentRecordingErrorCallback, this, LastRecordingErrorType, LastLocalizedRecordingErrorMessage);
+                }
+
+                // A device opened before the failure is closed, so it does not keep capturing.
+                if (m_device != null && m_device.IsOpened)
+                {
+                    this.m_device.Close();
                 }
             }
             finally
