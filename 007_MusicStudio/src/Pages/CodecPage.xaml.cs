@@ -3,7 +3,7 @@
  * CodecFactory to a toggle button, loads its per-project settings, and checks the button matching
  * the saved or forced choice. OnEnter then hooks the settings frame's LoadCompleted and shows the
  * selected codec's settings page, button_Click switches the project's codec and settings page, and
- * OnLeave clears the frame, unhooks the handler and stores every codec's settings. The project's
+ * OnLeave clears the frame, unhooks the handler and stores loaded codecs' settings. The project's
  * ISelectedCodec.Codec and the selectedButton field must stay in step, since the settings page
  * receives its codec from the button's DataContext.
  */
@@ -225,9 +225,13 @@ namespace MusicStudio.Pages
 				this.CodecSettings.NavigationService.LoadCompleted -= m_onSettingsPageLoadedCallback;
 			m_onSettingsPageLoadedCallback = null;
 
-			// store all settings
+			// store all settings; the device mode never loaded the regular codecs, so it keeps
+			// their stored settings
 			foreach(ICodec codec in CodecFactory.Codecs)
 			{
+				if(CodecSelectionPanel.Visibility == Visibility.Collapsed)
+					break;
+
 				// Same key scheme as in the constructor, so the next visit loads exactly what is
 				// stored here.
 				string codec_registry_key = Constants.Registry_Codec_Settings.Replace("%PROJECTID%", AppInfo.Project.ID).Replace("%CODECID%", codec.ID);
