@@ -386,7 +386,7 @@ namespace MusicStudio.Pages
 
             // Strips leading spaces and trailing spaces and dots: "  song.. " becomes "song", and
             // "  ..  " becomes empty and is rejected below.
-            string sFilename = iOutputFilename.Filename.TrimStart(' ').TrimEnd(' ', '.');
+            string sFilename = iOutputFilename.Filename?.TrimStart(' ').TrimEnd(' ', '.');
             if (sFilename == null || sFilename.Length == 0)
             {
                 MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"),
@@ -449,9 +449,10 @@ namespace MusicStudio.Pages
 
         private void AudioInDevice_OnRecordingError(object sender, string sErrorType, string sLocalizedErrorMessage)
         {
-            // Resets the toggle and unlocks navigation that HandleRecordButtonClicked locked, then
-            // restores the hint box if no recordings exist.
+            // Resets the toggle and unlocks the button and navigation that HandleRecordButtonClicked
+            // locked, then restores the hint box if no recordings exist.
             RecordButton.IsChecked = false;
+            RecordButton.IsEnabled = true;
             AppInfo.Wizard.NavigationControl.NextButtonEnabled = true;
             AppInfo.Wizard.NavigationControl.PreviousButtonEnabled = true;
 
@@ -558,10 +559,21 @@ namespace MusicStudio.Pages
                             lRemoved.Add(trk);
                         }
 
-                        // Removes the tracks from the project's collection only.
+                        // As in the per-item delete, the player lets go of each track before it
+                        // leaves the collection, and its file is deleted.
                         foreach(MusicTrack trk in lRemoved)
                         {
+                            player.DeselectTrackIfSelected(trk);
                             mtTarget.Tracks.Remove(trk);
+
+                            try
+                            {
+                                Peru.System.DeleteFile(trk.SourceURI);
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Exception(ex);
+                            }
                         }
 
                         if (mtTarget.Tracks.Count == 0)
