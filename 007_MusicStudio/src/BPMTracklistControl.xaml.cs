@@ -4,7 +4,7 @@
  * as INotifyPropertyChanged. OnVisibilityChanged subscribes to its PropertyChanged only while
  * visible. BPMTracklistControl_PropertyChanged routes the three watched property names to the
  * update methods. Those methods queue their UI changes on the control's dispatcher, so they work
- * whichever thread raised the change.
+ * whichever thread raised the change. Becoming visible shows the project's current state.
  */
 using MusicStudio.Classes.Converters;
 using System;
@@ -72,6 +72,15 @@ namespace MusicStudio
                 //register new props handler
                 this.m_propertyChangedCallback = new System.ComponentModel.PropertyChangedEventHandler(BPMTracklistControl_PropertyChanged);
                 this.m_notifyProject.PropertyChanged += this.m_propertyChangedCallback;
+
+                // Changes made while hidden were not handled, so the current state is shown now.
+                Interfaces.IBpmTrackList list = this.m_notifyProject as Interfaces.IBpmTrackList;
+                if(list != null)
+                {
+                    this.updateListSpeed(list.ListSpeedBpm);
+                    this.updateWarningVisibility(list.DoDisplayTrackListBpmWarning);
+                    this.updateLoadingVisibility(list.IsLoadingBeatValues);
+                }
             }
         }
 
