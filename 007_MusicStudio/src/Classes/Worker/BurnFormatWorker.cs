@@ -306,6 +306,7 @@ namespace MusicStudio.Classes.Worker
             {
                 this.LastErrorUserMessage = Ash_Lang2.Interop.Lang._("MusicStudio.BurnFormatWorker.NoFilesToBurn", "There are no files to burn. Please check the Log for Details.");
                 this.dataProject = null;
+                this.CleanUpTempTrackFiles();
                 return;
             }
 
