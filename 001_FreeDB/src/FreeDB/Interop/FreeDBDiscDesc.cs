@@ -68,7 +68,7 @@ namespace FreeDB.Interop
           Peru.Enum discsEnum
         )
         {
-            if ((Peru.BaseObject)discsEnum == null)
+            if (discsEnum == null)
             {
                 return null;
             }
