@@ -51,8 +51,8 @@ namespace Tests
                 new[] { first.Title, first.Performer, first.Songwriter, first.Album, first.Genre, first.Date });
             Assert.Equal(12.345, first.SourceStartTime);
             Assert.Equal(2, first.IndexTimeCount);
-            Assert.Equal(2, first.GetTimeTime(1));
-            Assert.Equal(185.2, file.GetTrack(1).GetTimeTime(1), 6);
+            Assert.Equal(2, first.GetIndexTime(1));
+            Assert.Equal(185.2, file.GetTrack(1).GetIndexTime(1), 6);
             Assert.Null(file.GetTrack(1).Performer);
             CueSheetFileEntry other = loaded.GetFile(1);
             Assert.Equal(Path.Combine(folder, "bonus.mp3"), other.Uri.Path);
@@ -105,16 +105,16 @@ namespace Tests
             CueSheetTrack medley = file.GetTrack(1);
             Assert.Equal(new[] { "Medley", "Guest", "Rock", "1999" }, new[] { medley.Title, medley.Performer, medley.Genre, medley.Date });
             Assert.Equal(medleyIndexes, medley.IndexTimeCount);
-            Assert.Equal(72, medley.GetTimeTime(1));
+            Assert.Equal(72, medley.GetIndexTime(1));
             if (convert)
             {
                 CueSheetTrack part = file.GetTrack(2);
                 Assert.Equal(new[] { "Medley", "Guest" }, new[] { part.Title, part.Performer });
-                Assert.Equal(150.2, part.GetTimeTime(1), 6);
+                Assert.Equal(150.2, part.GetIndexTime(1), 6);
             }
             else
             {
-                Assert.Equal(150.2, medley.GetTimeTime(2), 6);
+                Assert.Equal(150.2, medley.GetIndexTime(2), 6);
             }
         }
 

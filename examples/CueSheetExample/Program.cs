@@ -33,7 +33,7 @@ namespace CueSheetExample
                 for (int j = 0; j < file.TrackCount; j++)
                 {
                     CueSheetTrack track = file.GetTrack(j);
-                    TimeSpan start = TimeSpan.FromSeconds(Math.Max(0, track.GetTimeTime(1)));
+                    TimeSpan start = TimeSpan.FromSeconds(Math.Max(0, track.GetIndexTime(1)));
                     Console.WriteLine("  {0:00} {1:mm\\:ss\\.ff} {2} - {3}", ++number, start, track.Performer ?? sheet.AlbumArtist, track.Title);
                 }
             }

@@ -73,7 +73,7 @@ namespace CueSheet.Interop
             }
         }
 
-        public double GetTimeTime(int index)
+        public double GetIndexTime(int index)
         {
             return cuesheet_shared_CueSheetTrack_getIndex(instance, index);
         }
