@@ -84,7 +84,7 @@ namespace Portal.Discogs
 
         public Peru.Uri GetImageUri(Peru.Uri onlineImageUri)
         {
-            if ((BaseObject)onlineImageUri == null || onlineImageUri.IsEmpty)
+            if (onlineImageUri == null || onlineImageUri.IsEmpty)
             {
                 return null;
             }
