@@ -169,8 +169,7 @@ namespace Adav2.Interop
 		public ReadOnlyCollection<double> GetReadSpeeds(Types.MediumType mediumType, Types.DriveSpeedUnits speedUnits)
 		{
 			IntPtr p = ADAV_DriveGetReadSpeedList(adavDrive, (int)mediumType, (int)speedUnits);
-			List<double> l = new List<double>();
-			l = Utils.GetDoublesFromIntPtr(p);
+			List<double> l = Utils.GetDoublesFromIntPtr(p);
 			return l.AsReadOnly();
 		}
 		
