@@ -38,7 +38,7 @@ namespace Adav2.Interop
 			DriveChangeStatus_REMOVED
 		}
 		[UnmanagedFunctionPointer(CallingConvention.StdCall)]
-		public delegate void DriveChangedCallback(IntPtr pDrive, [MarshalAs(UnmanagedType.U4)] DriveChangeStatus pUserData);
+		public delegate void DriveChangedCallback(IntPtr pDrive, [MarshalAs(UnmanagedType.U4)] DriveChangeStatus status);
 		private static IntPtr adav_instance = IntPtr.Zero;
 		private static bool ownsInstance;
 		private static bool drivesEnumerated;
@@ -83,11 +83,11 @@ namespace Adav2.Interop
 		}
 		public static void Init(bool extendedSearch)
 		{
-			if (!(adav_instance == IntPtr.Zero))
+			if (adav_instance != IntPtr.Zero)
 			{
 				return;
 			}
-			adav_instance = ADAV_Initialize(11, extendedSearch ? 1 : 0);
+			adav_instance = ADAV_Initialize(Types.ADAV_APIVERSION, extendedSearch ? 1 : 0);
 			if (adav_instance == IntPtr.Zero)
 			{
 				throw new Exception("Could not create ADAV Object");
@@ -158,13 +158,13 @@ namespace Adav2.Interop
 			{
 				throw new Exception("Drives not initialized");
 			}
-			IntPtr intPtr = ADAV_OpenDrive(adav_instance, nIndex);
-			if (intPtr == IntPtr.Zero)
+			IntPtr adavDrive = ADAV_OpenDrive(adav_instance, nIndex);
+			if (adavDrive == IntPtr.Zero)
 			{
 				throw new ADAVException();
 			}
-			Drive result = new Drive(intPtr);
-			ADAV_Release(intPtr);
+			Drive result = new Drive(adavDrive);
+			ADAV_Release(adavDrive);
 			return result;
 		}
 		public static int LastError => ADAV_GetLastError();
@@ -172,10 +172,10 @@ namespace Adav2.Interop
 		{
 			get
 			{
-				IntPtr intPtr = ADAV_GetErrorMessageW(LastError);
-				if (intPtr != IntPtr.Zero)
+				IntPtr pMessage = ADAV_GetErrorMessageW(LastError);
+				if (pMessage != IntPtr.Zero)
 				{
-					return Utils.GetStringFromIntPtr(intPtr);
+					return Utils.GetStringFromIntPtr(pMessage);
 				}
 				return $"Error code ({LastError}) is invalid";
 			}
@@ -185,10 +185,10 @@ namespace Adav2.Interop
 		{
 			get
 			{
-				IntPtr intPtr = ADAV_GetLogTextW(adav_instance);
-				if (intPtr != IntPtr.Zero)
+				IntPtr pLogText = ADAV_GetLogTextW(adav_instance);
+				if (pLogText != IntPtr.Zero)
 				{
-					return Utils.GetStringFromIntPtr(intPtr);
+					return Utils.GetStringFromIntPtr(pLogText);
 				}
 				return "Could not get log text";
 			}
@@ -197,10 +197,10 @@ namespace Adav2.Interop
 		{
 			get
 			{
-				IntPtr intPtr = ADAV_GetSystemInfoTextW(adav_instance);
-				if (intPtr != IntPtr.Zero)
+				IntPtr pSystemInfoText = ADAV_GetSystemInfoTextW(adav_instance);
+				if (pSystemInfoText != IntPtr.Zero)
 				{
-					return Utils.GetStringFromIntPtr(intPtr);
+					return Utils.GetStringFromIntPtr(pSystemInfoText);
 				}
 				return "Could not get system info text log";
 			}
@@ -301,7 +301,7 @@ namespace Adav2.Interop
 		public int TrackCount => ADAV_DiscAudioGetSegmentCount(adavDisc);
 		public int GetLengthSeconds(int index)
 		{
-			return (int)((double)GetLengthBlocks(index) / 75.0);
+			return (int)(GetLengthBlocks(index) / 75.0);
 		}
 		public long GetStartBlock(int index)
 		{
@@ -331,8 +331,7 @@ namespace Adav2.Interop
 		}
 		private string getMetaData(int track, MetaDataFields metaDataField, string defaultValue)
 		{
-			string stringFromIntPtr = Utils.GetStringFromIntPtr(ADAV_DiscAudioGetSegmentMetaDataStringW(adavDisc, track, (int)metaDataField));
-			return stringFromIntPtr ?? defaultValue;
+			return Utils.GetStringFromIntPtr(ADAV_DiscAudioGetSegmentMetaDataStringW(adavDisc, track, (int)metaDataField)) ?? defaultValue;
 		}
 	}
 	public class AudioCDDiscProject : ProjectBase
@@ -348,8 +347,8 @@ namespace Adav2.Interop
 		public AudioCDDiscProject()
 			: base(ADAV_CreateAudioCDProject(ADAV.ADAVObject))
 		{
-			IntPtr value = ADAV_ProjectGetVirtualDisc(base.ADAVProjectObject);
-			audioCDDisc = new AudioCDDisc(value, new Peru.Uri("adavppvirtualdiscaudiocd://"));
+			IntPtr adavDisc = ADAV_ProjectGetVirtualDisc(base.ADAVProjectObject);
+			audioCDDisc = new AudioCDDisc(adavDisc, new Peru.Uri("adavppvirtualdiscaudiocd://"));
 		}
 		public void AddTrackFromFile(Uri uri)
 		{
@@ -452,12 +451,12 @@ namespace Adav2.Interop
 		public DataDiscProject()
 			: base(ADAV_CreateDataProject(ADAV.ADAVObject))
 		{
-			IntPtr value = ADAV_ProjectGetVirtualDisc(base.ADAVProjectObject);
-			if (value == IntPtr.Zero)
+			IntPtr adavDisc = ADAV_ProjectGetVirtualDisc(base.ADAVProjectObject);
+			if (adavDisc == IntPtr.Zero)
 			{
 				throw new ADAVException();
 			}
-			dataDisc = new DataDisc(value, new Peru.Uri("adavppvirtualdisc://"));
+			dataDisc = new DataDisc(adavDisc, new Peru.Uri("adavppvirtualdisc://"));
 		}
 		public DataDisc VirtualDisc => dataDisc;
 		public void PrepareVideoTSFolder(string sNativeFolder)
@@ -513,11 +512,11 @@ namespace Adav2.Interop
 		public bool HasHiddenAudioTrackInPregap => ADAV_DiscHasHiddenAudioTrackInPregap(adavDisc) == 1;
 		public ReadOnlyCollection<double> GetWriteSpeeds(Types.DriveSpeedUnits speedUnits)
 		{
-			IntPtr intPtr = ADAV_DiscGetWriteSpeedList(adavDisc, (int)speedUnits);
+			IntPtr pSpeeds = ADAV_DiscGetWriteSpeedList(adavDisc, (int)speedUnits);
 			List<double> list = new List<double>();
-			if (intPtr != IntPtr.Zero)
+			if (pSpeeds != IntPtr.Zero)
 			{
-				list = Utils.GetDoublesFromIntPtr(intPtr);
+				list = Utils.GetDoublesFromIntPtr(pSpeeds);
 			}
 			return list.AsReadOnly();
 		}
