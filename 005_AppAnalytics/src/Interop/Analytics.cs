@@ -392,19 +392,19 @@ namespace AppAnalytics.Interop {
     /// get or create device Id to use as Google Analytics User Id
     /// </summary>
     /// <param name="analyticsIdValueStore">value store to use for get and store the Google Analytics User Id</param>
-    /// <param name="sAppVersionString">Value store entry name ending</param>
+    /// <param name="pValueStoreEntryNameEnding">Value store entry name ending</param>
     /// <param name="pAlreadyStored">bool flag to report that device Id exists in value store already</param>
     /// <returns>
     /// device id
     /// </returns>
     private static string getOrCreateDeviceId(
       Peru.ValueStore analyticsIdValueStore,
-      string sAppVersionString,
+      string pValueStoreEntryNameEnding,
       ref bool pAlreadyStored
     ) {
       return Peru.Utils.getStringFromIntPtr(ANALYTICS_getOrCreateDeviceIdWithValueStore(
         analyticsIdValueStore != null ? analyticsIdValueStore.Instance : IntPtr.Zero,
-        sAppVersionString,
+        pValueStoreEntryNameEnding,
         ref pAlreadyStored
       ));
     }
