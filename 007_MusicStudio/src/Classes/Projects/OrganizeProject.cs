@@ -281,14 +281,14 @@ namespace MusicStudio.Classes.Projects
                 HasFinished = false;
                 // The sender is this worker. Passing it on lets the tree builder poll for
                 // cancellation.
-                var sender2 = sender as OutputFolderTreeWorker;
-                var result = OutputFormatProjectHelper.CreateOutputFolderTree(bDoCreateSubFolder, project, sSubFolderFormat, bIsInDesignMode, sender2);
+                var worker = sender as OutputFolderTreeWorker;
+                var result = OutputFormatProjectHelper.CreateOutputFolderTree(bDoCreateSubFolder, project, sSubFolderFormat, bIsInDesignMode, worker);
                 e.Result = result;
                 // Marks the run as cancelled whenever CancelAsync was called during the run, even
                 // if the tree was already complete.
                 e.Cancel = CancellationPending;
                 if(OnNewOutputFolderTree != null)
-                    OnNewOutputFolderTree(sender2, result, sender2.UserData);
+                    OnNewOutputFolderTree(worker, result, worker.UserData);
                 // Set only after the event handlers return, so a true value means the result has
                 // been delivered.
                 HasFinished = true;

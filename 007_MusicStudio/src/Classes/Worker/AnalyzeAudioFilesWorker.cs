@@ -625,10 +625,10 @@ namespace MusicStudio.Classes.Worker
 										track.Genre = track.Genre.Trim();
 									}
 									track.Length = fileInfo.Duration;
-									int i2 = 0;
-									if (Int32.TryParse(fileInfo.TrackPosition, out i2))
+									int nTrackNumber = 0;
+									if (Int32.TryParse(fileInfo.TrackPosition, out nTrackNumber))
 									{
-										track.SetTrackNumber(i2);
+										track.SetTrackNumber(nTrackNumber);
 									}
 									else
 									{

@@ -207,18 +207,18 @@ namespace MusicStudio.Classes.Worker
 
                         // The plain English line goes into LogFileContent; the translated text
                         // below is the question shown to the user.
-                        string file = "Could not convert the file '%FILENAME%' to '%FORMAT%'.";
-                        file = file.Replace("%FILENAME%", track.SourceURI.Filename);
-                        file = file.Replace("%FORMAT%", codec.Name);
-                        this.LogFileContent += file;
+                        string message = "Could not convert the file '%FILENAME%' to '%FORMAT%'.";
+                        message = message.Replace("%FILENAME%", track.SourceURI.Filename);
+                        message = message.Replace("%FORMAT%", codec.Name);
+                        this.LogFileContent += message;
 
-                        file = Ash_Lang2.Interop.Lang._("MusicStudio.Error.AskForContinue.FileNotConverted.Burn", "Could not convert the file '%FILENAME%' to '%FORMAT%'.\nDo you want to continue without this file?");
-                        file = file.Replace("%FILENAME%", track.SourceURI.Filename);
-                        file = file.Replace("%FORMAT%", codec.Name);
+                        message = Ash_Lang2.Interop.Lang._("MusicStudio.Error.AskForContinue.FileNotConverted.Burn", "Could not convert the file '%FILENAME%' to '%FORMAT%'.\nDo you want to continue without this file?");
+                        message = message.Replace("%FILENAME%", track.SourceURI.Filename);
+                        message = message.Replace("%FORMAT%", codec.Name);
                         // If the user continues, the loop moves to the next track and this one is
                         // never added to the disc. If the user refuses, Aborted is set and the
                         // loop ends, so the abort check after the loop returns without burning.
-                        if (this.DoAskForContinue(file, 30, true))
+                        if (this.DoAskForContinue(message, 30, true))
                         {
                             tempFileUri.Dispose();
                             continue;

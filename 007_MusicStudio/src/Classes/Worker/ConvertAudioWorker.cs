@@ -157,26 +157,26 @@ namespace MusicStudio.Classes.Worker
                     // pass returns at the abort check.
                     if (!this.Aborted)
                     {
-                        string file = "";
+                        string question = "";
                         // The question depends on the exception type. For example, a
                         // FileNotFoundException gives the "because it is missing" text, and any
                         // other exception gets its message put in place of %ERROR%.
                         if (exc is UnauthorizedAccessException)
                         {
-                            file = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.UnauthorizedAccessException", "Could not convert the file '%FILENAME%', because the access was denied.\nContinue with the remaining files?");
+                            question = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.UnauthorizedAccessException", "Could not convert the file '%FILENAME%', because the access was denied.\nContinue with the remaining files?");
                         }
                         else if (exc is System.IO.FileNotFoundException)
                         {
-                            file = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.FileNotFoundException", "Could not convert the file '%FILENAME%', because it is missing.\nContinue with the remaining files?");
+                            question = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.FileNotFoundException", "Could not convert the file '%FILENAME%', because it is missing.\nContinue with the remaining files?");
                         }
                         else
                         {
-                            file = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.GeneralException", "Could not convert the file '%FILENAME%', because the system reported the error:\n%ERROR%\nContinue with the remaining files?");
-                            file = file.Replace("%ERROR%", exc.Message);
+                            question = Ash_Lang2.Interop.Lang._("MusicStudio.ContinueOnErrorQuestion.ConvertAudioWorker.GeneralException", "Could not convert the file '%FILENAME%', because the system reported the error:\n%ERROR%\nContinue with the remaining files?");
+                            question = question.Replace("%ERROR%", exc.Message);
                         }
-                        file = file.Replace("%FILENAME%", track.SourceURI.Filename);
+                        question = question.Replace("%FILENAME%", track.SourceURI.Filename);
                         // Log and Ask if we should continue.
-                        if (!this.DoAskForContinue(file + "\n", 30, true))
+                        if (!this.DoAskForContinue(question + "\n", 30, true))
                         {
                             throw;
                         }
