@@ -550,10 +550,10 @@ namespace MusicStudio.Dialogs
 				// an older image is shown. Otherwise an empty size gives the no-image text, and
 				// any other size fills both placeholders, e.g. 300 and 300 give "Size: 300 x 300".
 				if (m_bIsLoading)
-					return Lang.@_("MusicStudio.Dialogs.CoverSearchDialog.Label.LoadingImage", "Loading image...");
+					return Lang._("MusicStudio.Dialogs.CoverSearchDialog.Label.LoadingImage", "Loading image...");
 				else if (m_currentCoverImageSize.IsEmpty)
-					return Lang.@_("MusicStudio.Dialogs.CoverSearchDialog.Label.NoImage", "No image");
-				return Lang.@_("MusicStudio.Dialogs.CoverSearchDialog.Label.Size", "Size: %WIDTH% x %HEIGHT%").Replace("%WIDTH%", string.Format("{0:F0}", m_currentCoverImageSize.Width)).Replace("%HEIGHT%", string.Format("{0:F0}", m_currentCoverImageSize.Height));
+					return Lang._("MusicStudio.Dialogs.CoverSearchDialog.Label.NoImage", "No image");
+				return Lang._("MusicStudio.Dialogs.CoverSearchDialog.Label.Size", "Size: %WIDTH% x %HEIGHT%").Replace("%WIDTH%", string.Format("{0:F0}", m_currentCoverImageSize.Width)).Replace("%HEIGHT%", string.Format("{0:F0}", m_currentCoverImageSize.Height));
 			}
 		}
 

@@ -114,7 +114,7 @@ namespace MusicStudio.Classes.Projects
       #region IMusicTracks
       public override object TracklistDescription
       {
-         get { return Lang.@_("MusicStudio.classes.NormalizeProject.TracklistDescription", "Please add files to be normalized."); }
+         get { return Lang._("MusicStudio.classes.NormalizeProject.TracklistDescription", "Please add files to be normalized."); }
       }
       #endregion
 
@@ -143,7 +143,7 @@ namespace MusicStudio.Classes.Projects
          // SetSelectedFolder.
          if (this.SelectedFolder != null && !this.SelectedFolder.IsEmpty)
             AppInfo.ValueStore.StoreString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Path),
-                                                              ((object)this.SelectedFolder).ToString());
+                                                              this.SelectedFolder.ToString());
          else
             AppInfo.ValueStore.StoreString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Path),
                                                               "");

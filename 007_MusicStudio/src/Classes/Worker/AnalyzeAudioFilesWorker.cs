@@ -96,7 +96,7 @@ namespace MusicStudio.Classes.Worker
 
 		static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
 
-		private readonly string sMoveProgressMsg = Lang.@_("MusicStudio.AnalyzeAudioFilesWorker.Progress.Renaming", "Renaming file: %FILE%");
+		private readonly string sMoveProgressMsg = Lang._("MusicStudio.AnalyzeAudioFilesWorker.Progress.Renaming", "Renaming file: %FILE%");
 
 		private IWorker currentWorker = null;
 		private AnalyzeAudioFilesProject project = null;
@@ -461,7 +461,7 @@ namespace MusicStudio.Classes.Worker
 			{
 				log.Info("AnalyzeAudioFilesWorker: Start analyzing");
 
-				String progressText = Lang.@_("MusicStudio.AnalyzeAudioFilesWorker.Progress.Analyzing", "Analyzing file: %FILE%");
+				String progressText = Lang._("MusicStudio.AnalyzeAudioFilesWorker.Progress.Analyzing", "Analyzing file: %FILE%");
 				int cnt = project.Tracks_ForAnalysis.Count;
 				for (int i = cnt - 1; i > -1; i--)
 				{
