@@ -399,15 +399,15 @@ namespace MusicStudio.Classes.Editor
                 else if (fModifierStart < fAtSourceTimestamp && fAtSourceTimestamp < fModifierEnd)
                 {
                     //cut modifier (half inside left, half inside right)
-                    ITrackModifier leftModifier = modifier.CutAt(fAtSourceTimestamp);
+                    ITrackModifier rightModifier = modifier.CutAt(fAtSourceTimestamp);
                     // A failed modifier split is only logged; the original object stays with this
                     // track, and the new track gets the returned rear part only when there is one.
-                    if (leftModifier == null)
+                    if (rightModifier == null)
                     {
                         log.Warning("could not split track modifier (modifier timestamp: " + fAtSourceTimestamp.ToString() + " / track split time: " + fAtTimeStamp.ToString() + " ): " + modifier.ToString());
                     }
                     this.TrackModifier.Add(modifier);
-                    if (leftModifier != null) { peekTrack.TrackModifier.Add(leftModifier); }
+                    if (rightModifier != null) { peekTrack.TrackModifier.Add(rightModifier); }
                 }
             }
             // Modifier times are the source start plus the offset on the timeline, and the new

@@ -2588,11 +2588,11 @@ namespace MusicStudio.Classes.Editor
         /// </summary>
         private float getVolumeFactorForPosition(float[] aValues, int nIndex, int nRange)
         {
-            int nIndex1 = nRange / 2;
+            int nHalfRange = nRange / 2;
 
             // calc samples array index start, end
-            int nIndexStart = Math.Max(0, nIndex - nIndex1);
-            int nIndexEnd = Math.Min(aValues.Length - 1, nIndex + nIndex1);
+            int nIndexStart = Math.Max(0, nIndex - nHalfRange);
+            int nIndexEnd = Math.Min(aValues.Length - 1, nIndex + nHalfRange);
 
             // find max volume in range
             float fMaxVol = 0;
@@ -3119,8 +3119,8 @@ namespace MusicStudio.Classes.Editor
         /// </summary>
         public bool PlayerMarkerReachedSelectionEnd()
         {
-            double d = m_selectionRange.To;
-            bool bReachedSelectionEnd = (d - m_selectionRange.From > 0.0) && (m_fPlayerMarker >= d);
+            double fSelectionEnd = m_selectionRange.To;
+            bool bReachedSelectionEnd = (fSelectionEnd - m_selectionRange.From > 0.0) && (m_fPlayerMarker >= fSelectionEnd);
             return bReachedSelectionEnd;
         }
 

@@ -14,7 +14,7 @@ namespace MusicStudio.Classes.Editor
             PitchFactor = 1;
         }
 
-        public static TrackModifierPitch createSpeedModifier(double fPitchFactor, Track parentTrack)
+        public static TrackModifierPitch createPitchModifier(double fPitchFactor, Track parentTrack)
         {
             TrackModifierPitch pitchModifier = new TrackModifierPitch();
             pitchModifier.PitchFactor = fPitchFactor;

@@ -465,9 +465,9 @@ namespace MusicStudio.Pages.Editor
 				if (result.Tracks.Count > 0)
 				{
 					// Only the last loaded track is used, and it is placed at time 0.
-					MusicStudio.Classes.Editor.Track x = result.Tracks[result.Tracks.Count - 1];
-					x.TrackStart = 0;
-					TracksEditor.TrackManager.AddTrack(x);
+					MusicStudio.Classes.Editor.Track track = result.Tracks[result.Tracks.Count - 1];
+					track.TrackStart = 0;
+					TracksEditor.TrackManager.AddTrack(track);
 
 					TracksEditor.Control.ZoomAll();
 				}
@@ -521,21 +521,21 @@ namespace MusicStudio.Pages.Editor
 			// With the mute toggle checked, silent fades cover everything before the first cut
 			// marker and everything after the last one. With markers at 5 and 60 on a 200 s track,
 			// the fades span 0–5 and 60–200, a duration of 140.
-			bool zoomControl = MuteCutRegions.IsChecked == true;
+			bool bMuteCutRegions = MuteCutRegions.IsChecked == true;
 
-			var tracklist = TracksEditor.TrackManager.CreateTrackList(zoomControl);
-			if (zoomControl)
+			var tracklist = TracksEditor.TrackManager.CreateTrackList(bMuteCutRegions);
+			if (bMuteCutRegions)
 			{
 				TrackModifierFade modifier = new TrackModifierFade();
 				modifier.StartValue = 0;
 				modifier.EndValue = 0;
 
 				var cutmarkers = TracksEditor.Control.CutMarkers;
-				var fBeforeZero = cutmarkers.Min();
-				if (fBeforeZero > 0)
+				var fStartCutMarker = cutmarkers.Min();
+				if (fStartCutMarker > 0)
 				{
 					modifier.Timestamp = 0;
-					modifier.Duration = fBeforeZero;
+					modifier.Duration = fStartCutMarker;
 					tracklist[0].TrackModifier.Add(modifier);
 				}
 

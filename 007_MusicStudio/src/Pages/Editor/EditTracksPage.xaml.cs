@@ -1317,11 +1317,11 @@ namespace MusicStudio.Pages.Editor
             // is stored.
             if (nextPage)
             {
-                string tracks = TrackXmlWriter.createXmlFromTrackManager(this.TracksEditor.TrackManager);
+                string sTrackXml = TrackXmlWriter.createXmlFromTrackManager(this.TracksEditor.TrackManager);
                 if (m_dialogMode == DialogModeEnum.NormalEditorMode)
-                    ((MusicStudio.Classes.Projects.EditTracksProject)(AppInfo.Project)).TrackXml = tracks;
+                    ((MusicStudio.Classes.Projects.EditTracksProject)(AppInfo.Project)).TrackXml = sTrackXml;
                 else if (m_dialogMode == DialogModeEnum.Video2AudioMode)
-                    ((MusicStudio.Classes.Projects.Video2MusicProject)(AppInfo.Project)).TrackXml = tracks;
+                    ((MusicStudio.Classes.Projects.Video2MusicProject)(AppInfo.Project)).TrackXml = sTrackXml;
             }
         }
 

@@ -42,7 +42,7 @@ namespace MusicStudio.Pages.Editor
             m_panel.Children.Add(m_factorBox);
             addButton(Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.Speed", "Speed"), () => setFactorModifier(typeof(TrackModifierSpeed), TrackModifierSpeed.createSpeedModifier));
             addButton(Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.Tempo", "Tempo"), () => setFactorModifier(typeof(TrackModifierTempo), TrackModifierTempo.createSpeedModifier));
-            addButton(Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.Pitch", "Pitch"), () => setFactorModifier(typeof(TrackModifierPitch), TrackModifierPitch.createSpeedModifier));
+            addButton(Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.Pitch", "Pitch"), () => setFactorModifier(typeof(TrackModifierPitch), TrackModifierPitch.createPitchModifier));
             m_panel.Children.Add(new Label { Content = Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.FadeSeconds", "Fade (s)") });
             m_panel.Children.Add(m_fadeBox);
             addButton(Ash_Lang2.Interop.Lang._("MusicStudio.TrackToolControl.FadeIn", "Fade in"), () => addFade(track => TrackModifierFade.createFadeInModifier(readFadeSeconds(track), track)));
