@@ -177,7 +177,7 @@ namespace MusicStudio.Classes
                 {
                     if (BaseBindingItem.IsInDesignMode)
                     {
-                        ObservableCollection<AudioRecordingDevice> list = new ObservableCollection<AudioRecordingDevice>()
+                        return new ObservableCollection<AudioRecordingDevice>()
                         {
                             new AudioRecordingDevice("Audio Device 1", Peru.Types.MediaAPI.MMSystem, Peru.Types.AudioDeviceState.Unplugged),
                             new AudioRecordingDevice("Audio Device 2", Peru.Types.MediaAPI.MMSystem, Peru.Types.AudioDeviceState.Active),
@@ -185,7 +185,6 @@ namespace MusicStudio.Classes
                             new AudioRecordingDevice("Audio Device with very very long name", Peru.Types.MediaAPI.Wasapi, Peru.Types.AudioDeviceState.Disabled) {IsSelected = true },
                             new AudioRecordingDevice("Audio Device 4", Peru.Types.MediaAPI.DirectShow, Peru.Types.AudioDeviceState.NotPresent),
                         };
-                        return list;
                     }
 
                     if (m_audioProject == null)

@@ -78,24 +78,24 @@ namespace MusicStudio.Classes
         /// A missing element falls back to the default's own text, which parses back to the
         /// default.
         /// </summary>
-        static private int getIntValue(XmlElement parent, string sElementName, int fDefault)
+        static private int getIntValue(XmlElement parent, string sElementName, int nDefault)
         {
             int iValue;
-            if (int.TryParse(getStringValue(parent, sElementName, fDefault.ToString()), out iValue))
+            if (int.TryParse(getStringValue(parent, sElementName, nDefault.ToString()), out iValue))
                 return iValue;
-            return fDefault;
+            return nDefault;
         }
 
         /// <summary>
         /// Reads an attribute, not an element. A missing attribute comes back as an empty string,
-        /// which fails to parse and gives fDefault.
+        /// which fails to parse and gives nDefault.
         /// </summary>
-        static private int getIntAttribute(XmlElement parent, string sElementName, int fDefault)
+        static private int getIntAttribute(XmlElement parent, string sAttributeName, int nDefault)
         {
             int iValue;
-            if (int.TryParse(parent.GetAttribute(sElementName), out iValue))
+            if (int.TryParse(parent.GetAttribute(sAttributeName), out iValue))
                 return iValue;
-            return fDefault;
+            return nDefault;
         }
 
         /// <summary>
@@ -289,11 +289,11 @@ namespace MusicStudio.Classes
             return managerList;
         }
 
-        static private float[] parseFloatValues(string p)
+        static private float[] parseFloatValues(string sValues)
         {
             // Splits on single spaces. Entries that fail to parse, including empty ones from
             // repeated spaces, stay 0.
-            string[] samples = p.Split(' ');
+            string[] samples = sValues.Split(' ');
             float[] fResult = new float[samples.Length];
             for (int i = 0; i < samples.Length; i++)
             {

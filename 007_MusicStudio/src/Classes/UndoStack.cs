@@ -15,7 +15,7 @@ namespace MusicStudio.Classes
         public int m_nPosition = 0;
         public List<T> m_stack = new List<T>();
    
-        public void PushState(T obj)
+        public void PushState(T state)
         {
             if (m_stack.Count > 0)
             {
@@ -28,7 +28,7 @@ namespace MusicStudio.Classes
 
             // For example, with states A, B, C and the cursor at 0 after two undos, pushing D
             // removes C and B, leaving A, D with the cursor at 1.
-            m_stack.Add(obj);
+            m_stack.Add(state);
 
             m_nPosition = m_stack.Count - 1; // save current position
         }
