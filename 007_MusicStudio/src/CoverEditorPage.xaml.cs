@@ -210,7 +210,7 @@ namespace MusicStudio {
           m_Window.Left = screenPos.X / dpiX;
           m_Window.Top = screenPos.Y / dpiY;
         }
-        catch (InvalidOperationException invalidOperationException) {}
+        catch (InvalidOperationException) {}
       }
     }
 

@@ -224,12 +224,12 @@ namespace MusicStudio.Controls
 
 			// IsSingleSelectedItem ends up true only when exactly one item is selected; with two
 			// or more, each selected track is set false.
-			bool bFlag = this.SelectedItems.Count == 1;
+			bool bSingleSelection = this.SelectedItems.Count == 1;
 			foreach (Classes.MusicTrack track in this.SelectedItems)
 			{
-				if(track.IsSingleSelectedItem != bFlag)
+				if(track.IsSingleSelectedItem != bSingleSelection)
 				{
-					track.IsSingleSelectedItem = bFlag;
+					track.IsSingleSelectedItem = bSingleSelection;
 				}
 			}
 			// Forces a redraw so templates bound to the changed flags repaint.

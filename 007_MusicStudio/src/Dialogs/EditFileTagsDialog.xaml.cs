@@ -327,7 +327,7 @@ namespace MusicStudio.Dialogs
 
         public string TrackGenre
         {
-            get { return (string)TrackGenreBox.Text; }
+            get { return TrackGenreBox.Text; }
             // Sets the editable combo box text directly, so a genre that is not in the list still
             // appears as typed.
             set { TrackGenreBox.Text = value; }

@@ -108,7 +108,7 @@ namespace MusicStudio.Pages
         /// </summary>
         private bool worker_OnAskForContinue(string sMessage, int nSecondsToAutoContinue)
         {
-            return (bool)Dispatcher.Invoke(new Func<bool>(() =>
+            return Dispatcher.Invoke(new Func<bool>(() =>
             {
                 MusicStudioMessagebox box = new MusicStudioMessagebox(AppInfo.MainWindow, false, true);
                 bool bTimedOut = false;

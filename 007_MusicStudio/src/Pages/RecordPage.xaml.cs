@@ -665,10 +665,10 @@ namespace MusicStudio.Pages
                 return;
 
             // Show the edit dialog
-            bool fModified = false;
+            bool bOpenNext = false;
             // Tags are written to the file only when UpdateTrack returns true; the dialog may
             // replace track through ref, and the updated instance is what gets stored.
-            if (EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref track, ref fModified, EditFileTagsDialog.EditableTagsEnum.FLAG_ALL, EditFileTagsDialog.EditableTagsEnum.FLAG_None))
+            if (EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref track, ref bOpenNext, EditFileTagsDialog.EditableTagsEnum.FLAG_ALL, EditFileTagsDialog.EditableTagsEnum.FLAG_None))
             {
                 TrackFileTag ftg = null;
                 try
