@@ -250,10 +250,9 @@ namespace MusicStudio.Classes
                             byte[] imageData = MusicStudio.Interop.Classes.CoverArtWork.loadImageData(imageUri);
                             // Decodes the bytes with Constants.MAX_ONLINE_LOADED_COVER_SIZE as the
                             // limit argument. The size text then uses the decoded bitmap's pixel
-                            // size, whatever its dpi, or another image's Width and Height, cast to int.
+                            // size, whatever its dpi.
                             CurrentCoverImage = ImageHelper.byteArrayToBitmap(imageData, Constants.MAX_ONLINE_LOADED_COVER_SIZE);
-                            System.Windows.Media.Imaging.BitmapSource coverBitmap = CurrentCoverImage as System.Windows.Media.Imaging.BitmapSource;
-                            CurrentCoverImageSize = (coverBitmap != null) ? new System.Drawing.Size(coverBitmap.PixelWidth, coverBitmap.PixelHeight) : new System.Drawing.Size((int)CurrentCoverImage.Width, (int)CurrentCoverImage.Height);
+                            CurrentCoverImageSize = ImageHelper.getPixelSize(CurrentCoverImage);
 
                             imageData = null;
                         }

@@ -48,6 +48,16 @@ namespace MusicStudio.Classes
         }
 
         /// <summary>
+        /// A bitmap's size in pixels, whatever its dpi; any other image's Width and Height truncated
+        /// to int, e.g. 299.9 becomes 299.
+        /// </summary>
+        public static System.Drawing.Size getPixelSize(ImageSource image)
+        {
+            BitmapSource bitmap = image as BitmapSource;
+            return (bitmap != null) ? new System.Drawing.Size(bitmap.PixelWidth, bitmap.PixelHeight) : new System.Drawing.Size((int)image.Width, (int)image.Height);
+        }
+
+        /// <summary>
         /// The image scaled so that its longer side is nMaxPixels; a smaller image stays as it is
         /// unless bEnlarge. null when the image cannot be scaled.
         /// </summary>

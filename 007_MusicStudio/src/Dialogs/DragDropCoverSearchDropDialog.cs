@@ -520,11 +520,9 @@ namespace MusicStudio.Dialogs
 					return;
 				m_currentCoverImage = value;
 				firePropertyChanged("CurrentCoverImage");
-				// A bitmap gives its size in pixels, whatever its dpi; any other image its Width and
-				// Height truncated to int, e.g. 299.9 becomes 299; a null image resets the size to
+				// The size in pixels (ImageHelper.getPixelSize); a null image resets the size to
 				// Empty, which the status text shows as no image.
-				BitmapSource bmpSource = m_currentCoverImage as BitmapSource;
-				CurrentCoverImageSize = (null == m_currentCoverImage) ? System.Drawing.Size.Empty : (null != bmpSource) ? new System.Drawing.Size(bmpSource.PixelWidth, bmpSource.PixelHeight) : new System.Drawing.Size((int)m_currentCoverImage.Width, (int)m_currentCoverImage.Height);
+				CurrentCoverImageSize = (null == m_currentCoverImage) ? System.Drawing.Size.Empty : ImageHelper.getPixelSize(m_currentCoverImage);
 			}
 		}
 		/// <summary>Currently set cover image size</summary>
