@@ -499,22 +499,7 @@ namespace MusicStudio.Pages
 
             if (bRemove)
             {
-                // The player lets go of the track before it leaves the collection, so it is never
-                // left pointing at a removed track.
-                player.DeselectTrackIfSelected(trk);
-                mtTarget.Tracks.Remove(trk);
-
-                // Delete the file
-                try
-                {
-                    // Deletion failures are only logged; the track stays removed from the list
-                    // even if its file remains on disk.
-                    Peru.System.DeleteFile(trk.SourceURI);
-                }
-                catch (Exception ex)
-                {
-                    log.Exception(ex);
-                }
+                removeTrackAndFile(mtTarget, trk);
 
                 // Removing the last track brings back the "Start a new recording" hint.
                 if (mtTarget.Tracks.Count == 0)
@@ -522,6 +507,29 @@ namespace MusicStudio.Pages
                     // Show the descriptionbox and make it fade in
                     this.BeginStoryboard((Storyboard)this.Resources["fadeInDescriptionBox"]);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Removes a recorded track from the project and deletes its file.
+        /// </summary>
+        private void removeTrackAndFile(IMusicTracks mtTarget, MusicTrack trk)
+        {
+            // The player lets go of the track before it leaves the collection, so it is never
+            // left pointing at a removed track.
+            player.DeselectTrackIfSelected(trk);
+            mtTarget.Tracks.Remove(trk);
+
+            // Delete the file
+            try
+            {
+                // Deletion failures are only logged; the track stays removed from the list
+                // even if its file remains on disk.
+                Peru.System.DeleteFile(trk.SourceURI);
+            }
+            catch (Exception ex)
+            {
+                log.Exception(ex);
             }
         }
 
@@ -559,21 +567,11 @@ namespace MusicStudio.Pages
                             lRemoved.Add(trk);
                         }
 
-                        // As in the per-item delete, the player lets go of each track before it
-                        // leaves the collection, and its file is deleted.
+                        // As in the per-item delete, each track leaves the collection and its
+                        // file is deleted.
                         foreach(MusicTrack trk in lRemoved)
                         {
-                            player.DeselectTrackIfSelected(trk);
-                            mtTarget.Tracks.Remove(trk);
-
-                            try
-                            {
-                                Peru.System.DeleteFile(trk.SourceURI);
-                            }
-                            catch (Exception ex)
-                            {
-                                log.Exception(ex);
-                            }
+                            removeTrackAndFile(mtTarget, trk);
                         }
 
                         if (mtTarget.Tracks.Count == 0)
